@@ -62,9 +62,7 @@ namespace iBM_XNA
         public AudioDevice(Game1 game)
         {
             _game = game;
-            // Fixed capacity of 45 slots; every ESounds value used as an index must stay below 45
-            // or LoadContent throws.
-            _sounds = new Sound[45];
+            _sounds = new Sound[(int)ESounds.Max];
             _bIsEnabled = true;
             // -1 matches no real track, so the first LoadMusic call always starts a song.
             _musicIndex = -1;
@@ -81,16 +79,16 @@ namespace iBM_XNA
             _sounds[(int)ESounds.MenuClick] = new Sound(_game, "menu_clic");
             _sounds[(int)ESounds.MenuScroll] = new Sound(_game, "menu_scroll");
 
-            _sounds[(int)ESounds.EditBalloon] = new Sound(_game, "edit_balloon");
+            _sounds[(int)ESounds.EditBalloon1] = new Sound(_game, "edit_balloon");
             _sounds[(int)ESounds.EditBomb] = new Sound(_game, "edit_bomb");
             _sounds[(int)ESounds.EditWheel] = new Sound(_game, "edit_wheel");
             _sounds[(int)ESounds.Erase] = new Sound(_game, "erase");
             _sounds[(int)ESounds.StartStop] = new Sound(_game, "start_stop");
 
             _sounds[(int)ESounds.Bonus] = new Sound(_game, "bonus");
-            _sounds[(int)ESounds.Bonus1] = new Sound(_game, "bonus_1");
-            _sounds[(int)ESounds.Bonus2] = new Sound(_game, "bonus_2");
-            _sounds[(int)ESounds.Bonus3] = new Sound(_game, "bonus_3");
+            _sounds[(int)ESounds.Bonus_1] = new Sound(_game, "bonus_1");
+            _sounds[(int)ESounds.Bonus_2] = new Sound(_game, "bonus_2");
+            _sounds[(int)ESounds.Bonus_3] = new Sound(_game, "bonus_3");
             _sounds[(int)ESounds.Backward] = new Sound(_game, "backward");
             _sounds[(int)ESounds.Stamp] = new Sound(_game, "stamp");
             _sounds[(int)ESounds.Tic] = new Sound(_game, "tic");
@@ -98,24 +96,24 @@ namespace iBM_XNA
             _sounds[(int)ESounds.BalloonPop] = new Sound(_game, "balloon_pop");
             _sounds[(int)ESounds.Spiral] = new Sound(_game, "spiral");
 
-            _sounds[(int)ESounds.AnimalRelief] = new Sound(_game, "a_relief");
-            _sounds[(int)ESounds.AnimalHit1] = new Sound(_game, "a_hit_1");
-            _sounds[(int)ESounds.AnimalHit2] = new Sound(_game, "a_hit_2");
-            _sounds[(int)ESounds.AnimalHit3] = new Sound(_game, "a_hit_3");
-            _sounds[(int)ESounds.AnimalHit4] = new Sound(_game, "a_hit_4");
-            _sounds[(int)ESounds.AnimalHit5] = new Sound(_game, "a_hit_5");
-            _sounds[(int)ESounds.AnimalScream1] = new Sound(_game, "a_scream_1");
-            _sounds[(int)ESounds.AnimalScream2] = new Sound(_game, "a_scream_2");
-            _sounds[(int)ESounds.AnimalScream3] = new Sound(_game, "a_scream_3");
-            _sounds[(int)ESounds.AnimalScream4] = new Sound(_game, "a_scream_4");
-            _sounds[(int)ESounds.AnimalScream5] = new Sound(_game, "a_scream_5");
-            _sounds[(int)ESounds.AnimalSurprise1] = new Sound(_game, "a_surprise_1");
-            _sounds[(int)ESounds.AnimalSurprise2] = new Sound(_game, "a_surprise_2");
-            _sounds[(int)ESounds.AnimalSurprise3] = new Sound(_game, "a_surprise_3");
-            _sounds[(int)ESounds.AnimalSurprise4] = new Sound(_game, "a_surprise_4");
-            _sounds[(int)ESounds.AnimalBalloon1] = new Sound(_game, "a_balloon_1");
-            _sounds[(int)ESounds.AnimalBalloon2] = new Sound(_game, "a_balloon_2");
-            _sounds[(int)ESounds.AnimalBalloon3] = new Sound(_game, "a_balloon_3");
+            _sounds[(int)ESounds.Relief] = new Sound(_game, "a_relief");
+            _sounds[(int)ESounds.Hit1] = new Sound(_game, "a_hit_1");
+            _sounds[(int)ESounds.Hit2] = new Sound(_game, "a_hit_2");
+            _sounds[(int)ESounds.Hit3] = new Sound(_game, "a_hit_3");
+            _sounds[(int)ESounds.Hit4] = new Sound(_game, "a_hit_4");
+            _sounds[(int)ESounds.Hit5] = new Sound(_game, "a_hit_5");
+            _sounds[(int)ESounds.Fly1] = new Sound(_game, "a_scream_1");
+            _sounds[(int)ESounds.Fly2] = new Sound(_game, "a_scream_2");
+            _sounds[(int)ESounds.Fly3] = new Sound(_game, "a_scream_3");
+            _sounds[(int)ESounds.Fly4] = new Sound(_game, "a_scream_4");
+            _sounds[(int)ESounds.Fly5] = new Sound(_game, "a_scream_5");
+            _sounds[(int)ESounds.Surprised1] = new Sound(_game, "a_surprise_1");
+            _sounds[(int)ESounds.Surprised2] = new Sound(_game, "a_surprise_2");
+            _sounds[(int)ESounds.Surprised3] = new Sound(_game, "a_surprise_3");
+            _sounds[(int)ESounds.Surprised4] = new Sound(_game, "a_surprise_4");
+            _sounds[(int)ESounds.Balloon1] = new Sound(_game, "a_balloon_1");
+            _sounds[(int)ESounds.Balloon2] = new Sound(_game, "a_balloon_2");
+            _sounds[(int)ESounds.Balloon3] = new Sound(_game, "a_balloon_3");
             _sounds[(int)ESounds.BombExplosion] = new Sound(_game, "bomb_explosion");
         }
 

@@ -126,9 +126,38 @@ namespace iBM_XNA
         /// inclusive to Last exclusive.
         /// </summary>
         kTextureEnv_Last,
+        StartStopButton,
+        BackMenuButton,
+        SpriteSheet,
+        Hud_PanelsInventoryTop,
+        Items_Explosive,
+        Items_Balloon,
+        Items_Wheel,
+        Items_Rope,
+        Items_Gear,
+        Items_Diamond,
+        Buttons,
+        MainMenu,
+        UI,
+        Button,
+        BG2,
+        BlastMokiLoading,
+        Mokis_HD3,
+        Pixel,
+        Fx,
+        CrayonHole,
+        CrayonAnchor_rect,
+        CrayonBrick_red_11,
+        BalloonHook,
+        UIIslands,
+        UIIsland_0,
+        BallMain,
+        StarCircle,
+        Achievement_DefaultPicture,
+        HeightShape,
         /// <summary>
-        /// kNumTextures is one above kTextureEnv_Last, so an array sized by it also has a slot for
-        /// that sentinel.
+        /// kNumTextures is one above the last entry, so an array sized by it also has a slot for
+        /// the kTextureEnv_Last sentinel.
         /// </summary>
         kNumTextures
     };

@@ -1223,7 +1223,7 @@ namespace iBM_XNA
 				
 				Actor actor = ((Actor)j.GetBodyB().GetUserData());
                 
-				if (actor._actorType != EActorsTypes.Collectible)
+				if (actor._actorType != (ushort)ActorType.Bonus)
                 {
                     float r2 = 10f;
                     Rect2 rect = new Rect2(-r2, -r2, 2 * r2, 2 * r2);
@@ -1266,7 +1266,7 @@ namespace iBM_XNA
             base.OnDeactivated(sender, args);
 		}
         // Called when this game exit after pressing the back button
-        protected override void OnExiting(Object sender, EventArgs args)
+        protected override void OnExiting(Object sender, ExitingEventArgs args)
         {
 			SaveGameData();
             base.OnExiting(sender, args);

@@ -76,9 +76,7 @@ namespace iBM_XNA {
         // allocate the total number of textures
         public ResourceManager(Game1 game) {
             _game = game;
-            // The array has a fixed capacity of 105, so every ETextures value used as an index
-            // must be below 105.
-            _textures = new Texture2D[105];
+            _textures = new Texture2D[(int)ETextures.kNumTextures];
         }
         /// <summary>
         /// Safe to call more than once for the sprite batch, but fonts and the skin are rebuilt on
@@ -175,6 +173,8 @@ namespace iBM_XNA {
 
             CacheTexture(ETextures.UIIslandScrollBG, "ui/UI_IslandBG_wp7");
             CacheTexture(ETextures.UIScrollbar, "ui/UI_scrollbar");
+            CacheTexture(ETextures.UIIslands, "ui/UIIslands");
+            CacheTexture(ETextures.UIIsland_0, "ui/UIIsland_0");
         }
         private void InitParticles() {
 			CacheTexture(ETextures.ParticleCloudOpaque,             "cmn/ParticleOpaqueCloud");
@@ -231,6 +231,33 @@ namespace iBM_XNA {
 			CacheTexture(ETextures.UILevelMenu,		"ui/UI_MenuLevel");
 			CacheTexture(ETextures.UICancelOk,		"ui/UI_CancelOK");
 			CacheTexture(ETextures.UITutorial,		"ui/UI_Tutorial");
+			CacheTexture(ETextures.StartStopButton,		"ui/StartStopButton");
+			CacheTexture(ETextures.BackMenuButton,		"ui/BackMenuButton");
+			CacheTexture(ETextures.SpriteSheet,		"ui/SpriteSheet");
+			CacheTexture(ETextures.Hud_PanelsInventoryTop,		"ui/Hud_PanelsInventoryTop");
+			CacheTexture(ETextures.Items_Explosive,		"ui/Items_Explosive");
+			CacheTexture(ETextures.Items_Balloon,		"ui/Items_Balloon");
+			CacheTexture(ETextures.Items_Wheel,		"ui/Items_Wheel");
+			CacheTexture(ETextures.Items_Rope,		"ui/Items_Rope");
+			CacheTexture(ETextures.Items_Gear,		"ui/Items_Gear");
+			CacheTexture(ETextures.Items_Diamond,		"ui/Items_Diamond");
+			CacheTexture(ETextures.Buttons,		"ui/Buttons");
+			CacheTexture(ETextures.MainMenu,		"ui/MainMenu");
+			CacheTexture(ETextures.UI,		"ui/UI");
+			CacheTexture(ETextures.Button,		"ui/Button");
+			CacheTexture(ETextures.BG2,		"ui/BG2");
+			CacheTexture(ETextures.BlastMokiLoading,		"ui/Loading");
+			CacheTexture(ETextures.Mokis_HD3,		"cmn/Mokis_HD3");
+			CacheTexture(ETextures.Pixel,		"cmn/Pixel");
+			CacheTexture(ETextures.Fx,		"cmn/Fx");
+			CacheTexture(ETextures.CrayonHole,		"cmn/CrayonHole");
+			CacheTexture(ETextures.CrayonAnchor_rect,		"cmn/CrayonAnchor_rect");
+			CacheTexture(ETextures.CrayonBrick_red_11,		"cmn/CrayonBrick_red_11");
+			CacheTexture(ETextures.BalloonHook,		"cmn/BalloonHook");
+			CacheTexture(ETextures.BallMain,		"ui/BallMain");
+			CacheTexture(ETextures.StarCircle,		"ui/StarCircle");
+			CacheTexture(ETextures.Achievement_DefaultPicture,		"ui/Achievement_DefaultPicture");
+			CacheTexture(ETextures.HeightShape,		"cmn/HeightShape");
         }
         public void InitLoadingSplashScreen() {
             CacheTexture(ETextures.UISplashMS, "ui/MGS_WP7_Horiz_Still");

@@ -226,10 +226,10 @@ namespace iBM_XNA
             // In the editor every selectable actor is moved freely. In play only balloons and
             // wheels use this path, and they get a balloon or wheel sound.
             if (_game._gameManager._bIsEditor ||
-                actor._actorType == ActorType.BalloonCircle ||
-                actor._actorType == ActorType.Wheel) {
+                actor._actorType == (ushort)ActorType.Balloon ||
+                actor._actorType == (ushort)ActorType.Wheel) {
                 UnSelectAll();
-                if (actor._actorType == ActorType.BalloonCircle) {
+                if (actor._actorType == (ushort)ActorType.Balloon) {
                     AudioDevice.Play(ESounds.EditBalloon1);
                 } else {
                     AudioDevice.Play(ESounds.EditWheel);
@@ -238,7 +238,7 @@ namespace iBM_XNA
                 actor._bIsSelected = true;
                 _deltaWithFingers = world - actor.GetPosition();
                 return true;
-            } else if (actor._actorType == ActorType.Bomb) {
+            } else if (actor._actorType == (ushort)ActorType.Bomb) {
                 Bomb oldSelectedBomb = _selectedBomb;
                 UnSelectAll();
                 Bomb selectedBomb = (Bomb)actor;
@@ -267,7 +267,7 @@ namespace iBM_XNA
                 }
                 _deltaWithFingers = world - actor.GetPosition();
                 return true;
-            } else if (actor._actorType == ActorType.Bar) {
+            } else if (actor._actorType == (ushort)ActorType.Bar) {
                 UnSelectAll();
                 Bar bar = (Bar)actor;
                 _selectedBar = bar;
@@ -353,8 +353,8 @@ namespace iBM_XNA
                     }
                     selectionRadius *= selectionRadius;
                     if (actor != null && actor._bIsSelectable) {
-                        if (actor._actorType == ActorType.Bar ||
-                            actor._actorType ==ActorType.Brick) {
+                        if (actor._actorType == (ushort)ActorType.Bar ||
+                            actor._actorType ==(ushort)ActorType.Brick) {
                             // The buffer holds 40 entries. Only bars and bricks go in, and they
                             // are kept for the fallback pass below.
                             _brickBuffer[_numBricks++] = (Brick)actor;
@@ -507,7 +507,7 @@ namespace iBM_XNA
                 // zoomed in. At scale 0.5 it is 76, and at scale 2 it stays 38.
                 actor = SelectActorAnchors(world, 38.0f/Math.Min(_game._camera._scale, 1));
                 if (actor != null && DoSelectActor(actor, world)) {
-                    if (actor._actorType != ActorType.Bomb) {
+                    if (actor._actorType != (ushort)ActorType.Bomb) {
                         _bZoomEnabled = true;
                     }
                 } else {
@@ -535,7 +535,7 @@ namespace iBM_XNA
                     if (!uiConsume && actor == null) {
                         // No click on a actor; check for sign reading
                         actor = _game._gameManager.SelectTickableActors(world, 34);
-                        if (actor != null && actor._actorType == ActorType.Sign) {
+                        if (actor != null && actor._actorType == (ushort)ActorType.Sign) {
                             var sign = (Sign)actor;
                             sign.SetHasBeenRead(true);
                             SetButtonsVisibility(false);
@@ -617,7 +617,7 @@ namespace iBM_XNA
                     if (jeLink.Other != null && jeLink.Other.GetUserData() != null) {
                         var other = (Actor)jeLink.Other.GetUserData();
                         if (other != null) { 
-                            if (other._actorType == ActorType.Bar) {
+                            if (other._actorType == (ushort)ActorType.Bar) {
                                 // Limit using the most strict bar
                                 var bar = (Bar)other;
                                 Vector2 first, last;
@@ -660,7 +660,7 @@ namespace iBM_XNA
                     if (jeLink.Other != null && jeLink.Other.GetUserData() != null) {
                         var other = (Actor)jeLink.Other.GetUserData();
                         if (other != null) {
-                            if (other._actorType == ActorType.Bar) {
+                            if (other._actorType == (ushort)ActorType.Bar) {
                                 // Rebuild the bar to follow the moved actor
                                 var bar = (Bar)other;
                                 Vector2 first, last;
@@ -771,10 +771,10 @@ namespace iBM_XNA
                     // Fetch past selection coming form the inventory objects
                     if (!_bHideInterface && _listGameItems._newlySpawned != null) {
                         DoSelectActor(_listGameItems._newlySpawned, world);
-                        if (_listGameItems._newlySpawned._actorType != ActorType.Bomb) {
+                        if (_listGameItems._newlySpawned._actorType != (ushort)ActorType.Bomb) {
                             _bZoomEnabled = true;
                         }
-                        if (_listGameItems._newlySpawned._actorType == ActorType.Bar) {
+                        if (_listGameItems._newlySpawned._actorType == (ushort)ActorType.Bar) {
                             _bIsMovingExtrema = false;
                         }
                         _listGameItems._newlySpawned = null;
@@ -843,8 +843,8 @@ namespace iBM_XNA
                 _selectedBar._bIsSelected = false;
                 _selectedBar = null;
             } else if (_selectedActor != null) {
-                if (_selectedActor._actorType == ActorType.Wheel ||
-                    _selectedActor._actorType == ActorType.BalloonCircle) {
+                if (_selectedActor._actorType == (ushort)ActorType.Wheel ||
+                    _selectedActor._actorType == (ushort)ActorType.Balloon) {
                     world = world - _deltaWithFingers;
                     _selectedActor.SetPosition(world);
                     MoveAttachedBodies(_selectedActor, world);
@@ -1087,7 +1087,7 @@ namespace iBM_XNA
                 _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Opaque, SamplerState.LinearClamp,
                     clearMode, RasterizerState.CullNone, null, _game._mViewProjection);
                 var drawPos = new Vector2(0, 0);
-                var bgCountryTex = _game._resourceManager._textures[(int)ETextures.BackgroundCountryTop];
+                var bgCountryTex = _game._resourceManager._textures[(int)ETextures.ENVCountry_BG];
                 _spriteBatch.Draw(bgCountryTex, new Rectangle((int)drawPos.X, (int)drawPos.Y, 800, 480), 
                                   new Rectangle(0, 0, 1024, 614), Color.White);
                 _spriteBatch.End();
@@ -1096,7 +1096,7 @@ namespace iBM_XNA
                 // first, sky, then the lower slice in front of it.
                 _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearWrap,
                     DepthStencilState.None, RasterizerState.CullNone, null, _game._mViewProjection);
-                var bgCountrySkyTex = _game._resourceManager._textures[(int)ETextures.SkyCountry];
+                var bgCountrySkyTex = _game._resourceManager._textures[(int)ETextures.ENV4_Sky];
                 _spriteBatch.Draw(bgCountrySkyTex, new Rectangle((int)drawPos.X, (int)drawPos.Y+150, 800, 200), 
                                   new Rectangle((int)+_skyOffset, 0, 1024, 256), Color.White);
                 _spriteBatch.End();
@@ -1110,12 +1110,12 @@ namespace iBM_XNA
                 _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Opaque, SamplerState.LinearClamp,
                     clearMode, RasterizerState.CullNone, null, _game._mViewProjection);
                 var drawPos = new Vector2(0, 0);
-                var bgTex = _game._resourceManager._textures[(int)ETextures.BackgroundWater];
+                var bgTex = _game._resourceManager._textures[(int)ETextures.ENVCountry_BG];
                 _spriteBatch.Draw(bgTex, new Rectangle((int)drawPos.X, (int)drawPos.Y, 800, 480), 
                                   new Rectangle(0, 0, 800, 480), Color.White);
                 _spriteBatch.End();
             } else if (_environment == EEnv.Snow || _environment == EEnv.Indus) {
-                var bgTex = _game._resourceManager._textures[(int)ETextures.BackgroundSnow];
+                var bgTex = _game._resourceManager._textures[(int)ETextures.ENVCountry_BG];
                 _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Opaque, SamplerState.LinearClamp,
                     clearMode, RasterizerState.CullNone, null, _game._mViewProjection);
                 var drawPos = new Vector2(0, 0);
@@ -1124,7 +1124,7 @@ namespace iBM_XNA
                 _spriteBatch.End();
                 _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearWrap,
                     DepthStencilState.None, RasterizerState.CullNone, null, _game._mViewProjection);
-                var bgCountrySkyTex = _game._resourceManager._textures[(int)ETextures.SkySnow];
+                var bgCountrySkyTex = _game._resourceManager._textures[(int)ETextures.ENV5_Sky];
                 _spriteBatch.Draw(bgCountrySkyTex, new Rectangle((int)drawPos.X, (int)drawPos.Y+100, 800, 200), 
                                   new Rectangle((int)+_skyOffset, 0, 1024, 256), Color.White);
                 _spriteBatch.End();
@@ -1135,7 +1135,7 @@ namespace iBM_XNA
                 _spriteBatch.End();
             } else {
                 var drawPos = new Vector2(0, 0);
-                var bgTex = _game._resourceManager._textures[(int)ETextures.BackgroundWater];
+                var bgTex = _game._resourceManager._textures[(int)ETextures.ENVCountry_BG];
                 if (bgTex != null) {
                     _spriteBatch.Begin(SpriteSortMode.Texture, BlendState.Opaque, SamplerState.LinearClamp,
                         clearMode, RasterizerState.CullNone, null, _game._mViewProjection);
@@ -1501,12 +1501,12 @@ namespace iBM_XNA
             // Counts come from the level definition. A saved machine may then place pieces and
             // change these counts.
             var inventory = _inventory = new Inventory();
-            inventory._numItems[(int)ActorType.Bomb] = level.bombs;
-            inventory._numItems[(int)ActorType.Bar] = level.bars;
-            inventory._numItems[(int)ActorType.Rope] = level.ropes;
-            inventory._numItems[(int)ActorType.BalloonCircle] = level.balloons;
-            inventory._numItems[(int)ActorType.Wheel] = level.gears;
-            inventory._numItems[(int)ActorType.Axle] = level.wheels;
+            inventory._numItems[(int)EItemInventory.Bomb] = level.bombs;
+            inventory._numItems[(int)EItemInventory.Bar] = level.bars;
+            inventory._numItems[(int)EItemInventory.Rope] = level.ropes;
+            inventory._numItems[(int)EItemInventory.Balloon] = level.balloons;
+            inventory._numItems[(int)EItemInventory.Cog] = level.gears;
+            inventory._numItems[(int)EItemInventory.Wheel] = level.wheels;
             if (bLoadMachine) {
                 SavedMachine s = new SavedMachine();
                 s.Read(_game, inventory, _currentLevel.id);
@@ -1558,7 +1558,7 @@ namespace iBM_XNA
                 case EEnv.Spring:
                 case EEnv.Water:
                 case EEnv.Indus:
-                    _game._audioDevice.LoadMusic((int)ESounds.BubblyOceanIsland);
+                    _game._audioDevice.LoadMusic(0);
                     break;
                 default:
                     _game._audioDevice.LoadMusic(1);
@@ -1707,7 +1707,7 @@ namespace iBM_XNA
             // The drift is mostly sideways with a little downward pull, slower than the falling
             // snow.
             e._emitterGravity = new Vector2(4, 0.5f);
-            e._texture = (int) ETextures.BkgIndustrial;
+            e._texture = (int) ETextures.ParticleAshes;
             BaseParticle init = e._initParticle;
             init._vel = new Vector2(0, 50);
             init._size = new Vector2(30, 30);
@@ -1745,7 +1745,7 @@ namespace iBM_XNA
             e._maxLifeTime = 10.0f;
             e._spawnRate = 5;
             e._emitterGravity = new Vector2(4f, 4.5f);
-            e._texture = (int)ETextures.BkgMountain;
+            e._texture = (int)ETextures.ParticleLeaves_ENV1;
             BaseParticle init = e._initParticle;
             init._vel = new Vector2(20, 30);
             init._size = new Vector2(30, 30);
@@ -1781,7 +1781,7 @@ namespace iBM_XNA
             e._maxLifeTime = 10.0f;
             e._spawnRate = 2.5f;
             e._emitterGravity = new Vector2(0, -0.5f);
-            e._texture = (int) ETextures.BkgMoshitozor;
+            e._texture = (int) ETextures.ParticleCircleOpaque;
             e._blendMode = 1;
             e._motionType = EMotionType.Oscilating;
             e._oscilationAmplitude = 20.0f;
@@ -1821,7 +1821,7 @@ namespace iBM_XNA
             e._maxLifeTime = 8.0f;
             e._spawnRate = 4;
             e._emitterGravity = new Vector2(2, 0.5f);
-            e._texture = (int) ETextures.BackgroundSnow2;
+            e._texture = (int) ETextures.ParticleSnowFlake;
             BaseParticle init = e._initParticle;
             init._vel = new Vector2(0, 100);
             init._size = new Vector2(30, 30); 
@@ -1852,7 +1852,7 @@ namespace iBM_XNA
             e._maxLifeTime = 4.0f;
             e._spawnRate = 10;
             e._emitterGravity = new Vector2(0, -0.5f);
-            e._texture = (int) ETextures.BackgroundXenemy;
+            e._texture = (int) ETextures.ParticleCircleAdditive;
             e._blendMode = 1;
             e._motionType = EMotionType.Oscilating;
             e._oscilationAmplitude = 20.0f;
@@ -1887,7 +1887,7 @@ namespace iBM_XNA
             e._maxLifeTime = 6.0f;
             e._spawnRate = 10;
             e._emitterGravity = new Vector2(0, -0.5f);
-            e._texture = (int) ETextures.BackgroundBubble2;
+            e._texture = (int) ETextures.ParticleBulle;
             e._motionType = EMotionType.Oscilating;
             e._oscilationAmplitude = 20.0f;
             BaseParticle init = e._initParticle;

@@ -84,7 +84,7 @@ namespace iBM_XNA
 			_backButton = new UIButton( new Vector2(4.0f, 4.0f), new Vector2(90.0f, 60.0f) );
 			_backButton._bEnabled = true;
 			_backButton._bIsToggleable = true;
-			_backButton._texture = ETextures.Back;
+			_backButton._texture = (int)ETextures.UIBack;
 			_backButton._uvs = new Rectangle(0,0,90,60);
 			_backButton._selectedUvs = new Rectangle(0,0,90,60);
 			_backButton._onSelectCallback = OnBackCallbackWrapper;

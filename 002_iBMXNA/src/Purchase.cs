@@ -61,7 +61,7 @@ namespace iBM_XNA
             SetSkin(game._resourceManager._skin);
             _bHasBackground = false;
             _bgColor = new Color(0, 0, 0, 0);
-            _bgTexture = ETextures.kTextureNone;
+            _bgTexture = -1;
             _bCanScroll = false;
             _itemHighlightedColor = Color.White;
             _alignment = Alignment.Top;

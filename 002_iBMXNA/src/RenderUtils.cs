@@ -4,7 +4,6 @@ namespace iBM_XNA
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;
 	using Microsoft.Xna.Framework.Input.Touch;
-	using iBM;
 	
 	/// <summary>
 	/// Batches lines, solid triangles and textured triangles into shared static vertex arrays and

@@ -48,7 +48,7 @@ namespace iBM_XNA
                 int scaleIndex = Math.Min( _index, 2 );
                 float scale = owner._scale[scaleIndex];
 
-                if( _owner._selectedItem == this )
+                if( ((UIList)_owner)._selectedItem == this )
                 {
                     UISkin.RenderTiles( _rect, owner._skin._buttonFocusedTiles, owner._skin._buttonTexture, resourceManager );
                 }

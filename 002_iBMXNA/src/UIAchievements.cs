@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 
 using System.Windows;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework.GamerServices;
 using System.Text;
-using Microsoft.Xna.Framework.Storage;
 
 using Microsoft.Xna.Framework;
 using Box2D.XNA;

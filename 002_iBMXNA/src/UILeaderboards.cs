@@ -52,7 +52,7 @@ namespace iBM_XNA
             _pageUpButton._bEnabled             = false;
             // The value 0 selects page up in OnPageCallbackWrapper.
             _pageUpButton._index                = 0;
-            _pageUpButton._texture              = ETextures.Button;
+            _pageUpButton._texture              = (int)ETextures.Button;
             _pageUpButton._uvs                  = new Rectangle( 82, 0, 40, 58 );
             _pageUpButton._selectedUvs          = new Rectangle( 82, 0, 40, 58 );
             _pageUpButton._onSelectCallback     = new OnUIButtonSelectCallback( OnPageCallbackWrapper );
@@ -66,7 +66,7 @@ namespace iBM_XNA
             _pageDownButton._bEnabled           = false;
             // Any value other than 0 selects page down in OnPageCallbackWrapper.
             _pageDownButton._index              = 1;
-            _pageDownButton._texture            = ETextures.Button;
+            _pageDownButton._texture            = (int)ETextures.Button;
             _pageDownButton._uvs                = new Rectangle( 82, 57, 40, 58 );
             _pageDownButton._selectedUvs        = new Rectangle( 82, 57, 40, 58 );
             _pageDownButton._onSelectCallback   = new OnUIButtonSelectCallback( OnPageCallbackWrapper );

@@ -13,10 +13,10 @@ namespace iBM_XNA
             // The batch is flushed so the button sprite is drawn before the label text.
             resourceManager._game._renderUtils.Flush();
 
-            // _userData holds a TargetFooter value; it must be set before drawing or the unboxing
+            // _userData holds an EListEndLevelButtons value; it must be set before drawing or the unboxing
             // throws.
             int index = (int)_userData;
-            if(index == (int)UIOverlayEndLevelResult.TargetFooter.Quit)
+            if(index == (int)EListEndLevelButtons.Quit)
             {
                 resourceManager._fontLarge.Render(_rect, Strings.Quit, Font.Alignment.Center, Microsoft.Xna.Framework.Color.Black, Font.Alignment.Top);
             }
@@ -27,15 +27,15 @@ namespace iBM_XNA
                 Rect2 dstRect = new Rect2 (_rect._origin.X, _rect._origin.Y + 10, _rect._size.X, _rect._size.Y);
 
                 string text = "";
-                if(index == (int)UIOverlayEndLevelResult.TargetFooter.Retry)
+                if(index == (int)EListEndLevelButtons.Replay)
                 {
                     text = Strings.Replay;
                 }
-                else if(index == (int)UIOverlayEndLevelResult.TargetFooter.Next)
+                else if(index == (int)EListEndLevelButtons.Next)
                 {
                     text = Strings.Next;
                 }
-                else  if(index == (int)UIOverlayEndLevelResult.TargetFooter.Rate)
+                else  if(index == (int)EListEndLevelButtons.Rate)
                 {
                     text = Strings.Rate;
                 }          

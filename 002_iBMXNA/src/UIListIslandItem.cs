@@ -41,9 +41,10 @@ namespace iBM_XNA
 
             // Index 5 draws a whole-card image from its own texture instead of a screenshot and
             // frame. The locked image is 112 px tall and the unlocked one 144.
+            Rect2 rect;
             if (_index == 5)
             {
-                Rect2 rect = new Rect2(_rect);
+                rect = new Rect2(_rect);
                 rect._origin += translate - center;
 
                 if (_numLevelsToUnlock > 0)
@@ -88,8 +89,6 @@ namespace iBM_XNA
             Color kColor1 = Color.White;
             Color kColor2 = Color.Black;
 
-            Rect2 rect;
-
             rect = new Rect2(_rect);
             rect._origin += translate - center;
 
@@ -117,7 +116,7 @@ namespace iBM_XNA
         }
         public override void Draw(ResourceManager resourceManager)
         {
-            _texture = ETextures.UIIslands;
+            _texture = (int)ETextures.UIIslands;
 
             // A focused card bobs. The upright copy rises by jumpHeight while the reflection drops
             // by the same amount.

@@ -6,7 +6,6 @@ namespace iBM_XNA
 	using Microsoft.Xna.Framework.Graphics;
 	
 	using Microsoft.Xna.Framework.Input.Touch;
-	using iBM;
 	
 	/// <summary>
 	/// Level-list entry that draws its preview image, a frame from the UILevelMenu texture, the
@@ -68,7 +67,7 @@ namespace iBM_XNA
 		
 		public bool _bUnlocked;
 		
-		public iBM.LevelInfo _level;
+		public iBM_XNA.LevelInfo _level;
 		
 		public string _levelName;
 		

@@ -40,7 +40,7 @@ namespace iBM_XNA
             int index = Math.Min(_index, 2);
             float scale = _pauseMenu._scale[index];
 
-            if (_owner._selectedItem == this)
+            if (((UIList)_owner)._selectedItem == this)
             {
                 UISkin.RenderTiles(_rect, resourceManager._skin._buttonFocusedTiles, resourceManager._skin._buttonTexture, resourceManager);
             }

@@ -201,7 +201,7 @@ namespace iBM_XNA
                         Bar bar = new Bar(_game, true);
                         _newlySpawned = _game._gameManager.AddUserActor(bar);
                         float defaultLength = -(float)Math.Min(100 / cam._scale, Bar.MaxLength);
-                        bar.Create(pos, pos + new Vector2(defaultLength, 0));
+                        bar.Create(pos, pos + new Vector2(defaultLength, 0), null, null, 6f);
                         _game._level.AddActor(bar);
                         _inventory._numItems[(int)EItemInventory.Bar]--;
                     }
@@ -211,7 +211,7 @@ namespace iBM_XNA
                         Bar rope = new Bar(_game, false);
                         _newlySpawned = _game._gameManager.AddUserActor(rope);
                         float defaultLength = -(float)Math.Min(100 / cam._scale, Bar.MaxLength);
-                        rope.Create(pos, pos + new Vector2(defaultLength, 0));
+                        rope.Create(pos, pos + new Vector2(defaultLength, 0), null, null, 6f);
                         _game._level.AddActor(rope);
                         _inventory._numItems[(int)EItemInventory.Rope]--;
                         sound = ESounds.EditRope;
@@ -590,7 +590,7 @@ namespace iBM_XNA
 
 	    public RectComponent(){}
 
-	    public void SetTransform(Vector2 center, float angle)
+	    public override void SetTransform(Vector2 center, float angle)
 	    {
 		    _xf._angle = angle;
             _xf._position = center;
@@ -609,7 +609,7 @@ namespace iBM_XNA
             SetTransform(pos, _xf._angle);
         }
 
-        public void BeginDestroy()
+        public override void BeginDestroy()
         {
 	        if(_body == null)
 		        return;
