@@ -322,7 +322,7 @@ namespace iBM_XNA
                 _scrollImage.SetCameraCenter( pos );
             }
 
-            _scrollImage._texture = (int)ETextures.Map;
+            _scrollImage._texture = ETextures.Map;
             _scrollImage.Draw( resourceManager );
 
 
