@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 using Box2D.XNA;
 
-using iBM_Core;
 
 namespace iBM_XNA
 {
@@ -99,7 +98,7 @@ namespace iBM_XNA
 
         public Ball(Game1 game) : base(game)
         {
-            _actorType = ActorType.Ball;
+            _actorType = (ushort)ActorType.Ball;
             _bIsObese = 0;
             _bCanScaleInEditor = false;
             _lastContactFrame = 0;
@@ -128,7 +127,7 @@ namespace iBM_XNA
             // spawn configuration
             _starEmitter._maxLifeTime = 2.0f;
             _starEmitter._spawnRate = 8.0f;
-            _starEmitter._texture = (int)ETextures.Star + new Random().Next(0, 2);
+            _starEmitter._texture = (int)ETextures.Star1 + new Random().Next(0, 2);
             _starEmitter._emitterGravity = new Vector2(-4.0f, 0.0f);
 
             // init ball prototype
@@ -162,7 +161,7 @@ namespace iBM_XNA
             // spawn configuration
             emitter._maxLifeTime = 2.0f;
             emitter._spawnRate = 2.0f;
-            emitter._texture = (int)ETextures.SleepFx;
+            emitter._texture = (int)ETextures.ParticleSleep;
             emitter._uvs = new Rect2(0.0f, 0.0f, 1.0f, 1.0f);
             emitter._emitterGravity = new Vector2(0.0f, 0.0f);
             emitter._motionType = EMotionType.GravityFollowDir;
@@ -432,11 +431,11 @@ namespace iBM_XNA
             } else if (_animState == AnimState.Idle) {
                 if (_currentAnimTime < 0.0f) {
 
-                    // One chance in four (action 0) to fall asleep, and only in Levels mode;
+                    // One chance in four (action 0) to fall asleep, and only in Edit mode;
                     // otherwise it blinks toward a random expression 0, 1 or 2.
                     int action = new Random().Next(0, 4);
 
-                    if (action == 0 && _game._gameMode == GameMode.Levels) {
+                    if (action == 0 && _game._gameMode == GameMode.Edit) {
                         _animState = AnimState.Sleep;
                         _currentAnim = Anim.Blink;
                         _currentAnimTime = 5.0f;
@@ -597,7 +596,7 @@ namespace iBM_XNA
                 _game._renderUtils.DrawTextureOrientedRect(rect, center_pos, _angle, _scale, texId, uv);
 
                 Actor sourceActor = null;
-                if (_game._gameMode == GameMode.Levels) {
+                if (_game._gameMode == GameMode.Edit) {
                     sourceActor = _game._gameManager.FindSelectedUserActor();
                 }
 

@@ -15,7 +15,7 @@ namespace iBM_XNA
 		public Balloon (Game1 game)
 			: base(game)
 		{
-			_actorType = ActorType.Balloon;
+			_actorType = (ushort)ActorType.Balloon;
 			_explosionFx = InitExplosionFx();
 			_uvs = new Rect2(0,0,64,71);
 			DrawOrder = 3;
@@ -44,7 +44,7 @@ namespace iBM_XNA
 			ret._maxLifeTime = 1.0f;
 			ret._spawnRate = 80;
 			ret._emitterGravity =  new Vector2(0,70);
-			ret._texture = ETextures.StarParticle;
+			ret._texture = (int)ETextures.ParticleStar;
 			ret._uvs = new Rect2(0,0,1,1);
 			ret._motionType = EMotionType.GravityFollowDir;
 			BaseParticle bp = ret._initParticle;
@@ -86,7 +86,7 @@ namespace iBM_XNA
 				
 				// Upward force at the top of the circle rather than the centre, which tends to
 				// keep the balloon upright as it rises.
-				_physicsComponent._body.ApplyForce(dirForce,_physicsComponent._body.GetWorldCenter() + new Vector2(0,- GetRadius() * Physics.WORLD_TO_SIM));
+				_physicsComponent._body.ApplyForce(dirForce,_physicsComponent._body.GetWorldCenter() + new Vector2(0,- GetRadius() * Physics.world2PhyScale));
 				Vector2 vel = _physicsComponent._body.GetLinearVelocity();
 				// Speed is capped at 3 simulation units per second, since 9 is 3 squared; faster
 				// motion is scaled back to 3 with direction kept.
@@ -169,7 +169,7 @@ namespace iBM_XNA
 					if (je.Other != null && je.Other.GetUserData() != null)
 					{
 						Actor a = (Actor)je.Other.GetUserData();
-						if (a != null && a._actorType == ActorType.Bar)
+						if (a != null && a._actorType == (ushort)ActorType.Bar)
 						{
 							Bar bar = (Bar)a;
 							bar.Detach(false);
@@ -215,9 +215,9 @@ namespace iBM_XNA
 			SetRadius(radius);
 			_vel = new Vector2 (0, 0);
 			_localAnchor = new Vector2 (0f, 24);
-			_texture =ETextures.BalloonHook;
+			_texture =(int)ETextures.BalloonHook;
 			CircleShape circleDef = new CircleShape ();
-			circleDef._radius = radius * Physics.WORLD_TO_SIM;
+			circleDef._radius = radius * Physics.world2PhyScale;
 			circleDef._p = Vector2.Zero;
 			FixtureDef fixtureDef = new FixtureDef ();
 			fixtureDef.shape = circleDef;

@@ -61,8 +61,8 @@ namespace iBM_XNA
             : base(game)
         {
             _actorType = (int)ActorType.Bar;
-            _texture = (int)ETextures.None;
-            _renderLayer = (int)ERenderLayer.RenderLayer_Bar;
+            _texture = -1;
+            _renderLayer = 3;
             _actorType = (int)ActorType.Bar;
 
             _savedBarState = new BarState();
@@ -101,11 +101,11 @@ namespace iBM_XNA
         {
             if (_barType == EBarType.Fence)
             {
-                DrawOrder = (int)EDrawOrder.Bar;
+                DrawOrder = 1;
                 return;
             }
 
-            DrawOrder = (int)EDrawOrder.Actor;
+            DrawOrder = 3;
         }
 
         public override void Update(GameTime gameTime)
@@ -175,7 +175,7 @@ namespace iBM_XNA
             }
 
             // draw bar
-            if (_texture == (int)ETextures.None)
+            if (_texture == -1)
             { 
                 _game._renderUtils.DrawSolidOrientedRect(rect, pos, angle, Vector2.One, col, false, col);
             }
@@ -223,7 +223,7 @@ namespace iBM_XNA
             {
                 return "Line";
             }
-            else if ((int)_barType == (int)EBarType.Normal)
+            else if ((int)_barType == (int)EBarType.Rope)
             {
                 return "Rope";
             }

@@ -42,7 +42,7 @@ namespace iBM_XNA
 		
 		public Bomb(Game1 game): base(game)
 		{
-			_actorType = LevelActorType.Bomb;
+			_actorType = (ushort)ActorType.Bomb;
 			_bombType = EBombType.Bomb;
 			_savedBombState = new BombState();
 				
@@ -99,7 +99,7 @@ namespace iBM_XNA
 			emitter._maxLifeTime = 1.5f;
 			emitter._spawnRate = 100f;
 			emitter._emitterGravity = Vector2.Zero;
-			emitter._texture = (int)ETextures.Cloud;
+			emitter._texture = (int)ETextures.ParticleCloudOpaque;
 			
 			BaseParticle particle = emitter._initParticle;	
 			particle._vel = Vector2.Zero;
@@ -136,7 +136,7 @@ namespace iBM_XNA
 			emitter._maxLifeTime = 1f;
 			emitter._spawnRate = 100f;
 			emitter._emitterGravity = Vector2.Zero;
-			emitter._texture = (int)ETextures.Cloud;
+			emitter._texture = (int)ETextures.ParticleCloudOpaque;
 			
 			BaseParticle particle = emitter._initParticle;	
 			particle._vel = new Vector2(30,0);
@@ -200,8 +200,8 @@ namespace iBM_XNA
 					
 			// Square box of side 2*explosionRadius in physics units; bodies in its corners are
 			// still reported, and the distance falloff gives them little or no push.
-			box.lowerBound = new Vector2((center.X - explosionRadius)*Physics.PHYSICS_SCALE,(center.Y - explosionRadius)*Physics.PHYSICS_SCALE);
-			box.upperBound = new Vector2((center.X + explosionRadius)*Physics.PHYSICS_SCALE,(center.Y + explosionRadius)*Physics.PHYSICS_SCALE);
+			box.lowerBound = new Vector2((center.X - explosionRadius)*Physics.world2PhyScale,(center.Y - explosionRadius)*Physics.world2PhyScale);
+			box.upperBound = new Vector2((center.X + explosionRadius)*Physics.world2PhyScale,(center.Y + explosionRadius)*Physics.world2PhyScale);
 
 			BroadPhase broadphase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
 			DynamicTree dynamicTree = broadphase.GetDynamicTree();	
@@ -354,7 +354,7 @@ namespace iBM_XNA
 					Vector2 velocity = initialVelocity;
 
 					// Adjust to box2d world
-					location*=Physics.PHYSICS_SCALE;
+					location*=Physics.world2PhyScale;
 					
 					float oneOverMass = 1/b.GetMass();
 					
@@ -362,13 +362,13 @@ namespace iBM_XNA
 	
 					Vector2[]	discreteLocation = new Vector2[NUM_STEPS];
 
-					Vector2 initialLocationPhysics = initialLocation*Physics.PHYSICS_SCALE;
+					Vector2 initialLocationPhysics = initialLocation*Physics.world2PhyScale;
 
 					int index = 0;
 					while (index < numSteps)
 					{	
 						// Adjust to world space because we have to draw with it
-						Vector2 worldLoc = location*Physics.INV_PHYSICS_SCALE;
+						Vector2 worldLoc = location*Physics.phy2WorldScale;
 						discreteLocation[index] = worldLoc;
 						
 						// Update velocity and position with acceleration and gravity
@@ -466,7 +466,7 @@ namespace iBM_XNA
 					// This undoes the last move of the loop, so the arrow head sits exactly on the
 					// last drawn point, discreteLocation[numSteps-1].
 					location -= velocity*stepTime;
-					Vector2	previousToLocation = location*Physics.INV_PHYSICS_SCALE;
+					Vector2	previousToLocation = location*Physics.phy2WorldScale;
 					
 					// Triangle pointer
 					firstVertex.Normalize();
@@ -506,7 +506,7 @@ namespace iBM_XNA
 					
 					diff.Normalize();
 					
-					if ( actor._actorType == LevelActorType.BlueBall)
+					if ( actor._actorType == (ushort)ActorType.Ball)
 					{
 						Ball	ball = (Ball)actor;
 						
@@ -591,8 +591,8 @@ namespace iBM_XNA
 						if (_bIsSelected)
 						{
 							AABB box;
-							box.lowerBound = new Vector2((position.X - kBombExplosionRadius)*Physics.PHYSICS_SCALE,(position.Y - kBombExplosionRadius)*Physics.PHYSICS_SCALE);
-							box.upperBound = new Vector2((position.X + kBombExplosionRadius)*Physics.PHYSICS_SCALE,(position.Y + kBombExplosionRadius)*Physics.PHYSICS_SCALE);
+							box.lowerBound = new Vector2((position.X - kBombExplosionRadius)*Physics.world2PhyScale,(position.Y - kBombExplosionRadius)*Physics.world2PhyScale);
+							box.upperBound = new Vector2((position.X + kBombExplosionRadius)*Physics.world2PhyScale,(position.Y + kBombExplosionRadius)*Physics.world2PhyScale);
 		
 							BroadPhase broadphase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
 							DynamicTree dynamicTree = broadphase.GetDynamicTree();	
@@ -670,7 +670,7 @@ namespace iBM_XNA
 				public void CreateBody()
 				{	
 					CircleShape circleShape = new CircleShape();
-					circleShape._radius = GetRadius()*Physics.PHYSICS_SCALE;
+					circleShape._radius = GetRadius()*Physics.world2PhyScale;
 		
 					FixtureDef fixtureDef = new FixtureDef();
 					fixtureDef.shape = circleShape;
@@ -702,8 +702,8 @@ namespace iBM_XNA
 					// Find bodies in range
 					AABB box;
 							
-					box.lowerBound = new Vector2((center.X - explosionRadius)*Physics.PHYSICS_SCALE,(center.Y - explosionRadius)*Physics.PHYSICS_SCALE);
-					box.upperBound = new Vector2((center.X + explosionRadius)*Physics.PHYSICS_SCALE,(center.Y + explosionRadius)*Physics.PHYSICS_SCALE);
+					box.lowerBound = new Vector2((center.X - explosionRadius)*Physics.world2PhyScale,(center.Y - explosionRadius)*Physics.world2PhyScale);
+					box.upperBound = new Vector2((center.X + explosionRadius)*Physics.world2PhyScale,(center.Y + explosionRadius)*Physics.world2PhyScale);
 		
 					BroadPhase broadphase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
 					DynamicTree dynamicTree = broadphase.GetDynamicTree();	
@@ -859,7 +859,7 @@ namespace iBM_XNA
 						
 				// Only non-obese balls get a direct velocity change; obese balls fall through to
 				// the impulse branch.
-				if (actor._actorType == LevelActorType.BlueBall && ((Ball)actor)._bIsObese==0)
+				if (actor._actorType == (ushort)ActorType.Ball && ((Ball)actor)._bIsObese==0)
 				{
 					Ball	ball = (Ball)actor;
 					
@@ -887,17 +887,17 @@ namespace iBM_XNA
 					ball._fireSpawningTime = ball._game._absoluteTime;
 							
 					Random rand = new Random();	
-					// Next(0,5) returns 0 to 4, so five sounds must follow BallFire1 consecutively
+					// Next(0,5) returns 0 to 4, so five sounds must follow Fly1 consecutively
 					// in ESounds.
-					AudioDevice.Play( ESounds.BallFire1 + rand.Next(0,5));
+					AudioDevice.Play( ESounds.Fly1 + rand.Next(0,5));
 				}
-				else if ( actor._actorType == LevelActorType.RollingRectangle)
+				else if ( actor._actorType == (ushort)ActorType.Brick)
 				{
 					Vector2 bodyCenter2 = body.GetPosition()*20;
 					// Balance body
 					body.ApplyLinearImpulse( impactVelocity*0.1f, bodyCenter2 * 0.05f);
 				}
-				else if ( actor._actorType == LevelActorType.Balloon)
+				else if ( actor._actorType == (ushort)ActorType.Balloon)
 				{
 					Balloon balloon = (Balloon)actor;
 					balloon.Destroy();
@@ -936,7 +936,7 @@ namespace iBM_XNA
 			   
 				Actor actor = (Actor)body.GetUserData();	
 				
-				if ( actor != null && actor._actorType == LevelActorType.BlueBall)
+				if ( actor != null && actor._actorType == (ushort)ActorType.Ball)
 				{
 					Vector2 impactVelocity;
 										
@@ -973,12 +973,12 @@ namespace iBM_XNA
 				if ( actor == null)
 					return(true);
 	
-				if ( actor._actorType == LevelActorType.BlueBall && ((Ball)actor)._bIsObese==0)
+				if ( actor._actorType == (ushort)ActorType.Ball && ((Ball)actor)._bIsObese==0)
 				{
 					Random rand = new Random();	
-					// Next(0,4) returns 0 to 3, so four sounds must follow BallScared1
+					// Next(0,4) returns 0 to 3, so four sounds must follow Surprised1
 					// consecutively in ESounds.
-					AudioDevice.Play( ESounds.BallScared1 + rand.Next(0,4));
+					AudioDevice.Play( ESounds.Surprised1 + rand.Next(0,4));
 				}
 				
 				return(true);

@@ -24,7 +24,7 @@ namespace iBM_XNA
 
         public Bonus( Game1 game ) : base( game )
         {
-            _actorType          = EActorType.eAT_Bonus;
+            _actorType          = (ushort)ActorType.Bonus;
             _bCanScaleInEditor  = false;
             _starFx             = InitStarFx();
 
@@ -40,7 +40,7 @@ namespace iBM_XNA
             particleEmitter._maxLifeTime        = 0.6f;
             particleEmitter._spawnRate          = 100.0f;
             particleEmitter._emitterGravity     = new Vector2( 0, 0 );
-            particleEmitter._texture            = ETextures.Star;
+            particleEmitter._texture            = (int)ETextures.Star1;
           
             BaseParticle baseParticle           = particleEmitter._initParticle;
 

@@ -50,7 +50,7 @@ namespace iBM_XNA
         public Brick(Game1 game)
             : base(game)
         {
-            _actorType = Actor.ActorType.Brick;
+            _actorType = (ushort)ActorType.Brick;
 
             _type = EBrickType.Static;
 
@@ -143,7 +143,7 @@ namespace iBM_XNA
             _angle = _physicsComponent._body.GetAngle();
         }
 
-        public virtual void UpdateBodyFromObject()
+        public override void UpdateBodyFromObject()
         {
             if (_physicsComponent._body == null)
             {
@@ -218,7 +218,7 @@ namespace iBM_XNA
             _game.DrawJoints(_physicsComponent);
         }
 
-        public virtual void Serialize(Archive ar)
+        public override void Serialize(Archive ar)
         {
             base.Serialize(ar);
             // Extents are stored as 16-bit half floats, so their precision is reduced on a save
@@ -262,10 +262,10 @@ namespace iBM_XNA
                     float a = _box._extent.Y;
                     _box._extent.Y = _box._extent.X;
                     _box._extent.X = a;
-                    _angle += MathUtils.Kpi * 0.5f;
+                    _angle += MathHelper.Pi * 0.5f;
                     // Wraps the angle back into the range from 0 to 2π after the quarter turn has
                     // been added.
-                    _angle = MathUtils.GoogleModulo(_angle, MathUtils.Kpi * 2.0f);
+                    _angle = MathUtils.GoogleModulo(_angle, MathHelper.Pi * 2.0f);
                 }
             }
 

@@ -22,7 +22,7 @@ namespace iBM_XNA
         public Disc(Game1 game)
             : base(game)
         {
-            _actorType = Actor.ActorType.Disc;
+            _actorType = (ushort)ActorType.Disc;
 
             _type = EBrickType.Static;
 
@@ -138,7 +138,7 @@ namespace iBM_XNA
             _vel = (velocity * 20.0f);
         }
 
-        public virtual void UpdateBodyFromObject()
+        public override void UpdateBodyFromObject()
         {
             if (_physicsComponent._body == null)
             {
@@ -218,7 +218,7 @@ namespace iBM_XNA
             _game._renderUtils.DrawSolidCircle(position, radius, new Vector2(1.0f, 1.0f), _color);
         }
 
-        public virtual void Serialize(Archive ar)
+        public override void Serialize(Archive ar)
         {
             base.Serialize(ar);
             HalfSingle vals;
@@ -308,7 +308,7 @@ namespace iBM_XNA
 
             // The body is only rebuilt here for plain discs; subclasses such as Wheel are left to
             // create their own.
-            if (_actorType == ActorType.Disc)
+            if (_actorType == (ushort)ActorType.Disc)
             {
                 CreateBodyFromType(_type);
             }

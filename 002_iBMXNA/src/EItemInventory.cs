@@ -11,8 +11,10 @@ namespace iBM_XNA
         Cog     = 6,
         Wheel   = 7,
         /// <summary>
-        /// EListItems builds its values from LastGame (8), so keep it last.
+        /// EListItems builds its values from LastGame (8), so keep it after the game items.
         /// </summary>
-        LastGame= 8
+        LastGame= 8,
+        Diamond = 9,
+        NUM     = 10
     }
 }

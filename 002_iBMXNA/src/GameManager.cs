@@ -200,7 +200,7 @@ namespace iBM_XNA
             _game._level.SaveState();
             foreach (Actor a in _userActors)
             {
-                if (a._actorType == (int)ActorType.AT_Bomb)
+                if (a._actorType == (int)ActorType.Bomb)
                 {
                     Bomb bomb = (Bomb)a;
                     bomb.SaveState(ref bomb._savedBombState);
@@ -224,12 +224,12 @@ namespace iBM_XNA
                 _game._level.AddActor(a);
                 _game.Components.Add(a);
 
-                if (a._actorType == (int)ActorType.AT_Bomb)
+                if (a._actorType == (int)ActorType.Bomb)
                 {
                     Bomb bomb = (Bomb)a;
                     bomb.RestoreFromState(bomb._savedBombState);
                 }
-                else if (a._actorType == (int)ActorType.AT_Bar)
+                else if (a._actorType == (int)ActorType.Bar)
                 {
                     Bar bar = (Bar)a;
                     bar.RestoreFromState(bar._savedBarState);
@@ -248,7 +248,7 @@ namespace iBM_XNA
             {
                 // Done in a second pass because a bar attaches to other actors, which the first
                 // pass must have restored already.
-                if (a._actorType == (int)ActorType.AT_Bar)
+                if (a._actorType == (int)ActorType.Bar)
                 {
                     Bar bar = (Bar)a;
                     bar.FinishRestoring(bar._savedBarState);
@@ -270,13 +270,13 @@ namespace iBM_XNA
             // Check for a bonus collect
             foreach (Actor a in _tickableActors)
             {
-                if (a._actorType == (int)ActorType.AT_Ball)
+                if (a._actorType == (int)ActorType.Ball)
                 {
                     Ball ballA = (Ball)a;
 
                     foreach (Actor b in _tickableActors)
                     {
-                        if (b._actorType == (int)ActorType.AT_Bonus)
+                        if (b._actorType == (int)ActorType.Bonus)
                         {
                             Bonus bonus = (Bonus)b;
 
@@ -298,8 +298,8 @@ namespace iBM_XNA
                                     // ball stays on it.
                                     bonus._bIsActive = false;
                                     // Next(0, 3) returns 0, 1 or 2, so one of the three sounds
-                                    // starting at Collect3 is picked.
-                                    AudioDevice.Play((ESounds)((int)ESounds.Collect3 + new System.Random().Next(0, 3)));
+                                    // starting at Bonus_1 is picked.
+                                    AudioDevice.Play((ESounds)((int)ESounds.Bonus_1 + new System.Random().Next(0, 3)));
                                     _numBonusCollected++;
                                 }
 
@@ -322,7 +322,7 @@ namespace iBM_XNA
             {
                 foreach (Actor a in _tickableActors)
                 {
-                    if (a._actorType == (int)ActorType.AT_Ball)
+                    if (a._actorType == (int)ActorType.Ball)
                     {
                         Ball ball = (Ball)a;
                         // _bReachedGoal keeps a ball that stays inside the circle from being
@@ -556,7 +556,7 @@ namespace iBM_XNA
         public Actor AddTickableActor(Actor actor)
         {
             _tickableActors.Add(actor);
-            if (actor._actorType == (int)ActorType.AT_Ball)
+            if (actor._actorType == (int)ActorType.Ball)
             {
                 _numBalls++;
             }
@@ -580,7 +580,7 @@ namespace iBM_XNA
                 Actor actor = (Actor)obj;
                 if (actor != null)
                 {
-                    if (actor._actorType == (int)ActorType.AT_Ball)
+                    if (actor._actorType == (int)ActorType.Ball)
                     {
                         Ball ball = (Ball)actor;
                         return ball;
@@ -598,7 +598,7 @@ namespace iBM_XNA
                 Actor actor = (Actor)collisionBody.GetUserData();
                 if (actor != null)
                 {
-                    if (actor._actorType == (int)ActorType.AT_Bomb)
+                    if (actor._actorType == (int)ActorType.Bomb)
                     {
                         Bomb bomb = (Bomb)actor;
                         return bomb;
@@ -736,8 +736,8 @@ namespace iBM_XNA
         {
             // The first attempt excludes bars so any other attachable object wins. A bar is
             // accepted only when the second attempt, with no excluded type, finds one.
-            Actor firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.AT_Bar);
-            Actor lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.AT_Bar);
+            Actor firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.Bar);
+            Actor lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.Bar);
 
             if (firstActor == null)
                 firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, 0, 0);
@@ -839,7 +839,7 @@ namespace iBM_XNA
 
                     // A zero _actorTypeNoToSelect disables the type exclusion.
                     if ((_actorNotToSelect != null && actor == _actorNotToSelect) ||
-                        (_actorType != (int)ActorType.AT_Any && _actorType != actor._actorType) || ((_actorTypeNoToSelect != 0)
+                        (_actorType != (int)ActorType.None && _actorType != actor._actorType) || ((_actorTypeNoToSelect != 0)
                         && _actorTypeNoToSelect == actor._actorType))
                     {
                         return true;
@@ -848,7 +848,7 @@ namespace iBM_XNA
                     if ((_selectFlags & SF_SelectAttachableObjects) != 0 && !actor._bIsAttachable)
                         return true;
 
-                    if (actor._actorType == (int)ActorType.AT_Brick)
+                    if (actor._actorType == (int)ActorType.Brick)
                     {
                         Brick brick = (Brick)actor;
                         float dist = brick.DistanceSquaredTo(_center);

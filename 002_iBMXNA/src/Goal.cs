@@ -22,7 +22,7 @@ namespace iBM_XNA
 
         public Goal( Game1 game ) : base( game )
         {
-            _actorType          = EActorType.eAT_Goal;
+            _actorType          = (ushort)ActorType.Goal;
             _time               = 0;
             _bPlayWinAnimation  = false;
             _scale              = 1.0f;

@@ -5,14 +5,14 @@ namespace iBM_XNA
 		public Inventory ()
 		{
 			// One count per item kind, all starting at zero so a new inventory is empty.
-			_numItems = new int [(int)Items.Items_Count];
-			for(int i=0;i<(int)Items.Items_Count;i++)
+			_numItems = new int [(int)EItemInventory.NUM];
+			for(int i=0;i<(int)EItemInventory.NUM;i++)
 				_numItems[i] = 0;
 
 		}
 		public bool IsEmpty()
 		{
-			for(int i=0;i<(int)Items.Items_Count;i++)
+			for(int i=0;i<(int)EItemInventory.NUM;i++)
 			{
 				if(_numItems[i] != 0)
 					return false;
@@ -27,18 +27,18 @@ namespace iBM_XNA
 			if(ar.Ver() < 13u)
 			{
 				ar.Serialize(ref v._numItems[0]);
-				ar.Serialize(ref v._numItems[(int)Items.Wheels]);
-				ar.Serialize(ref v._numItems[(int)Items.Gears]);
-				ar.Serialize(ref v._numItems[(int)Items.Cubes]);
-				ar.Serialize(ref v._numItems[(int)Items.Ropes]);
-				ar.Serialize(ref v._numItems[(int)Items.Hooks]);
-				ar.Serialize(ref v._numItems[(int)Items.Trampolines]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Wheel]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Cog]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Bar]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Rope]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Balloon]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Shuttle]);
 			}
 			else
 			{
 				// From version 13 every count is stored in enum order, so adding a kind changes
 				// the layout.
-				for(int i=0;i<(int)Items.Items_Count;i++)
+				for(int i=0;i<(int)EItemInventory.NUM;i++)
 					ar.Serialize(ref v._numItems[i]);
 			}
 			

@@ -167,7 +167,7 @@ namespace iBM_XNA
 			// Staggers each particle's sway phase.
 			p._oscilationTime = Rand.RandomFloat()*3.0f;
 
-            if (_generator._spawningType == ParticleGenerator.EParticleSpawnType.EST_Random)
+            if (_generator._spawningType == ESpawningType.Default)
             {
                 p._pos.X = _initParticle._pos.X + _generator._maxPositionSize.X * Rand.RandomFloat();
                 p._pos.Y = _initParticle._pos.Y + _generator._maxPositionSize.Y * Rand.RandomFloat();

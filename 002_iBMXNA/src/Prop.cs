@@ -33,7 +33,7 @@ namespace iBM_XNA
         public Prop(Game1 game)
             : base(game)
         {
-            _actorType = ActorType.Default;
+            _actorType = (ushort)ActorType.Prop;
             _bIsStatic = true;
             Reset();
         }
@@ -102,11 +102,11 @@ namespace iBM_XNA
 
             if (_bIsEye)
             {
-                // In Play mode it follows the user's selected actor; otherwise it falls back to a
+                // In Edit mode it follows the user's selected actor; otherwise it falls back to a
                 // ball.
                 Actor controlledActor = null;
 
-                if (_game._gameMode == EGameMode.Play)
+                if (_game._gameMode == GameMode.Edit)
                 {
                     controlledActor = _game._gameManager.FindSelectedUserActor();
                 }
@@ -229,10 +229,10 @@ namespace iBM_XNA
                     switch (prop.page)
 	                {
                         case 1:
-                            texture = (int) ETextures.Props2;
+                            texture = (int) ETextures.ENV_Props2;
                             break;
                         default:
-                            texture = (int) ETextures.Props;
+                            texture = (int) ETextures.ENV_Props;
                             break;
 	                }
                     
@@ -243,7 +243,7 @@ namespace iBM_XNA
             bIsTutorialElement = false;
             renderLayer = 0;
             uvs = new Rectangle(0, 0, 256, 256);
-            texture = (int) ETextures.Props;
+            texture = (int) ETextures.ENV_Props;
         }
 
         #endregion

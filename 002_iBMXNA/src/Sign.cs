@@ -19,7 +19,7 @@ namespace iBM_XNA
 
         public Sign(Game1 game) : base(game)
         {
-            _actorType = iBM_XNA.EActorType.Sign;
+            _actorType = (ushort)ActorType.Sign;
             _bShouldConstrainProportion = true;
             _bIsSelectable = true;
 

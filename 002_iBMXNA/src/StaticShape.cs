@@ -29,15 +29,10 @@ namespace iBM_XNA
         }
 
         /// <summary>
-        /// Builds the render mesh only; a None primitive type leaves the model data unset.
+        /// Builds the render mesh only.
         /// </summary>
         public void CreateShape(StaticShapeDef shapeDef)
         {
-            if (shapeDef._primitiveType == (uint)EPrimitiveType.None)
-            {
-                return;
-            }
-
             // Sized at three triangles per input vertex so the triangulator has spare room;
             // numTris is then overwritten with the real count.
             int numTris = shapeDef._vertexCount * 3;

@@ -12,11 +12,11 @@ namespace iBM_XNA
 		public Wheel (Game1 game,bool bIsGear)
 			: base(game)
 		{
-			_actorType = ActorType.Wheel;
+			_actorType = (ushort)ActorType.Wheel;
 			_renderLayer = 3;
 			_joint = null;
 			_bIsGear = bIsGear;
-			_texture = ETextures.Wheel;
+			_texture = (int)ETextures.Wheel;
 		}
 		public override void FinishDestroy()
 		{
@@ -47,7 +47,7 @@ namespace iBM_XNA
 			}
 			// The anchor is given in world units and must be scaled into simulation units before
 			// it reaches Box2D.
-			Vector2 relVect = origin * Physics.WORLD_TO_SIM;
+			Vector2 relVect = origin * Physics.world2PhyScale;
 			// With no body to hang from, the wheel is pinned to the ground body so it turns on a
 			// fixed pivot.
 			if(prevBody == null)
@@ -64,7 +64,7 @@ namespace iBM_XNA
 			return joint;
 		}
 
-		void	Dereference(Joint joint)
+		public override void	Dereference(Joint joint)
 		{
 			if(_joint == joint)
 				_joint = null;
@@ -96,7 +96,7 @@ namespace iBM_XNA
 			}
 
 			CircleShape  shapeDef = new CircleShape ();
-			shapeDef._radius = GetRadius () * Physics.WORLD_TO_SIM;
+			shapeDef._radius = GetRadius () * Physics.world2PhyScale;
 			shapeDef._p = Vector2.Zero;
 			fixtureDef.shape = shapeDef;
 
@@ -235,7 +235,7 @@ namespace iBM_XNA
 				r = new Rectangle (0, 0, 32, 32);
 			else
 				r = new Rectangle (0, 0, 128, 128);
-			_game._renderUtils.DrawTextureOrientedRect (bound,pos,_angle,Vector2.One,_bIsGear?ETextures.Gear:ETextures.Wheel, r); 
+			_game._renderUtils.DrawTextureOrientedRect (bound,pos,_angle,Vector2.One,_bIsGear?ETextures.Cog:ETextures.Wheel, r); 
 		}
 	}
 }

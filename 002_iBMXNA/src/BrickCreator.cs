@@ -1,0 +1,13 @@
+namespace iBM_XNA
+{
+    public class BrickCreator : ActorCreator
+    {
+        public override Actor CreateInstance(Game1 game, Archive ar)
+        {
+            Brick result = new Brick(game);
+            result.Serialize(ar);
+            result.PostLoad();
+            return result;
+        }
+    }
+}
