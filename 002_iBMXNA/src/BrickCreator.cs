@@ -6,7 +6,7 @@ namespace iBM_XNA
         {
             Brick result = new Brick(game);
             result.Serialize(ar);
-            result.PostLoad();
+            result.CreateBodyFromType(result._type, false);
             return result;
         }
     }

@@ -6,7 +6,7 @@ namespace iBM_XNA
         {
             Disc result = new Disc(game);
             result.Serialize(ar);
-            result.PostLoad();
+            result.CreateBodyFromType(result._type);
             return result;
         }
     }
