@@ -44,7 +44,7 @@ namespace iBM_XNA
             useWorldGravity = true;    
             gravity         = new Vector2( 0, 0 );
         }
-        float ComputeSubmergedArea( Box2D.XNA.Fixture fixture, Vector2 normal, float offset, Transform xf, out Vector2 c )
+        float ComputeSubmergedArea( Box2D.XNA.Fixture fixture, Vector2 normal, float offset, Box2D.XNA.Transform xf, out Vector2 c )
         {
             Shape shape     = fixture.GetShape();
             
@@ -66,9 +66,9 @@ namespace iBM_XNA
 
             return 0;
         }
-        float ComputeSubmergedArea( CircleShape shape, Vector2 normal, float offset, Transform xf, out Vector2 c )
+        float ComputeSubmergedArea( CircleShape shape, Vector2 normal, float offset, Box2D.XNA.Transform xf, out Vector2 c )
         {
-            Vector2 p       = MathUtils.Multiply( ref xf, shape._p );
+            Vector2 p       = Box2D.XNA.MathUtils.Multiply( ref xf, shape._p );
             float l         = -( Vector2.Dot( normal, p ) - offset );
             if( l < -shape._radius + Settings.FLT_EPSILON )
             {
@@ -92,10 +92,10 @@ namespace iBM_XNA
                 return area;
             }
         }
-        float ComputeSubmergedArea( PolygonShape shape, float density, Vector2 normal, float offset, Transform xf, out Vector2 c )
+        float ComputeSubmergedArea( PolygonShape shape, float density, Vector2 normal, float offset, Box2D.XNA.Transform xf, out Vector2 c )
         {
             // Transform plane into shape co-ordinates
-            Vector2 normalL     = MathUtils.Multiply( ref xf.R, normal );
+            Vector2 normalL     = Box2D.XNA.MathUtils.Multiply( ref xf.R, normal );
             float offsetL       = offset - Vector2.Dot( normal, xf.Position );
 
             float[]       depths    = new float[ Settings.MaxPolygonVertices ];
@@ -143,7 +143,7 @@ namespace iBM_XNA
                             // Completley submerged
                             MassData massData;
                             shape.ComputeMass( out massData, density );
-                            c               = MathUtils.Multiply( ref xf, massData.center );
+                            c               = Box2D.XNA.MathUtils.Multiply( ref xf, massData.center );
                             return massData.mass / density;
                         }
                         else
@@ -211,7 +211,7 @@ namespace iBM_XNA
 
             center              *=  1.0f / area;
 
-            c                   = MathUtils.Multiply( ref xf, center );
+            c                   = Box2D.XNA.MathUtils.Multiply( ref xf, center );
 
             return area;
         }
@@ -241,7 +241,7 @@ namespace iBM_XNA
                         for( Fixture fixture = body.GetFixtureList(); fixture != null; fixture = fixture.GetNext() )
                         {
                             Vector2 sc;
-                            Transform xf;
+                            Box2D.XNA.Transform xf;
                             body.GetTransform( out xf );
 
                             float sarea                 = ComputeSubmergedArea( fixture, normal, offset, xf, out sc );
@@ -267,10 +267,10 @@ namespace iBM_XNA
                         areac.X                     /= area;
                         areac.Y                     /= area;
  
-                        Transform transform;
+                        Box2D.XNA.Transform transform;
                         body.GetTransform( out transform );
 
-                        MathUtils.Multiply( ref transform, areac );
+                        Box2D.XNA.MathUtils.Multiply( ref transform, areac );
 
                         massc.X                     /= mass;
                         massc.Y                     /= mass;
