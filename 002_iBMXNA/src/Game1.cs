@@ -157,6 +157,7 @@ namespace iBM_XNA
             _gameView = new GameView(this);
             _menuView = new MenuView(this);
             _currentView = _menuView;
+            Components.Add(_gamerServiceInstance = new GamerServicesComponent(this));
 		}
 		
         /// <summary>
@@ -657,10 +658,11 @@ namespace iBM_XNA
         {
 			try
 			{
-	            KeyboardState newState = new KeyboardState();
+	            KeyboardState newState = Keyboard.GetState();
 	            GamePadState newGamePad = GamePad.GetState(PlayerIndex.One);
 
 	            ManageTouches();
+	            ManageMouse();
 
 	            // Touches are still read while loading so splash taps work, but no game logic runs
 	            // until loading is complete.
@@ -685,7 +687,7 @@ namespace iBM_XNA
 	            // Back exits from the purchase screen or from the main menu in the full game; in
 	            // trial it first shows the purchase offer; elsewhere in the menu it goes back one
 	            // screen, and in a level it toggles the pause menu.
-	            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+	            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || (newState.IsKeyDown(Keys.Escape) && !oldState.IsKeyDown(Keys.Escape)))
 	            {
 	                if (_currentView == _menuView)
 	                {

@@ -977,6 +977,9 @@ namespace iBM_XNA
                 _game.SaveGameData();
                 _game._bCinematicTransitionOut = true;
                 _game._transitionTime = 0.5f;
+            } else if (_listEndLevel._bQuit) {
+                _listEndLevel._bQuit = false;
+                Close();
             } else if (_game._gameManager._bHasFailed && !_listEndLevel._bEnabled && !_bCinematicReplay) {
                 _listEndLevel._bHasFailed = true;
                 _listEndLevel.Enable(true);
