@@ -39,6 +39,7 @@ namespace Box2D.XNA
         internal object _userData;
         internal int _proxyId = -1;
         internal AABB _aabb;
+        internal AABB _fat;
 
         public Body GetBody()
         {

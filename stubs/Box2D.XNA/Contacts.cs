@@ -65,10 +65,11 @@ namespace Box2D.XNA
         internal Manifold _manifold;
         internal bool _touching;
         internal int _stamp;
+        float _reach;
         float _friction, _restitution;
         Vector2 _normal, _tangent;
         Array2<Vector2> _rA, _rB;
-        Array2<float> _normalMass, _tangentMass, _bias;
+        Array2<float> _normalMass, _tangentMass, _bias, _bounce;
 
         internal Contact(Fixture a, Fixture b)
         {
@@ -96,17 +97,36 @@ namespace Box2D.XNA
             return _fixtureB;
         }
 
-        /// <summary>Recomputes the manifold, keeping last step's impulses on matching points.</summary>
-        internal void Update()
+        /// <summary>
+        /// Recomputes the manifold, keeping last step's impulses on matching points. Points are kept
+        /// up to the distance the bodies can close in this step (speculative contact), and the
+        /// contact counts as touching when a point is within Margin or will be reached this step.
+        /// </summary>
+        internal void Update(float dt)
         {
+            Body bA = _fixtureA._body, bB = _fixtureB._body;
+            Vector2 dv = bB._linearVelocity - bA._linearVelocity;
+            _reach = Margin + dt * dv.Length();
             Manifold m = Collide();
+            // A contact that pushed last step stays touching one more step while it has points,
+            // so an impact (even one that bounced away) is reported to PreSolve.
+            bool touching = false;
+            for (int j = 0; j < _manifold._pointCount; ++j)
+            {
+                touching |= _touching && m._pointCount > 0 && _manifold._points[j].NormalImpulse > 0.0f;
+            }
             for (int i = 0; i < m._pointCount; ++i)
             {
+                ManifoldPoint p = m._points[i];
+                Vector2 n = MathUtils.Multiply(ref bA._xf.R, m._localNormal);
+                Vector2 pA = MathUtils.Multiply(ref bA._xf, p.LocalPointA);
+                Vector2 pB = MathUtils.Multiply(ref bB._xf, p.LocalPointB);
+                float vn = Vector2.Dot(RelativeVelocity(bA, bB, pA - bA._center, pB - bB._center), n);
+                touching |= Vector2.Dot(pB - pA, n) + Math.Min(vn, 0.0f) * dt <= Margin;
                 for (int j = 0; j < _manifold._pointCount; ++j)
                 {
-                    if (_manifold._points[j].Id == m._points[i].Id)
+                    if (_manifold._points[j].Id == p.Id)
                     {
-                        ManifoldPoint p = m._points[i];
                         p.NormalImpulse = _manifold._points[j].NormalImpulse;
                         p.TangentImpulse = _manifold._points[j].TangentImpulse;
                         m._points[i] = p;
@@ -114,7 +134,7 @@ namespace Box2D.XNA
                 }
             }
             _manifold = m;
-            _touching = m._pointCount > 0;
+            _touching = touching;
         }
 
         // ----- narrow phase -----
@@ -132,15 +152,15 @@ namespace Box2D.XNA
             int count;
             if (_fixtureA._shape is CircleShape ca)
             {
-                count = CollideCircles(ca, bA, (CircleShape)_fixtureB._shape, bB, ref n, ref pA, ref pB);
+                count = CollideCircles(_reach, ca, bA, (CircleShape)_fixtureB._shape, bB, ref n, ref pA, ref pB);
             }
             else if (_fixtureB._shape is CircleShape cb)
             {
-                count = CollidePolygonCircle((PolygonShape)_fixtureA._shape, bA, cb, bB, ref n, ref pA, ref pB);
+                count = CollidePolygonCircle(_reach, (PolygonShape)_fixtureA._shape, bA, cb, bB, ref n, ref pA, ref pB);
             }
             else
             {
-                count = CollidePolygons((PolygonShape)_fixtureA._shape, bA, (PolygonShape)_fixtureB._shape, bB,
+                count = CollidePolygons(_reach, (PolygonShape)_fixtureA._shape, bA, (PolygonShape)_fixtureB._shape, bB,
                     ref n, ref pA, ref pB, ref ids);
             }
             m._pointCount = count;
@@ -156,14 +176,14 @@ namespace Box2D.XNA
             return m;
         }
 
-        static int CollideCircles(CircleShape a, Body bA, CircleShape b, Body bB, ref Vector2 n,
+        static int CollideCircles(float reach, CircleShape a, Body bA, CircleShape b, Body bB, ref Vector2 n,
             ref Array2<Vector2> pA, ref Array2<Vector2> pB)
         {
             Vector2 cA = MathUtils.Multiply(ref bA._xf, a._p);
             Vector2 cB = MathUtils.Multiply(ref bB._xf, b._p);
             Vector2 d = cB - cA;
             float dist = d.Length();
-            if (dist > a._radius + b._radius + Margin)
+            if (dist > a._radius + b._radius + reach)
             {
                 return 0;
             }
@@ -173,7 +193,7 @@ namespace Box2D.XNA
             return 1;
         }
 
-        static int CollidePolygonCircle(PolygonShape a, Body bA, CircleShape b, Body bB, ref Vector2 n,
+        static int CollidePolygonCircle(float reach, PolygonShape a, Body bA, CircleShape b, Body bB, ref Vector2 n,
             ref Array2<Vector2> pA, ref Array2<Vector2> pB)
         {
             Vector2 cWorld = MathUtils.Multiply(ref bB._xf, b._p);
@@ -183,6 +203,10 @@ namespace Box2D.XNA
             int face = 0;
             for (int i = 0; i < count; ++i)
             {
+                if (a._normals[i] == Vector2.Zero)
+                {
+                    continue;
+                }
                 float s = Vector2.Dot(a._normals[i], c - a._vertices[i]);
                 if (s > maxSep)
                 {
@@ -190,7 +214,7 @@ namespace Box2D.XNA
                     face = i;
                 }
             }
-            if (maxSep > b._radius + Margin)
+            if (maxSep > b._radius + reach)
             {
                 return 0;
             }
@@ -221,7 +245,7 @@ namespace Box2D.XNA
                     }
                 }
                 float dist = (float)Math.Sqrt(best);
-                if (dist > b._radius + Margin)
+                if (dist > b._radius + reach)
                 {
                     return 0;
                 }
@@ -267,7 +291,7 @@ namespace Box2D.XNA
             return best;
         }
 
-        static int CollidePolygons(PolygonShape a, Body bA, PolygonShape b, Body bB, ref Vector2 n,
+        static int CollidePolygons(float reach, PolygonShape a, Body bA, PolygonShape b, Body bB, ref Vector2 n,
             ref Array2<Vector2> pA, ref Array2<Vector2> pB, ref Array2<int> ids)
         {
             int cA = a._vertexCount, cB = b._vertexCount;
@@ -283,12 +307,12 @@ namespace Box2D.XNA
             ToWorld(b, bB, s_vertsB, s_normsB);
             int faceA, faceB;
             float sepA = MaxSeparation(s_vertsA, s_normsA, cA, s_vertsB, cB, out faceA);
-            if (sepA > Margin)
+            if (sepA > reach)
             {
                 return 0;
             }
             float sepB = MaxSeparation(s_vertsB, s_normsB, cB, s_vertsA, cA, out faceB);
-            if (sepB > Margin)
+            if (sepB > reach)
             {
                 return 0;
             }
@@ -332,7 +356,7 @@ namespace Box2D.XNA
             {
                 Vector2 p = k == 0 ? e1 : e2;
                 float sep = Vector2.Dot(refN, p - v1);
-                if (sep > Margin)
+                if (sep > reach)
                 {
                     continue;
                 }
@@ -410,14 +434,17 @@ namespace Box2D.XNA
                 _tangentMass[i] = kT > 0.0f ? 1.0f / kT : 0.0f;
                 float sep = Vector2.Dot(pB - pA, _normal);
                 float vn = Vector2.Dot(RelativeVelocity(a, b, rA, rB), _normal);
-                float bias = 0.0f;
-                if (sep > 0.0f)
+                // A separated point may close its gap this step but not pass it. A point hit
+                // part way through this step first moves to the surface (the bias sets the mean
+                // velocity), then ApplyBounce sets its outgoing velocity after positions move.
+                float gap = Math.Max(sep, 0.0f);
+                float bias = -gap / dt;
+                _bounce[i] = -1.0f;
+                if (vn < -VelocityThreshold && vn * dt < -gap)
                 {
-                    bias = -sep / dt;
-                }
-                else if (vn < -VelocityThreshold)
-                {
-                    bias = -_restitution * vn;
+                    float outgoing = -_restitution * vn;
+                    bias = gap > 0.0f ? outgoing - (1.0f + _restitution) * gap / dt : outgoing;
+                    _bounce[i] = gap > 0.0f ? outgoing : -1.0f;
                 }
                 _bias[i] = bias;
                 Apply(a, b, rA, rB, mp.NormalImpulse * _normal + mp.TangentImpulse * _tangent);
@@ -441,6 +468,28 @@ namespace Box2D.XNA
                 Apply(a, b, rA, rB, (newN - mp.NormalImpulse) * _normal);
                 mp.NormalImpulse = newN;
                 _manifold._points[i] = mp;
+            }
+        }
+
+        /// <summary>Gives points that were hit during the step their outgoing normal velocity.</summary>
+        internal void ApplyBounce()
+        {
+            Body a = _fixtureA._body, b = _fixtureB._body;
+            for (int i = 0; i < _manifold._pointCount; ++i)
+            {
+                if (_bounce[i] < 0.0f)
+                {
+                    continue;
+                }
+                float vn = Vector2.Dot(RelativeVelocity(a, b, _rA[i], _rB[i]), _normal);
+                if (vn < _bounce[i])
+                {
+                    float lambda = _normalMass[i] * (_bounce[i] - vn);
+                    ManifoldPoint mp = _manifold._points[i];
+                    mp.NormalImpulse += lambda;
+                    _manifold._points[i] = mp;
+                    Apply(a, b, _rA[i], _rB[i], lambda * _normal);
+                }
             }
         }
 

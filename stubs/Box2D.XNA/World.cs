@@ -314,24 +314,31 @@ namespace Box2D.XNA
         }
 
         /// <summary>Finds overlapping fixture pairs, updates manifolds and reports contact changes.</summary>
-        void UpdateContacts()
+        void UpdateContacts(float dt)
         {
             ++_stamp;
             _active.Clear();
             _sweep.Clear();
             _tree.CollectActive(_sweep);
-            _sweep.Sort((x, y) => x._aabb.lowerBound.X.CompareTo(y._aabb.lowerBound.X));
+            foreach (Fixture f in _sweep)
+            {
+                // Box grown by the distance the body can travel this step.
+                Vector2 grow = new Vector2(Contact.Margin + dt * f._body._linearVelocity.Length());
+                f._fat.lowerBound = f._aabb.lowerBound - grow;
+                f._fat.upperBound = f._aabb.upperBound + grow;
+            }
+            _sweep.Sort((x, y) => x._fat.lowerBound.X.CompareTo(y._fat.lowerBound.X));
             for (int i = 0; i < _sweep.Count; ++i)
             {
                 Fixture fi = _sweep[i];
                 for (int j = i + 1; j < _sweep.Count; ++j)
                 {
                     Fixture fj = _sweep[j];
-                    if (fj._aabb.lowerBound.X > fi._aabb.upperBound.X + Contact.Margin)
+                    if (fj._fat.lowerBound.X > fi._fat.upperBound.X)
                     {
                         break;
                     }
-                    if (!DynamicTree.Overlap(ref fi._aabb, ref fj._aabb, Contact.Margin) || !ShouldCollide(fi, fj))
+                    if (!DynamicTree.Overlap(ref fi._fat, ref fj._fat, 0.0f) || !ShouldCollide(fi, fj))
                     {
                         continue;
                     }
@@ -339,13 +346,13 @@ namespace Box2D.XNA
                     bool swap = fi._shape.ShapeType != fj._shape.ShapeType
                         ? fi._shape.ShapeType == ShapeType.Circle
                         : fi._proxyId > fj._proxyId;
-                    UpdatePair(swap ? fj : fi, swap ? fi : fj);
+                    UpdatePair(swap ? fj : fi, swap ? fi : fj, dt);
                 }
             }
             RemoveContacts(c => c._stamp != _stamp);
         }
 
-        void UpdatePair(Fixture fa, Fixture fb)
+        void UpdatePair(Fixture fa, Fixture fb, float dt)
         {
             long key = Key(fa, fb);
             Contact c;
@@ -357,7 +364,7 @@ namespace Box2D.XNA
             c._stamp = _stamp;
             bool wasTouching = c._touching;
             Manifold old = c._manifold;
-            c.Update();
+            c.Update(dt);
             if (c._touching)
             {
                 Body a = fa._body, b = fb._body;
@@ -396,7 +403,7 @@ namespace Box2D.XNA
             {
                 return;
             }
-            UpdateContacts();
+            UpdateContacts(dt);
             foreach (Joint j in _joints)
             {
                 if (Moves(j._bodyA) || Moves(j._bodyB))
@@ -454,6 +461,10 @@ namespace Box2D.XNA
                 b._center += dt * b._linearVelocity;
                 b._angle += dt * b._angularVelocity;
                 b.SynchronizeTransform();
+            }
+            foreach (Contact c in _active)
+            {
+                c.ApplyBounce();
             }
             // Push overlapping shapes apart and pull joint anchors together.
             for (int it = 0; it < Math.Max(positionIterations, 1); ++it)
