@@ -41,45 +41,15 @@ namespace Box2D.XNA
         internal AABB _aabb;
         internal AABB _fat;
 
-        public Body GetBody()
-        {
-            return _body;
-        }
+        public Body GetBody() => _body;
 
-        public Shape GetShape()
-        {
-            return _shape;
-        }
+        public Shape GetShape() => _shape;
 
-        public float GetDensity()
-        {
-            return _density;
-        }
+        public float GetDensity() => _density;
 
-        public float GetFriction()
-        {
-            return _friction;
-        }
+        public Fixture GetNext() => _next;
 
-        public float GetRestitution()
-        {
-            return _restitution;
-        }
-
-        public Fixture GetNext()
-        {
-            return _next;
-        }
-
-        public object GetUserData()
-        {
-            return _userData;
-        }
-
-        public void GetFilterData(out Filter filter)
-        {
-            filter = _filter;
-        }
+        public object GetUserData() => _userData;
 
         internal void UpdateAABB()
         {
@@ -119,10 +89,7 @@ namespace Box2D.XNA
             ResetMassData();
         }
 
-        public new BodyType GetType()
-        {
-            return _type;
-        }
+        public new BodyType GetType() => _type;
 
         public Fixture CreateFixture(FixtureDef def)
         {
@@ -145,40 +112,20 @@ namespace Box2D.XNA
             return f;
         }
 
-        public Fixture GetFixtureList()
-        {
-            return _fixtureList;
-        }
+        public Fixture GetFixtureList() => _fixtureList;
 
-        public JointEdge GetJointList()
-        {
-            return _jointList;
-        }
+        public JointEdge GetJointList() => _jointList;
 
-        public object GetUserData()
-        {
-            return _userData;
-        }
+        public object GetUserData() => _userData;
 
         public void SetUserData(object data)
         {
             _userData = data;
         }
 
-        public World GetWorld()
-        {
-            return _world;
-        }
+        public Vector2 GetPosition() => _xf.Position;
 
-        public Vector2 GetPosition()
-        {
-            return _xf.Position;
-        }
-
-        public float GetAngle()
-        {
-            return _angle;
-        }
+        public float GetAngle() => _angle;
 
         public void SetTransform(Vector2 position, float angle)
         {
@@ -208,30 +155,13 @@ namespace Box2D.XNA
             xf = _xf;
         }
 
-        public Vector2 GetWorldCenter()
-        {
-            return _center;
-        }
+        public Vector2 GetWorldCenter() => _center;
 
-        public Vector2 GetLocalCenter()
-        {
-            return _localCenter;
-        }
+        public Vector2 GetWorldPoint(Vector2 localPoint) => MathUtils.Multiply(ref _xf, localPoint);
 
-        public Vector2 GetWorldPoint(Vector2 localPoint)
-        {
-            return MathUtils.Multiply(ref _xf, localPoint);
-        }
+        public Vector2 GetLocalPoint(Vector2 worldPoint) => MathUtils.MultiplyT(ref _xf, worldPoint);
 
-        public Vector2 GetLocalPoint(Vector2 worldPoint)
-        {
-            return MathUtils.MultiplyT(ref _xf, worldPoint);
-        }
-
-        public Vector2 GetLinearVelocity()
-        {
-            return _linearVelocity;
-        }
+        public Vector2 GetLinearVelocity() => _linearVelocity;
 
         public void SetLinearVelocity(Vector2 v)
         {
@@ -246,10 +176,7 @@ namespace Box2D.XNA
             _linearVelocity = v;
         }
 
-        public float GetAngularVelocity()
-        {
-            return _angularVelocity;
-        }
+        public float GetAngularVelocity() => _angularVelocity;
 
         public void SetAngularVelocity(float w)
         {
@@ -264,10 +191,7 @@ namespace Box2D.XNA
             _angularVelocity = w;
         }
 
-        public Vector2 GetLinearVelocityFromWorldPoint(Vector2 worldPoint)
-        {
-            return _linearVelocity + MathUtils.Cross(_angularVelocity, worldPoint - _center);
-        }
+        public Vector2 GetLinearVelocityFromWorldPoint(Vector2 worldPoint) => _linearVelocity + MathUtils.Cross(_angularVelocity, worldPoint - _center);
 
         public void ApplyForce(Vector2 force, Vector2 point)
         {
@@ -301,21 +225,12 @@ namespace Box2D.XNA
             _angularVelocity += _invI * MathUtils.Cross(point - _center, impulse);
         }
 
-        public float GetMass()
-        {
-            return _mass;
-        }
+        public float GetMass() => _mass;
 
         /// <summary>Rotational inertia about the centre of mass.</summary>
-        public float GetInertia()
-        {
-            return _I;
-        }
+        public float GetInertia() => _I;
 
-        public bool IsAwake()
-        {
-            return _awake;
-        }
+        public bool IsAwake() => _awake;
 
         public void SetAwake(bool flag)
         {
@@ -327,11 +242,6 @@ namespace Box2D.XNA
                 _force = Vector2.Zero;
                 _torque = 0.0f;
             }
-        }
-
-        public bool IsActive()
-        {
-            return _active;
         }
 
         /// <summary>Mass, centre and inertia from the fixtures; dynamic bodies get at least mass 1.</summary>

@@ -60,11 +60,6 @@ namespace Box2D.XNA
             col1 = new Vector2(c, s);
             col2 = new Vector2(-s, c);
         }
-
-        public float GetAngle()
-        {
-            return (float)Math.Atan2(col1.Y, col1.X);
-        }
     }
 
     public struct Transform
@@ -129,37 +124,19 @@ namespace Box2D.XNA
 
     public static class MathUtils
     {
-        public static Vector2 Multiply(ref Mat22 a, Vector2 v)
-        {
-            return new Vector2(a.col1.X * v.X + a.col2.X * v.Y, a.col1.Y * v.X + a.col2.Y * v.Y);
-        }
+        public static Vector2 Multiply(ref Mat22 a, Vector2 v) => new Vector2(a.col1.X * v.X + a.col2.X * v.Y, a.col1.Y * v.X + a.col2.Y * v.Y);
 
         /// <summary>Multiply by the transpose (the inverse of a rotation).</summary>
-        public static Vector2 MultiplyT(ref Mat22 a, Vector2 v)
-        {
-            return new Vector2(a.col1.X * v.X + a.col1.Y * v.Y, a.col2.X * v.X + a.col2.Y * v.Y);
-        }
+        public static Vector2 MultiplyT(ref Mat22 a, Vector2 v) => new Vector2(a.col1.X * v.X + a.col1.Y * v.Y, a.col2.X * v.X + a.col2.Y * v.Y);
 
-        public static Vector2 Multiply(ref Transform t, Vector2 v)
-        {
-            return t.Position + Multiply(ref t.R, v);
-        }
+        public static Vector2 Multiply(ref Transform t, Vector2 v) => t.Position + Multiply(ref t.R, v);
 
-        public static Vector2 MultiplyT(ref Transform t, Vector2 v)
-        {
-            return MultiplyT(ref t.R, v - t.Position);
-        }
+        public static Vector2 MultiplyT(ref Transform t, Vector2 v) => MultiplyT(ref t.R, v - t.Position);
 
-        public static float Cross(Vector2 a, Vector2 b)
-        {
-            return a.X * b.Y - a.Y * b.X;
-        }
+        public static float Cross(Vector2 a, Vector2 b) => a.X * b.Y - a.Y * b.X;
 
         /// <summary>Cross of a scalar (angular velocity) with a vector.</summary>
-        public static Vector2 Cross(float s, Vector2 a)
-        {
-            return new Vector2(-s * a.Y, s * a.X);
-        }
+        public static Vector2 Cross(float s, Vector2 a) => new Vector2(-s * a.Y, s * a.X);
     }
 }
 

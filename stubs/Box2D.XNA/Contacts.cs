@@ -82,20 +82,11 @@ namespace Box2D.XNA
             manifold = _manifold;
         }
 
-        public bool IsTouching()
-        {
-            return _touching;
-        }
+        public bool IsTouching() => _touching;
 
-        public Fixture GetFixtureA()
-        {
-            return _fixtureA;
-        }
+        public Fixture GetFixtureA() => _fixtureA;
 
-        public Fixture GetFixtureB()
-        {
-            return _fixtureB;
-        }
+        public Fixture GetFixtureB() => _fixtureB;
 
         /// <summary>
         /// Recomputes the manifold, keeping last step's impulses on matching points. Points are kept
@@ -214,7 +205,7 @@ namespace Box2D.XNA
                     face = i;
                 }
             }
-            if (maxSep > b._radius + reach)
+            if (maxSep > b._radius + reach || maxSep == -float.MaxValue)
             {
                 return 0;
             }
@@ -322,6 +313,10 @@ namespace Box2D.XNA
             Vector2[] iv = flip ? s_vertsA : s_vertsB, inn = flip ? s_normsA : s_normsB;
             int rc = flip ? cB : cA, ic = flip ? cA : cB, face = flip ? faceB : faceA;
             Vector2 refN = rn[face];
+            if (refN == Vector2.Zero)
+            {
+                return 0;
+            }
             // Incident edge: the one on the other polygon most opposed to the reference normal.
             int inc = 0;
             float minDot = float.MaxValue;

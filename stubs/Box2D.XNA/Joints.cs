@@ -67,25 +67,11 @@ namespace Box2D.XNA
             _userData = def.userData;
         }
 
-        public Body GetBodyA()
-        {
-            return _bodyA;
-        }
+        public Body GetBodyA() => _bodyA;
 
-        public Body GetBodyB()
-        {
-            return _bodyB;
-        }
+        public Body GetBodyB() => _bodyB;
 
-        public object GetUserData()
-        {
-            return _userData;
-        }
-
-        public void SetUserData(object data)
-        {
-            _userData = data;
-        }
+        public object GetUserData() => _userData;
 
         public abstract Vector2 GetAnchorA();
 
@@ -123,44 +109,9 @@ namespace Box2D.XNA
             _maxMotorTorque = def.maxMotorTorque;
         }
 
-        public override Vector2 GetAnchorA()
-        {
-            return _bodyA.GetWorldPoint(_localAnchorA);
-        }
+        public override Vector2 GetAnchorA() => _bodyA.GetWorldPoint(_localAnchorA);
 
-        public override Vector2 GetAnchorB()
-        {
-            return _bodyB.GetWorldPoint(_localAnchorB);
-        }
-
-        public void EnableMotor(bool flag)
-        {
-            _enableMotor = flag;
-        }
-
-        public float MotorSpeed
-        {
-            get
-            {
-                return _motorSpeed;
-            }
-            set
-            {
-                _motorSpeed = value;
-            }
-        }
-
-        public float MaxMotorTorque
-        {
-            get
-            {
-                return _maxMotorTorque;
-            }
-            set
-            {
-                _maxMotorTorque = value;
-            }
-        }
+        public override Vector2 GetAnchorB() => _bodyB.GetWorldPoint(_localAnchorB);
 
         void ComputeArms()
         {

@@ -28,13 +28,7 @@ namespace Box2D.XNA
         {
         }
 
-        public override ShapeType ShapeType
-        {
-            get
-            {
-                return ShapeType.Circle;
-            }
-        }
+        public override ShapeType ShapeType => ShapeType.Circle;
 
         public override Shape Clone()
         {
@@ -71,13 +65,7 @@ namespace Box2D.XNA
         {
         }
 
-        public override ShapeType ShapeType
-        {
-            get
-            {
-                return ShapeType.Polygon;
-            }
-        }
+        public override ShapeType ShapeType => ShapeType.Polygon;
 
         public override Shape Clone()
         {

@@ -48,15 +48,7 @@ namespace Box2D.XNA
             }
         }
 
-        public object GetUserData(int proxyId)
-        {
-            return proxyId >= 0 && proxyId < _proxies.Count ? _proxies[proxyId] : null;
-        }
-
-        public void GetFatAABB(int proxyId, out AABB aabb)
-        {
-            aabb = _proxies[proxyId]._aabb;
-        }
+        public object GetUserData(int proxyId) => proxyId >= 0 && proxyId < _proxies.Count ? _proxies[proxyId] : null;
 
         /// <summary>Calls back with the proxy id of each fixture whose box overlaps; stops on false.</summary>
         public void Query(Func<int, bool> callback, ref AABB aabb)
@@ -82,10 +74,7 @@ namespace Box2D.XNA
     {
         internal readonly DynamicTree _tree = new DynamicTree();
 
-        public DynamicTree GetDynamicTree()
-        {
-            return _tree;
-        }
+        public DynamicTree GetDynamicTree() => _tree;
     }
 
     public class ContactManager
@@ -93,18 +82,8 @@ namespace Box2D.XNA
         internal readonly BroadPhase _broadPhase = new BroadPhase();
         internal readonly Dictionary<long, Contact> _contacts = new Dictionary<long, Contact>();
 
-        public BroadPhase GetBroadPhase()
-        {
-            return _broadPhase;
-        }
+        public BroadPhase GetBroadPhase() => _broadPhase;
 
-        public int ContactCount
-        {
-            get
-            {
-                return _contacts.Count;
-            }
-        }
     }
 
     public class World
@@ -120,13 +99,7 @@ namespace Box2D.XNA
         readonly List<Contact> _stale = new List<Contact>();
         int _stamp;
 
-        internal DynamicTree _tree
-        {
-            get
-            {
-                return _contactManager._broadPhase._tree;
-            }
-        }
+        internal DynamicTree _tree => _contactManager._broadPhase._tree;
 
         public World(Vector2 gravity, bool doSleep)
         {
@@ -142,26 +115,9 @@ namespace Box2D.XNA
 
         public Vector2 Gravity { get; set; }
 
-        public ContactManager GetContactManager()
-        {
-            return _contactManager;
-        }
+        public ContactManager GetContactManager() => _contactManager;
 
-        public int BodyCount
-        {
-            get
-            {
-                return _bodies.Count;
-            }
-        }
 
-        public int JointCount
-        {
-            get
-            {
-                return _joints.Count;
-            }
-        }
 
         public Body CreateBody(BodyDef def)
         {
@@ -287,10 +243,7 @@ namespace Box2D.XNA
             _stale.Clear();
         }
 
-        static long Key(Fixture a, Fixture b)
-        {
-            return ((long)a._proxyId << 32) | (uint)b._proxyId;
-        }
+        static long Key(Fixture a, Fixture b) => ((long)a._proxyId << 32) | (uint)b._proxyId;
 
         static bool ShouldCollide(Fixture fa, Fixture fb)
         {
@@ -392,10 +345,7 @@ namespace Box2D.XNA
             }
         }
 
-        static bool Moves(Body b)
-        {
-            return b._type != BodyType.Static && b._awake && b._active;
-        }
+        static bool Moves(Body b) => b._type != BodyType.Static && b._awake && b._active;
 
         public void Step(float dt, int velocityIterations, int positionIterations)
         {
