@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace iBM_XNA.Tests
+{
+    // One Game1 for the whole run, stepped frame by frame: MonoGame cannot dispose a game and
+    // start another in the same process.
+    public class GameFixture
+    {
+        public readonly Game1 Game;
+
+        public GameFixture()
+        {
+            IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
+            if (storage.FileExists("savegame.bin"))
+                storage.DeleteFile("savegame.bin");
+            Game = new Game1();
+            for (int i = 0; i < 3000 && Game._contentLoadProgress < 1000; i++)
+                Frames(1);
+            Frames(2);
+        }
+
+        static readonly MethodInfo RunQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
+
+        // A frame as the platform's loop runs it: the game's tick, then the work that other
+        // threads (the content loader) queued for this one.
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Game.RunOneFrame();
+                RunQueued.Invoke(null, null);
+            }
+        }
+
+        // A click as Game1 hands a touch to the current view: press, a frame, release, a frame.
+        public void Click(float x, float y)
+        {
+            Vector2 p = new Vector2(x, y);
+            Game._currentView.TouchesBegan(p);
+            Frames(1);
+            Game._currentView.TouchesEnded(p);
+            Frames(1);
+        }
+
+        // Escape held for one frame, as the desktop's Back button.
+        public void Back()
+        {
+            List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            keys.Add(Keys.Escape);
+            Frames(1);
+            keys.Remove(Keys.Escape);
+            Frames(1);
+        }
+    }
+
+    [CollectionDefinition("Game", DisableParallelization = true)]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
