@@ -256,8 +256,6 @@ namespace iBM_XNA
 			// start is not missed.
 			SignedInGamer.SignedIn += new EventHandler<SignedInEventArgs>(GamerSignedInCallback);
 			
-            base.Initialize();
-            
 			SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
 										
 			
@@ -265,6 +263,8 @@ namespace iBM_XNA
             _spriteBatch = new SpriteBatch(GraphicsDevice);
             simpleColorEffect = new BasicEffect(GraphicsDevice);
             simpleColorEffect.VertexColorEnabled = true;
+
+            base.Initialize();
         }
 
         /// <summary>
