@@ -47,6 +47,50 @@ namespace iBM_XNA.Tests
             Frames(1);
         }
 
+        // Back to the main menu from wherever another test left the game.
+        public void ToMainMenu()
+        {
+            Game._bCinematicTransitionOut = Game._bCinematicTransitionIn = Game._bCinematicTransitionToGame = Game._bCinematicTransitionToListLevel = false;
+            if (Game._currentView == Game._gameView)
+            {
+                Game._gameView._pauseMenu.Enable(false);
+                Game._gameView._questionDialog.Enable(false);
+                Game._gameView.Quit();
+                Game._menuView.Enable();
+            }
+            MenuView m = Game._menuView;
+            m._bIsShowingEnd = m._bMapTransition = false;
+            foreach (UIWidget w in new UIWidget[] { m._listLevels, m._listIslands, m._options, m._achievements, m._leaderboards, m._credits, m._purchase })
+                w.Enable(false);
+            m._mainMenu.Enable(true);
+            Frames(12);
+        }
+
+        // A level opened as the level list's fade opens it, stepped past its intro camera.
+        public void OpenLevel(int index)
+        {
+            ToMainMenu();
+            Game._gameView.SelectLevel(index, false);
+            Game._currentView = Game._gameView;
+            for (int i = 0; i < 300 && Game._gameView._bCinematicIntro; i++)
+                Frames(1);
+            Frames(12);
+        }
+
+        // Steps until the condition holds (or a limit passes), as a player waits.
+        public bool Until(System.Func<bool> done, int limit = 300)
+        {
+            for (int i = 0; i < limit && !done(); i++)
+                Frames(1);
+            return done();
+        }
+
+        public void Click(UIWidget w)
+        {
+            Vector2 c = w._rect.Center();
+            Click(c.X, c.Y);
+        }
+
         // Escape held for one frame, as the desktop's Back button.
         public void Back()
         {
