@@ -154,6 +154,7 @@ namespace iBM_XNA
             _items[3]._rect = new Rect2(40, 0, 112, 24);
             _items[3]._texture = (int)ETextures.UILevelMenu;
             _items[3]._uvs = new Rectangle(400, 0, 112, 24);
+            _items[3]._bEnabled = true;
 
             // Rate starts hidden. Enable hides it again every time the screen opens.
             _items[2]._bEnabled = false;
