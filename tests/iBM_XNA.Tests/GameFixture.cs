@@ -38,9 +38,12 @@ namespace iBM_XNA.Tests
         }
 
         // A click as Game1 hands a touch to the current view: press, a frame, release, a frame.
+        // In a level, clicks come further apart than the double-tap delay, as a player's do.
         public void Click(float x, float y)
         {
             Vector2 p = new Vector2(x, y);
+            if (Game._currentView == Game._gameView)
+                Frames(10);
             Game._currentView.TouchesBegan(p);
             Frames(1);
             Game._currentView.TouchesEnded(p);
@@ -70,11 +73,15 @@ namespace iBM_XNA.Tests
         public void OpenLevel(int index)
         {
             ToMainMenu();
+            IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
+            string machine = string.Format("level_{0}.bin", Game._gameWorld._levels[index].id);
+            if (storage.FileExists(machine))
+                storage.DeleteFile(machine);
             Game._gameView.SelectLevel(index, false);
             Game._currentView = Game._gameView;
-            for (int i = 0; i < 300 && Game._gameView._bCinematicIntro; i++)
-                Frames(1);
-            Frames(12);
+            Until(() => !Game._gameView._bCinematicIntro);
+            UIListGameItems items = Game._gameView._listGameItems;
+            Until(() => (items._rect._origin - items._targetPos).Length() < 1);
         }
 
         // Steps until the condition holds (or a limit passes), as a player waits.
@@ -87,6 +94,8 @@ namespace iBM_XNA.Tests
 
         public void Click(UIWidget w)
         {
+            if (Game._currentView == Game._gameView)
+                Frames(10);
             Vector2 c = w._rect.Center();
             Click(c.X, c.Y);
         }

@@ -76,6 +76,7 @@ namespace iBM_XNA.Tests
             {
                 Guide.SetTrialModeForTest(true);
                 _g._bIsTrial = true;
+                _m._listIslands._focusedItem = null; // the trial's list focuses its one card again
                 _f.ToMainMenu();
             }
         }
