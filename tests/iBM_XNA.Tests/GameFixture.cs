@@ -38,13 +38,66 @@ namespace iBM_XNA.Tests
         }
 
         // A click as Game1 hands a touch to the current view: press, a frame, release, a frame.
+        // In a level, clicks come further apart than the double-tap delay, as a player's do.
         public void Click(float x, float y)
         {
             Vector2 p = new Vector2(x, y);
+            if (Game._currentView == Game._gameView)
+                Frames(10);
             Game._currentView.TouchesBegan(p);
             Frames(1);
             Game._currentView.TouchesEnded(p);
             Frames(1);
+        }
+
+        // Back to the main menu from wherever another test left the game.
+        public void ToMainMenu()
+        {
+            Game._bCinematicTransitionOut = Game._bCinematicTransitionIn = Game._bCinematicTransitionToGame = Game._bCinematicTransitionToListLevel = false;
+            if (Game._currentView == Game._gameView)
+            {
+                Game._gameView._pauseMenu.Enable(false);
+                Game._gameView._questionDialog.Enable(false);
+                Game._gameView.Quit();
+                Game._menuView.Enable();
+            }
+            MenuView m = Game._menuView;
+            m._bIsShowingEnd = m._bMapTransition = false;
+            foreach (UIWidget w in new UIWidget[] { m._listLevels, m._listIslands, m._options, m._achievements, m._leaderboards, m._credits, m._purchase })
+                w.Enable(false);
+            m._mainMenu.Enable(true);
+            Frames(12);
+        }
+
+        // A level opened as the level list's fade opens it, stepped past its intro camera.
+        public void OpenLevel(int index)
+        {
+            ToMainMenu();
+            IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
+            string machine = string.Format("level_{0}.bin", Game._gameWorld._levels[index].id);
+            if (storage.FileExists(machine))
+                storage.DeleteFile(machine);
+            Game._gameView.SelectLevel(index, false);
+            Game._currentView = Game._gameView;
+            Until(() => !Game._gameView._bCinematicIntro);
+            UIListGameItems items = Game._gameView._listGameItems;
+            Until(() => (items._rect._origin - items._targetPos).Length() < 1);
+        }
+
+        // Steps until the condition holds (or a limit passes), as a player waits.
+        public bool Until(System.Func<bool> done, int limit = 300)
+        {
+            for (int i = 0; i < limit && !done(); i++)
+                Frames(1);
+            return done();
+        }
+
+        public void Click(UIWidget w)
+        {
+            if (Game._currentView == Game._gameView)
+                Frames(10);
+            Vector2 c = w._rect.Center();
+            Click(c.X, c.Y);
         }
 
         // Escape held for one frame, as the desktop's Back button.
