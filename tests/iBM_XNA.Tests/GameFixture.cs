@@ -12,6 +12,9 @@ namespace iBM_XNA.Tests
     public class GameFixture
     {
         public readonly Game1 Game;
+        // What the start showed once the loader finished, before any test drove the game.
+        public readonly ViewInterface StartView;
+        public readonly bool StartMainMenuEnabled;
 
         public GameFixture()
         {
@@ -22,6 +25,8 @@ namespace iBM_XNA.Tests
             for (int i = 0; i < 3000 && Game._contentLoadProgress < 1000; i++)
                 Frames(1);
             Frames(2);
+            StartView = Game._currentView;
+            StartMainMenuEnabled = Game._menuView._mainMenu._bEnabled;
         }
 
         static readonly MethodInfo RunQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
@@ -94,8 +99,6 @@ namespace iBM_XNA.Tests
 
         public void Click(UIWidget w)
         {
-            if (Game._currentView == Game._gameView)
-                Frames(10);
             Vector2 c = w._rect.Center();
             Click(c.X, c.Y);
         }

@@ -17,8 +17,8 @@ namespace iBM_XNA.Tests
         public void StartsToMainMenu()
         {
             Assert.Equal(1000, _f.Game._contentLoadProgress);
-            Assert.Same(_f.Game._menuView, _f.Game._currentView);
-            Assert.True(_f.Game._menuView._mainMenu._bEnabled);
+            Assert.Same(_f.Game._menuView, _f.StartView);
+            Assert.True(_f.StartMainMenuEnabled);
         }
     }
 }
