@@ -143,7 +143,7 @@ namespace iBM_XNA.Tests
             _f.Click(_v._startButton);
             Assert.Equal(GameMode.Simulation, _g._gameMode);
             _f.Frames(20);
-            Assert.NotEqual(placed, _g._gameManager._userActors[0].GetPosition());
+            Assert.True(_g._gameManager._userActors[0].GetPosition().Y < placed.Y - 5); // the balloon rises
             _f.Click(_v._startButton);
             Assert.True(_v._bCinematicReplay);
             Assert.True(_f.Until(() => !_v._bCinematicReplay));
