@@ -101,7 +101,7 @@ namespace iBM_XNA.Tests
             _f.Click(_v._listEndLevel._items[1]);
             Assert.True(_f.Until(() => _g._menuView._bIsShowingEnd, 60));
             Assert.Same(_g._menuView, _g._currentView);
-            Assert.Contains(EAchievement.COMPLETED_IBLAST_MOKI, _g._trialAchievements);
+            Assert.Contains(Enum.GetValues<EAchievement>()[^1], _g._trialAchievements);
         }
     }
 }
