@@ -68,7 +68,7 @@ namespace iBM_XNA.Tests
 
         // Job 10: the level's bar keeps its end on the pin the map gives it; a bar attached to it
         // through the game's fixture query keeps its end there too and swings; a wheel turns and
-        // rolls; a cog stays on its pivot.
+        // rolls; a cog stays on its pivot and forgets it when its body goes.
         [Fact]
         public void JointsHoldAndTheWheelTurns()
         {
@@ -103,29 +103,8 @@ namespace iBM_XNA.Tests
             Assert.InRange(wheel._physicsComponent._body.GetAngularVelocity(), 2.9f, 3.1f);
             Assert.True(wheel.GetPosition().X > 320);
             Assert.True(Vector2.Distance(cog.GetPosition(), new Vector2(400, 120)) < 2);
-            LevelPlay.Leave(_f);
-        }
 
-        // Job 9: destroying a body tells the pieces jointed to it (Physics.DestructionListener):
-        // the cog forgets its pivot, the bar the joint on the destroyed piece.
-        [Fact]
-        public void DestroyedBodiesReleaseTheirJoints()
-        {
-            Game1 g = _f.Game;
-            LevelPlay.Open(_f, 1);
-            Bar pinned = g._level._actors.OfType<Bar>().Single();
-            Bar bar = new Bar(g, true);
-            g._gameManager.AddUserActor(bar);
-            bar.Create(new Vector2(520, 150), new Vector2(600, 150), null, null, 6f);
-            g._level.AddActor(bar);
-            g._gameManager.FindAttachment(bar, new Vector2(520, 150), new Vector2(600, 150));
-            Wheel cog = new Wheel(g, true);
-            g._gameManager.AddUserActor(cog);
-            cog.Create(new Vector2(400, 120), 0);
-            LevelPlay.Start(_f);
-            Assert.NotNull(cog._joint);
-            Assert.NotNull(bar._joints[0]);
-
+            // Job 9: destroying a body tells the pieces jointed to it (Physics.DestructionListener).
             cog.DestroyBody();
             pinned.DestroyBody();
             Assert.Null(cog._joint);
