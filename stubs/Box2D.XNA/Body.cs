@@ -150,6 +150,14 @@ namespace Box2D.XNA
             _xf.Position = _center - MathUtils.Multiply(ref _xf.R, _localCenter);
         }
 
+        /// <summary>Moves the body by a position correction p applied at arm r from its centre.</summary>
+        internal void Shift(Vector2 p, Vector2 r)
+        {
+            _center += _invMass * p;
+            _angle += _invI * MathUtils.Cross(r, p);
+            SynchronizeTransform();
+        }
+
         public void GetTransform(out Transform xf)
         {
             xf = _xf;

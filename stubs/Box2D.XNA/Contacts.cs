@@ -511,12 +511,8 @@ namespace Box2D.XNA
                     continue;
                 }
                 Vector2 p = (-correction / k) * n;
-                a._center -= a._invMass * p;
-                a._angle -= a._invI * MathUtils.Cross(rA, p);
-                b._center += b._invMass * p;
-                b._angle += b._invI * MathUtils.Cross(rB, p);
-                a.SynchronizeTransform();
-                b.SynchronizeTransform();
+                a.Shift(-p, rA);
+                b.Shift(p, rB);
             }
         }
 

@@ -178,12 +178,8 @@ namespace Box2D.XNA
             ComputeArms();
             Vector2 c = b._center + _rB - a._center - _rA;
             Vector2 p = SolvePoint(-c);
-            a._center -= a._invMass * p;
-            a._angle -= a._invI * MathUtils.Cross(_rA, p);
-            b._center += b._invMass * p;
-            b._angle += b._invI * MathUtils.Cross(_rB, p);
-            a.SynchronizeTransform();
-            b.SynchronizeTransform();
+            a.Shift(-p, _rA);
+            b.Shift(p, _rB);
             return c.Length();
         }
     }
