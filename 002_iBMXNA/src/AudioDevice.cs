@@ -62,7 +62,9 @@ namespace iBM_XNA
         public AudioDevice(Game1 game)
         {
             _game = game;
-            _sounds = new Sound[(int)ESounds.Max];
+            // Fixed capacity of 45 slots; every ESounds value used as an index must stay below 45
+            // or LoadContent throws.
+            _sounds = new Sound[45];
             _bIsEnabled = true;
             // -1 matches no real track, so the first LoadMusic call always starts a song.
             _musicIndex = -1;
@@ -89,7 +91,7 @@ namespace iBM_XNA
             _sounds[(int)ESounds.Bonus_1] = new Sound(_game, "bonus_1");
             _sounds[(int)ESounds.Bonus_2] = new Sound(_game, "bonus_2");
             _sounds[(int)ESounds.Bonus_3] = new Sound(_game, "bonus_3");
-            _sounds[(int)ESounds.Backward] = new Sound(_game, "backward");
+            _sounds[(int)ESounds.Replay] = new Sound(_game, "backward");
             _sounds[(int)ESounds.Stamp] = new Sound(_game, "stamp");
             _sounds[(int)ESounds.Tic] = new Sound(_game, "tic");
             _sounds[(int)ESounds.BombOn] = new Sound(_game, "bomb_on");

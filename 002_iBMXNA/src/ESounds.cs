@@ -1,7 +1,7 @@
 namespace iBM_XNA
 {
     /// <summary>
-    /// Values run implicitly from Thrust = 0 and Max ends at 46, the sound count, so an insertion
+    /// Values run implicitly from Thrust = 0 and Max ends at 45, the sound count, so an insertion
     /// shifts every later id.
     /// </summary>
     public enum ESounds
@@ -55,7 +55,6 @@ namespace iBM_XNA
         Surprised2,
         Surprised3,
         Surprised4,
-        Backward,
         Max
     }
 

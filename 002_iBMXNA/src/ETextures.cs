@@ -126,9 +126,7 @@ namespace iBM_XNA
         /// inclusive to Last exclusive.
         /// </summary>
         kTextureEnv_Last,
-        StartStopButton,
         BackMenuButton,
-        SpriteSheet,
         Hud_PanelsInventoryTop,
         Items_Explosive,
         Items_Balloon,
@@ -136,7 +134,6 @@ namespace iBM_XNA
         Items_Rope,
         Items_Gear,
         Items_Diamond,
-        Buttons,
         MainMenu,
         UI,
         Button,

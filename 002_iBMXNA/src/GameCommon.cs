@@ -173,8 +173,6 @@ namespace iBM_XNA {
 
             CacheTexture(ETextures.UIIslandScrollBG, "ui/UI_IslandBG_wp7");
             CacheTexture(ETextures.UIScrollbar, "ui/UI_scrollbar");
-            CacheTexture(ETextures.UIIslands, "ui/UIIslands");
-            CacheTexture(ETextures.UIIsland_0, "ui/UIIsland_0");
         }
         private void InitParticles() {
 			CacheTexture(ETextures.ParticleCloudOpaque,             "cmn/ParticleOpaqueCloud");
@@ -214,6 +212,7 @@ namespace iBM_XNA {
 			CacheTexture(ETextures.Rope,				"cmn/Rope_ipad");
 			CacheTexture(ETextures.Bonus,				"cmn/Bonus");
 			CacheTexture(ETextures.Wheel,				"cmn/Wheel");
+			CacheTexture(ETextures.Cog,					"cmn/Cog");
 			CacheTexture(ETextures.Goal,				"cmn/Goal");
 			CacheTexture(ETextures.Bomb,				"cmn/Bomb_ipad");
 			CacheTexture(ETextures.Sign,				"cmn/Sign");
@@ -231,9 +230,7 @@ namespace iBM_XNA {
 			CacheTexture(ETextures.UILevelMenu,		"ui/UI_MenuLevel");
 			CacheTexture(ETextures.UICancelOk,		"ui/UI_CancelOK");
 			CacheTexture(ETextures.UITutorial,		"ui/UI_Tutorial");
-			CacheTexture(ETextures.StartStopButton,		"ui/StartStopButton");
 			CacheTexture(ETextures.BackMenuButton,		"ui/BackMenuButton");
-			CacheTexture(ETextures.SpriteSheet,		"ui/SpriteSheet");
 			CacheTexture(ETextures.Hud_PanelsInventoryTop,		"ui/Hud_PanelsInventoryTop");
 			CacheTexture(ETextures.Items_Explosive,		"ui/Items_Explosive");
 			CacheTexture(ETextures.Items_Balloon,		"ui/Items_Balloon");
@@ -241,7 +238,6 @@ namespace iBM_XNA {
 			CacheTexture(ETextures.Items_Rope,		"ui/Items_Rope");
 			CacheTexture(ETextures.Items_Gear,		"ui/Items_Gear");
 			CacheTexture(ETextures.Items_Diamond,		"ui/Items_Diamond");
-			CacheTexture(ETextures.Buttons,		"ui/Buttons");
 			CacheTexture(ETextures.MainMenu,		"ui/MainMenu");
 			CacheTexture(ETextures.UI,		"ui/UI");
 			CacheTexture(ETextures.Button,		"ui/Button");
@@ -253,8 +249,6 @@ namespace iBM_XNA {
 			CacheTexture(ETextures.CrayonHole,		"cmn/CrayonHole");
 			CacheTexture(ETextures.CrayonAnchor_rect,		"cmn/CrayonAnchor_rect");
 			CacheTexture(ETextures.CrayonBrick_red_11,		"cmn/CrayonBrick_red_11");
-			CacheTexture(ETextures.BalloonHook,		"cmn/BalloonHook");
-			CacheTexture(ETextures.BallMain,		"ui/BallMain");
 			CacheTexture(ETextures.StarCircle,		"ui/StarCircle");
 			CacheTexture(ETextures.Achievement_DefaultPicture,		"ui/Achievement_DefaultPicture");
 			CacheTexture(ETextures.HeightShape,		"cmn/HeightShape");

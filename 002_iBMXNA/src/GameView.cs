@@ -95,7 +95,7 @@ namespace iBM_XNA
             _startButton = new UIButton(new Vector2(4, 480 - h), new Vector2(w, h));
             _startButton._bEnabled = true;
             _startButton._bIsToggleable = true;
-            _startButton._texture = (int)ETextures.StartStopButton;
+            _startButton._texture = (int)ETextures.UIStart;
             _startButton._uvs = new Rectangle(0, 96, 129, 96);
             _startButton._selectedUvs = new Rectangle(0, 0, 129, 96);
             _startButton._onSelectCallback = OnUIButtonSelectCallbackWrapper;

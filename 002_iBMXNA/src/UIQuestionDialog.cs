@@ -40,7 +40,7 @@ namespace iBM_XNA
             {
                 UIList.Item item = _items[i] = new UIList.Item();
                 item._bEnabled = true;
-                item._texture = (int)ETextures.Buttons;
+                item._texture = (int)ETextures.UICancelOk;
                 AddWidget(item);
             }
 

@@ -39,9 +39,9 @@ namespace iBM_XNA
 
             skin._textureSize = new Vector2(256.0f, 512.0f);
 
-            skin._bgTexture = (int)ETextures.SpriteSheet;
+            skin._bgTexture = (int)ETextures.UI_IG_Toolbar;
 
-            skin._buttonTexture = (int)ETextures.SpriteSheet;
+            skin._buttonTexture = (int)ETextures.UI_IG_Toolbar;
 
             {
                 float[] widths = { 16.0f, 16.0f, 16.0f };
@@ -59,7 +59,7 @@ namespace iBM_XNA
 
             _bHasBackground = false;
             _bgColor = new Color(0, 0, 0, 0);
-            _bgTexture = (int)ETextures.SpriteSheet;
+            _bgTexture = (int)ETextures.UI_IG_Toolbar;
             _bCanScroll = false;
             _itemHighlightedColor = Color.White;
             _alignment = UIList.Alignment.Top;

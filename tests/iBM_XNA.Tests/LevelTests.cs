@@ -92,6 +92,7 @@ namespace iBM_XNA.Tests
                 Assert.Equal(count - 1, Slot(slot)._numItems);
                 Assert.Equal(placed + 1, _g._gameManager._userActors.Count);
             }
+            Assert.NotNull(_g._resourceManager._textures[(int)ETextures.Cog]); // what Wheel.Draw draws for a cog
         }
 
         // Job 8 and 9: a placed balloon drags with the finger, a bomb's fuse ring turns its time; a double-click deletes and the count rises.
@@ -146,6 +147,7 @@ namespace iBM_XNA.Tests
             Assert.True(_g._gameManager._userActors[0].GetPosition().Y < placed.Y - 5); // the balloon rises
             _f.Click(_v._startButton);
             Assert.True(_v._bCinematicReplay);
+            Assert.NotNull(AudioDevice._sounds[(int)ESounds.Replay]); // the sound the replay plays
             Assert.True(_f.Until(() => !_v._bCinematicReplay));
             Assert.Equal(GameMode.Edit, _g._gameMode);
             Assert.Single(_g._gameManager._userActors);
