@@ -1,11 +1,11 @@
 // Stand-in for Microsoft.Xna.Framework.GamerServices (XNA 4.0 Xbox LIVE services: sign-in, Guide,
 // achievements, leaderboards). It is a plain local stand-in, not the real service: one local gamer
-// signs in when the GamerServicesComponent first updates; achievements and leaderboard entries are
-// held in memory for the run (the achievement list starts empty, because the service defines
-// achievements and there is no service here); async BeginX calls complete on a worker thread and
-// invoke their callback. Guide.IsTrialMode answers true (unpaid) unless a test sets it otherwise;
-// Guide.ShowMarketplace only counts the request and buys nothing; message boxes complete at once
-// with no button chosen unless a test sets the choice.
+// signs in when the GamerServicesComponent first updates; leaderboard entries are held in memory for
+// the run; the achievement list is empty, because the service defines achievements and there is no
+// service here, and an award completes without being kept; async BeginX calls complete on a worker
+// thread and invoke their callback. Guide.IsTrialMode answers true (unpaid) unless a test sets it
+// otherwise; Guide.ShowMarketplace only counts the request and buys nothing; message boxes complete
+// at once with no button chosen unless a test sets the choice.
 // Only the members the game calls are here.
 
 using System;
@@ -205,10 +205,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class GamerProfile
     {
-        private GamerProfile()
-        {
-        }
-
         public Stream GetGamerPicture()
         {
             return null;
@@ -251,8 +247,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedInGamer : Gamer
     {
-        private readonly HashSet<string> _awarded = new HashSet<string>();
-
         private SignedInGamer()
             : base("Player")
         {
@@ -288,17 +282,10 @@ namespace Microsoft.Xna.Framework.GamerServices
             return ServiceAsyncResult.End<AchievementCollection>(result);
         }
 
-        /// <summary>Notes the award in memory for the run.</summary>
+        /// <summary>Completes; no service keeps the award.</summary>
         public IAsyncResult BeginAwardAchievement(string achievementKey, AsyncCallback callback, object state)
         {
-            return ServiceAsyncResult.Start(() =>
-            {
-                lock (_awarded)
-                {
-                    _awarded.Add(achievementKey);
-                }
-                return null;
-            }, callback, state);
+            return ServiceAsyncResult.Start(() => null, callback, state);
         }
 
         public void EndAwardAchievement(IAsyncResult result)
@@ -330,16 +317,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class Achievement
     {
-        internal Achievement(string key, string name, string description, string howToEarn, int gamerScore, bool isEarned)
-        {
-            Key = key;
-            Name = name;
-            Description = description;
-            HowToEarn = howToEarn;
-            GamerScore = gamerScore;
-            IsEarned = isEarned;
-        }
-
         public string Key { get; }
 
         public string Name { get; }

@@ -9,18 +9,13 @@ namespace Box2D.XNA
     {
         public BodyType type = BodyType.Static;
         public Vector2 position;
-        public float angle;
-        public Vector2 linearVelocity;
-        public float angularVelocity;
         public object userData;
         public bool active = true;
-        public bool awake = true;
     }
 
     public class FixtureDef
     {
         public Shape shape;
-        public object userData;
         public float friction = 0.2f;
         public float restitution;
         public float density;
@@ -36,7 +31,6 @@ namespace Box2D.XNA
         internal float _friction;
         internal float _restitution;
         internal Filter _filter;
-        internal object _userData;
         internal int _proxyId = -1;
         internal AABB _aabb;
         internal AABB _fat;
@@ -48,8 +42,6 @@ namespace Box2D.XNA
         public float GetDensity() => _density;
 
         public Fixture GetNext() => _next;
-
-        public object GetUserData() => _userData;
 
         internal void UpdateAABB()
         {
@@ -82,10 +74,7 @@ namespace Box2D.XNA
             _type = def.type;
             _userData = def.userData;
             _active = def.active;
-            _awake = def.awake;
-            _linearVelocity = def.linearVelocity;
-            _angularVelocity = def.angularVelocity;
-            SetTransformNoWake(def.position, def.angle);
+            SetTransformNoWake(def.position, 0.0f);
             ResetMassData();
         }
 
@@ -100,7 +89,6 @@ namespace Box2D.XNA
             f._friction = def.friction;
             f._restitution = def.restitution;
             f._filter = def.filter;
-            f._userData = def.userData;
             f._next = _fixtureList;
             _fixtureList = f;
             f.UpdateAABB();

@@ -14,37 +14,23 @@ namespace Box2D.XNA
     public enum BodyType
     {
         Static,
-        Kinematic,
         Dynamic,
     }
 
     public enum ShapeType
     {
-        Unknown = -1,
         Circle = 0,
         Polygon = 1,
     }
 
     public enum JointType
     {
-        Unknown,
         Revolute,
-        Prismatic,
-        Distance,
         Pulley,
-        Mouse,
-        Gear,
-        Line,
-        Weld,
-        Friction,
     }
 
     public enum PointState
     {
-        NullState,
-        AddState,
-        PersistState,
-        RemoveState,
     }
 
     /// <summary>2x2 matrix stored by columns; for a body it is the rotation by its angle.</summary>

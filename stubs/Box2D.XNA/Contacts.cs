@@ -28,8 +28,6 @@ namespace Box2D.XNA
 
     public struct ContactImpulse
     {
-        public Array2<float> normalImpulses;
-        public Array2<float> tangentImpulses;
     }
 
     public interface IContactListener
@@ -514,17 +512,6 @@ namespace Box2D.XNA
                 a.Shift(-p, rA);
                 b.Shift(p, rB);
             }
-        }
-
-        internal ContactImpulse GetImpulse()
-        {
-            ContactImpulse ci = new ContactImpulse();
-            for (int i = 0; i < _manifold._pointCount; ++i)
-            {
-                ci.normalImpulses[i] = _manifold._points[i].NormalImpulse;
-                ci.tangentImpulses[i] = _manifold._points[i].TangentImpulse;
-            }
-            return ci;
         }
     }
 }

@@ -16,8 +16,7 @@ namespace Box2D.XNA
 
     public class JointDef
     {
-        public JointType type = JointType.Unknown;
-        public object userData;
+        public JointType type;
         public Body bodyA;
         public Body bodyB;
         public bool collideConnected;
@@ -27,7 +26,6 @@ namespace Box2D.XNA
     {
         public Vector2 localAnchorA;
         public Vector2 localAnchorB;
-        public float referenceAngle;
         public bool enableMotor;
         public float motorSpeed;
         public float maxMotorTorque;
@@ -43,7 +41,6 @@ namespace Box2D.XNA
             bodyB = b;
             localAnchorA = a.GetLocalPoint(worldAnchor);
             localAnchorB = b.GetLocalPoint(worldAnchor);
-            referenceAngle = b.GetAngle() - a.GetAngle();
         }
     }
 
@@ -54,7 +51,6 @@ namespace Box2D.XNA
         internal JointEdge _edgeA = new JointEdge();
         internal JointEdge _edgeB = new JointEdge();
         internal bool _collideConnected;
-        internal object _userData;
 
         public JointType JointType { get; protected set; }
 
@@ -64,14 +60,11 @@ namespace Box2D.XNA
             _bodyA = def.bodyA;
             _bodyB = def.bodyB;
             _collideConnected = def.collideConnected;
-            _userData = def.userData;
         }
 
         public Body GetBodyA() => _bodyA;
 
         public Body GetBodyB() => _bodyB;
-
-        public object GetUserData() => _userData;
 
         public abstract Vector2 GetAnchorA();
 
@@ -89,7 +82,6 @@ namespace Box2D.XNA
     {
         internal Vector2 _localAnchorA;
         internal Vector2 _localAnchorB;
-        internal float _referenceAngle;
         internal bool _enableMotor;
         internal float _motorSpeed;
         internal float _maxMotorTorque;
@@ -103,7 +95,6 @@ namespace Box2D.XNA
         {
             _localAnchorA = def.localAnchorA;
             _localAnchorB = def.localAnchorB;
-            _referenceAngle = def.referenceAngle;
             _enableMotor = def.enableMotor;
             _motorSpeed = def.motorSpeed;
             _maxMotorTorque = def.maxMotorTorque;

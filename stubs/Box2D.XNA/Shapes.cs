@@ -24,10 +24,6 @@ namespace Box2D.XNA
         /// <summary>Centre in body coordinates.</summary>
         public Vector2 _p;
 
-        public CircleShape()
-        {
-        }
-
         public override ShapeType ShapeType => ShapeType.Circle;
 
         public override Shape Clone()
@@ -58,12 +54,7 @@ namespace Box2D.XNA
     {
         public Vector2[] _vertices = new Vector2[Settings.MaxPolygonVertices];
         public Vector2[] _normals = new Vector2[Settings.MaxPolygonVertices];
-        public Vector2 _centroid;
         public int _vertexCount;
-
-        public PolygonShape()
-        {
-        }
 
         public override ShapeType ShapeType => ShapeType.Polygon;
 
@@ -74,7 +65,6 @@ namespace Box2D.XNA
             copy._vertexCount = _vertexCount;
             copy._vertices = (Vector2[])_vertices.Clone();
             copy._normals = (Vector2[])_normals.Clone();
-            copy._centroid = _centroid;
             return copy;
         }
 
@@ -118,9 +108,6 @@ namespace Box2D.XNA
                 float len = n.Length();
                 _normals[i] = len > Settings.FLT_EPSILON ? n / len : Vector2.Zero;
             }
-            MassData md;
-            ComputeMass(out md, 1.0f);
-            _centroid = md.center;
         }
 
         public override void ComputeMass(out MassData massData, float density)

@@ -440,9 +440,9 @@ namespace Box2D.XNA
             }
             if (ContactListener != null)
             {
+                ContactImpulse impulse = new ContactImpulse();
                 foreach (Contact c in _active)
                 {
-                    ContactImpulse impulse = c.GetImpulse();
                     ContactListener.PostSolve(c, ref impulse);
                 }
             }
