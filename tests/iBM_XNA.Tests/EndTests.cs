@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -27,29 +28,47 @@ namespace iBM_XNA.Tests
             _g._gameWorld.Update(-1);
         }
 
-        // Starts the machine and lets the balls reach (or fall past) the level, as a working (or failing) machine does.
-        void Run(int level, bool reachGoal)
+        // Starts the machine and lets the balls reach (or fall past) the level, as a working (or failing) machine does;
+        // a run that collects the bonuses passes a ball over each first. The clock stops at the goal; a run can give its time then.
+        void Run(int level, bool reachGoal, bool collectBonuses = false, float time = -1)
         {
             _f.OpenLevel(level);
             _f.Click(_v._startButton);
             Vector2 bottom = new Vector2(0, _g._level._bounds._origin.Y + _g._level._bounds._size.Y + 600);
-            foreach (Actor a in _g._gameManager._tickableActors.FindAll(a => a is Ball))
+            List<Actor> balls = _g._gameManager._tickableActors.FindAll(a => a is Ball);
+            foreach (Actor bonus in collectBonuses ? _g._gameManager._tickableActors.FindAll(a => a is Bonus) : new List<Actor>())
+            {
+                balls[0].SetPosition(bonus.GetPosition());
+                _f.Frames(1);
+            }
+            foreach (Actor a in balls)
                 a.SetPosition(reachGoal ? _g._gameManager._goal.GetPosition() : bottom);
+            if (time >= 0)
+            {
+                Assert.True(_f.Until(() => _g._gameManager._bIsPlayingWinCinematic));
+                _g._gameManager._simulationTime = time;
+            }
             Assert.True(_f.Until(() => _v._listEndLevel._bEnabled));
         }
 
         // Job 12: all balls in the goal give the end screen with score and medal, and progress is recomputed.
+        // The medal has a point for every bonus collected and one for a time within 10% of bestTime.
         [Fact]
         public void WinShowsScoreAndMedal()
         {
             LevelInfo level = _g._gameWorld._levels[3];
             int unlocked = level._island._numUnlocked;
-            Run(3, true);
+            Run(3, true, true, level.bestTime * 1.09f);
+            Assert.Equal(_g._gameManager._numBonus, _g._gameManager._numBonusCollected);
             Assert.False(_v._listEndLevel._bHasFailed);
             Assert.True(_v._listEndLevel._items[1]._bEnabled);
             Assert.True(_v._listEndLevel._score > 0);
-            Assert.Equal(_v._listEndLevel._medal, level._medal);
+            Assert.Equal(2, _v._listEndLevel._medal);
+            Assert.Equal(2, level._medal);
             Assert.Equal(unlocked + 1, level._island._numUnlocked);
+
+            Run(3, true, false, level.bestTime * 1.11f);
+            Assert.Equal(0, _v._listEndLevel._medal);
         }
 
         // Job 13: a ball falling away gives the end screen marked Failed, with Replay and no Next.

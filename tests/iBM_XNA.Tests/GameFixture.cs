@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -18,9 +21,8 @@ namespace iBM_XNA.Tests
 
         public GameFixture()
         {
-            IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
-            if (storage.FileExists("savegame.bin"))
-                storage.DeleteFile("savegame.bin");
+            // The run keeps its saves in a data folder of its own, away from the player's.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("iBM_XNA.Tests").FullName);
             Game = new Game1();
             for (int i = 0; i < 3000 && Game._contentLoadProgress < 1000; i++)
                 Frames(1);
@@ -40,6 +42,22 @@ namespace iBM_XNA.Tests
                 Game.RunOneFrame();
                 RunQueued.Invoke(null, null);
             }
+        }
+
+        static readonly MethodInfo PumpEvents = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.SdlGamePlatform").GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        // The real pointer driven by xdotool, then frames with the platform's events read first, as its loop
+        // reads them, until the game can see the change.
+        public bool Pointer(string xdotool, Func<bool> seen)
+        {
+            Process.Start("xdotool", xdotool).WaitForExit();
+            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            for (int i = 0; i < 60 && !seen(); i++)
+            {
+                PumpEvents.Invoke(platform, null);
+                Frames(1);
+            }
+            return seen();
         }
 
         // A click as Game1 hands a touch to the current view: press, a frame, release, a frame.

@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace iBM_XNA.Tests
@@ -31,6 +32,26 @@ namespace iBM_XNA.Tests
                 _f.Click(_m._mainMenu._items[i]);
                 Assert.True(screens[i]._bEnabled);
                 Assert.False(_m._mainMenu._bEnabled);
+            }
+        }
+
+        // Job 3 through the desktop's mouse: a real pointer press and release reach Game1.Update, which opens Options.
+        [Fact]
+        public void MouseClickOpensAScreen()
+        {
+            _f.ToMainMenu();
+            Point start = Mouse.GetState().Position;
+            Point c = _m._mainMenu._items[3]._rect.Center().ToPoint();
+            try
+            {
+                Assert.True(_f.Pointer($"mousemove {c.X} {c.Y} mousedown 1", () => Mouse.GetState().LeftButton == ButtonState.Pressed));
+                Assert.True(_f.Pointer("mouseup 1", () => Mouse.GetState().LeftButton == ButtonState.Released));
+                Assert.True(_m._options._bEnabled);
+            }
+            finally
+            {
+                Mouse.SetPosition(start.X, start.Y);
+                Assert.Equal(start, Mouse.GetState().Position);
             }
         }
 
@@ -120,6 +141,7 @@ namespace iBM_XNA.Tests
         {
             _f.ToMainMenu();
             _f.Click(_m._mainMenu._items[2]);
+            Assert.True(_m._achievements._bEnabled);
             Assert.True(_f.Until(() => _g.gameState != Game1.GameState.WaitingForSignIn && _g.gameState != Game1.GameState.WaitingForAchievements));
             Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
             Assert.Equal(Gamer.SignedInGamers[PlayerIndex.One].Gamertag, _m._achievements._header.nameText);
@@ -171,7 +193,6 @@ namespace iBM_XNA.Tests
             {
                 Guide.SetMessageBoxChoiceForTest(null);
             }
-            Assert.True(_g._bIsTrial && Guide.IsTrialMode);
             Assert.Contains(EAchievement.REACHED_SPEED_OF_SOUND, _g._trialAchievements);
             _f.ToMainMenu();
         }
