@@ -36,11 +36,12 @@ namespace iBM_XNA.Tests
             _f.Click(_v._startButton);
             Vector2 bottom = new Vector2(0, _g._level._bounds._origin.Y + _g._level._bounds._size.Y + 600);
             List<Actor> balls = _g._gameManager._tickableActors.FindAll(a => a is Ball);
-            foreach (Actor bonus in collectBonuses ? _g._gameManager._tickableActors.FindAll(a => a is Bonus) : new List<Actor>())
-            {
-                balls[0].SetPosition(bonus.GetPosition());
-                _f.Frames(1);
-            }
+            if (collectBonuses)
+                foreach (Actor bonus in _g._gameManager._tickableActors.FindAll(a => a is Bonus))
+                {
+                    balls[0].SetPosition(bonus.GetPosition());
+                    _f.Frames(1);
+                }
             foreach (Actor a in balls)
                 a.SetPosition(reachGoal ? _g._gameManager._goal.GetPosition() : bottom);
             if (time >= 0)
