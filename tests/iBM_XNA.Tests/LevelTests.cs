@@ -41,6 +41,8 @@ namespace iBM_XNA.Tests
             if (m._bMapTransition)
                 _f.Click(400, 240);
             Assert.True(m._listLevels._bEnabled);
+            // The list's score line stays on one line of its 200 px box.
+            Assert.Equal(1, _g._resourceManager._fontMediumNoOutline.CountNumberOfLines(new Rect2(0, 0, 200, 100), "3/3 - Score 9999", Font.Alignment.Left));
             _f.Frames(20);
             UIListLevelItem card = m._listLevels._focusedItem;
             _f.Click(card);
