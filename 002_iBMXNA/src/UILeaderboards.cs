@@ -364,10 +364,10 @@ namespace iBM_XNA
                 {
                     SignedInGamer signedInGamer = Gamer.SignedInGamers[ PlayerIndex.One ];
                     LeaderboardIdentity leaderboardId   = LeaderboardIdentity.Create( LeaderboardKey.BestScoreLifeTime, BestScoreLeaderboard );
+                    _game.gameState     = Game1.GameState.WaitingForBestScoreLeaderboard;
                     // Asks for LeaderboardPageSize rows around the signed-in gamer, with the gamer
                     // also passed as the async state that the callback checks.
                     LeaderboardReader.BeginRead( leaderboardId, signedInGamer, LeaderboardPageSize, new AsyncCallback( LeaderboardReadCallback ), signedInGamer );
-                    _game.gameState     = Game1.GameState.WaitingForBestScoreLeaderboard;
                 }
             }
             else 
