@@ -34,10 +34,9 @@ namespace iBM_XNA
 
             public void Play()
             {
-                _soundEffectInstance.Play();
-                // Volume is applied after Play, so a change to VolumeSoundEffects takes effect on
-                // the next play of each sound.
+                // Volume is applied before Play, so the sound starts at the current effects volume.
                 _soundEffectInstance.Volume = AudioDevice.VolumeSoundEffects;
+                _soundEffectInstance.Play();
 
             }
         }
@@ -132,7 +131,6 @@ namespace iBM_XNA
                 if (!MediaPlayer.GameHasControl) return;
                 if (_musicIndex != musicIndex)
                 {
-                    _musicIndex = musicIndex;
                     if (musicIndex == 0)
                     {
                         _myBackgroundMusic = _game.Content.Load<Song>("musics/bgm_ingame");
@@ -144,6 +142,8 @@ namespace iBM_XNA
 
                     MediaPlayer.IsRepeating = true;
                     MediaPlayer.Play(_myBackgroundMusic);
+                    // Recorded only once the song plays, so a failed load or play is tried again.
+                    _musicIndex = musicIndex;
                 }
             }
             catch (Exception) { 

@@ -612,9 +612,10 @@ namespace iBM_XNA
                     float eyesScale = size * (float)(28.0f) / 200.0f;
 
                     Vector2 offset = sourceActor.GetPosition() - center_pos;
-                    // If the source actor is this ball itself, offset is zero and Normalize yields
-                    // NaN.
-                    offset.Normalize();
+                    // If the source actor is this ball itself, offset is zero and the pupils stay
+                    // centred.
+                    if (offset != Vector2.Zero)
+                        offset.Normalize();
                     float maxOffset = eyesScale * 12.0f / 32.0f;
                     Vector2 offset2 = offset * maxOffset;
 

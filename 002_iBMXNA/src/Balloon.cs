@@ -128,7 +128,7 @@ namespace iBM_XNA
 			
 			Rect2 bound = new Rect2(-width,-height,2*width,2*height);
 
-			_game._renderUtils.DrawTextureOrientedRect(bound,pos,_angle,Vector2.One,ETextures.Balloon,_uvs.GetRectangle());
+			_game._renderUtils.DrawTextureOrientedRect(bound,pos,_angle,Vector2.One,ETextures.Balloon,_uvs.GetRectangle(),color);
 
 		}
 		public override  void SaveState (ref ActorState state)

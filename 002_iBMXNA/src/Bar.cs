@@ -366,6 +366,7 @@ namespace iBM_XNA
                 if (_joints[0] != null)
                 {
                     Physics.GetInstance()._world.DestroyJoint(_joints[0]);
+                    _joints[0] = null;
                 }
                 if (prevActor._physicsComponent._body != null)
                 {
@@ -378,6 +379,7 @@ namespace iBM_XNA
                 if (_joints[1] != null)
                 {
                     Physics.GetInstance()._world.DestroyJoint(_joints[1]);
+                    _joints[1] = null;
                 }
                 if (lastActor._physicsComponent._body != null)
                 {
@@ -514,6 +516,8 @@ namespace iBM_XNA
             _id = state._id;
 
             Create(state._start, state._end, null, null, 6.0f);
+            _firstAnchorIndex = state._anchorId[0];
+            _lastAnchorIndex = state._anchorId[1];
             
             Vector2 anchor = Vector2.Zero;
             if (_firstActor != null)

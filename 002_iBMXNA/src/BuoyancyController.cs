@@ -84,7 +84,7 @@ namespace iBM_XNA
             {
                 float r = shape._radius * shape._radius;
                 float l2 = l * l;
-                float area = r * ( ( float )Math.Sin( l / shape._radius ) + ( float )Math.PI * 0.5f ) + l * ( float )Math.Sqrt( r - l2 );
+                float area = r * ( ( float )Math.Asin( l / shape._radius ) + ( float )Math.PI * 0.5f ) + l * ( float )Math.Sqrt( r - l2 );
                 float com = -0.66666667f * ( float )Math.Pow( r - l2, 1.5f ) / area;
                 
                 c = new Vector2( p.X + normal.X * com, p.Y + normal.Y * com );
@@ -142,9 +142,9 @@ namespace iBM_XNA
                         {
                             // Completley submerged
                             MassData massData;
-                            shape.ComputeMass( out massData, density );
+                            shape.ComputeMass( out massData, 1 );
                             c               = Box2D.XNA.MathUtils.Multiply( ref xf, massData.center );
-                            return massData.mass / density;
+                            return massData.mass;
                         }
                         else
                         {

@@ -1132,7 +1132,6 @@ namespace iBM_XNA
 			{
 				_gameData.levelIndex = -1;
 			}
-			IsolatedStorageFileStream fileStream = null;
             try
             {
                 // Data is written to memory first and the file is opened with Create, replacing
@@ -1142,7 +1141,7 @@ namespace iBM_XNA
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
 
                 string fileName = "savegame.bin";
-                fileStream = storage.OpenFile(fileName, FileMode.Create);
+                using IsolatedStorageFileStream fileStream = storage.OpenFile(fileName, FileMode.Create);
 
                 if (fileStream != null)
                 {
@@ -1175,14 +1174,13 @@ namespace iBM_XNA
 		/// </summary>
 		private void LoadGameData()
 		{
-			IsolatedStorageFileStream fileStream = null;
             try
             {
 				if ( _gameData == null )
 					_gameData = new SaveGameData(this);
 
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
-				fileStream = storage.OpenFile("savegame.bin", FileMode.Open, FileAccess.Read);
+				using IsolatedStorageFileStream fileStream = storage.OpenFile("savegame.bin", FileMode.Open, FileAccess.Read);
 				
 				// An empty file is skipped without reading.
 				if ( fileStream.Length  > 0 )

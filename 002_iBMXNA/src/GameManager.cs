@@ -631,7 +631,7 @@ namespace iBM_XNA
                 _numImpacts++;
             }
 
-            if ((pointCount < -5.0f) && (ball._starEmitter._activeParticles == 0))
+            if ((pointCount > 5.0f) && (ball._starEmitter._activeParticles == 0))
             {
                 ball._starEmitter.ForceSpawnParticle(0);
             }
@@ -673,11 +673,11 @@ namespace iBM_XNA
             {
                 Ball ball;
 
+                // A ball on either fixture is squeezed, and only while gameplay is enabled.
                 ball = GetBallFromShape(contact.GetFixtureA());
-                if (ball != null && !ball._bReachedGoal)
-                    return;
+                if (ball != null && !ball._bReachedGoal && !_game._gameManager._bDisableGameplay)
+                    ApplySqueeze(ball, oldManifold);
 
-                // Only the ball on fixture B is squeezed, and only while gameplay is enabled.
                 ball = GetBallFromShape(contact.GetFixtureB());
                 if (ball != null && !ball._bReachedGoal && !_game._gameManager._bDisableGameplay)
                     ApplySqueeze(ball, oldManifold);

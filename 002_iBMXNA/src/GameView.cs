@@ -530,9 +530,9 @@ namespace iBM_XNA
                             UnSelectAll();
                         }
                     }
-                    // Signs are only looked up when nothing was hit. Reading one hides the HUD and
+                    // Signs are looked up when nothing was selected. Reading one hides the HUD and
                     // opens the text dialog at its first line.
-                    if (!uiConsume && actor == null) {
+                    if (!uiConsume) {
                         // No click on a actor; check for sign reading
                         actor = _game._gameManager.SelectTickableActors(world, 34);
                         if (actor != null && actor._actorType == (ushort)ActorType.Sign) {
@@ -1151,10 +1151,10 @@ namespace iBM_XNA
 
         public override void DrawUI(GameTime gameTime)
         {
-            // Both values come from the Milliseconds component only, so they stay under one
-            // second.
+            // The frame time comes from the Milliseconds component only, so it stays under one
+            // second; time is the game's own clock, which the panel's blend start is read from.
             var deltaTime = (float)gameTime.ElapsedGameTime.Milliseconds*0.001f;
-            var time = (float)gameTime.TotalGameTime.Milliseconds*0.001f;
+            var time = _game._absoluteTime;
 
             _game._renderUtils.SetSamplerState(SamplerState.PointClamp);
             UpdateUI(deltaTime);

@@ -35,10 +35,12 @@ namespace iBM_XNA
             int index = 0;
 
             // Find current CurveIndex that we are greater than
-            for (index = 0; index < _points.Count() && _points[index]._inVal < _inVal; index++)
+            for (index = 0; index < _numPoints && _points[index]._inVal < _inVal; index++)
             { }
 
+            Array.Copy(_points, index, _points, index + 1, _numPoints - index);
             _points[index] = new InterpCurvePoint<T>(_inVal, _outVal);
+            _numPoints++;
             return index;
         }
 

@@ -46,7 +46,7 @@ namespace iBM_XNA {
                         // Blend between points with CurveInterpFunction that defines how. Must evaluate to 0.0-1.0
                         float Alpha = (_inVal - _points[i - 1]._inVal) / Diff;
                         PtIdx = i - 1;
-                        if (_points[i - 1].InterpMode == EInterpCurveMode.Linear)
+                        if (_points[i - 1].InterpMode == EInterpCurveMode.Linear || _points[i - 1].InterpMode == EInterpCurveMode.CurveAuto)
                         {
                             return MathUtils.Lerp(_points[i - 1]._outVal, _points[i]._outVal, Alpha);
                         }

@@ -47,7 +47,7 @@ namespace iBM_XNA
 							float Alpha = (_inVal - _points[p-1]._inVal)/diff;
 							PtIdx = p-1;
 							
-							if(_points[p-1].InterpMode == EInterpCurveMode.CurveAuto)
+							if(_points[p-1].InterpMode == EInterpCurveMode.Linear || _points[p-1].InterpMode == EInterpCurveMode.CurveAuto)
 							{
 								return MathUtils.Lerp(_points[p-1]._outVal, _points[p]._outVal, Alpha);
 							}

@@ -43,8 +43,8 @@ namespace iBM_XNA
                 picture = game._resourceManager._textures[(int)ETextures.StarCircle];
             }
 
-            // Read outside the try, so an entry with a null Gamer throws here.
-            nameText = entry.Gamer.Gamertag;
+            // An entry with no gamer gets an empty name.
+            nameText = entry.Gamer != null ? entry.Gamer.Gamertag : "";
             scoreText = String.Format("{0}", entry.Rating);
         }
 

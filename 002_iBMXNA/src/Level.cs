@@ -55,6 +55,7 @@ namespace iBM_XNA
             _viewScale = 1.0f;
             _bounds = new Rect2(0, 0, 0, 0);
             _inventory = new Inventory();
+            _actors = new List<Actor>();
             _currentActorId = 0;
             _bDoReorder = true;
 
@@ -156,7 +157,7 @@ namespace iBM_XNA
         {
             try
             {
-                Stream s = TitleContainer.OpenStream(fileName);
+                using Stream s = TitleContainer.OpenStream(fileName);
                 BinaryReader br = new BinaryReader(s);
                 Archive ar = new MemoryReader(br);
 
@@ -192,9 +193,9 @@ namespace iBM_XNA
                         ushort actorType = 0;
                         ar.Serialize(ref actorType);
                         // Without a creator the piece's bytes cannot be skipped, so loading stops
-                        // and keeps only the pieces read so far.
+                        // and keeps only the pieces read so far, with no joints.
                         if (actorType >= _actorCreator.Count() || _actorCreator[actorType] == null)
-                            break;
+                            return;
 
                         Actor actor = _actorCreator[actorType].CreateInstance(_game, ar);
 

@@ -169,14 +169,12 @@ namespace iBM_XNA
 
             for ( float t = fromTime; t < toTime; t += 0.01f )
             {
-                // True when t and t+0.01 fall in the same 0.2 band, which is the usual case. It is
-                // false only on the step that crosses a level boundary.
-                if ( MathUtils.GoogleModulo(t, 0.2f) < MathUtils.GoogleModulo(t+0.01f, 0.2f) )
+                // The modulo wraps back only on the step that crosses a level boundary (a multiple
+                // of 0.2), which places that level's island just past it.
+                if ( MathUtils.GoogleModulo(t+0.01f, 0.2f) < MathUtils.GoogleModulo(t, 0.2f) )
                 {
                     int itIndex;
-                    // Evaluates at _time, not t, so every island here lands on the same point.
-                    // AddIslandAt's distance check then keeps one of them.
-                    Vector2 p = _path.Eval( _time, Vector2.Zero, out itIndex );
+                    Vector2 p = _path.Eval( t+0.01f, Vector2.Zero, out itIndex );
                     AddIslandAt( p );
                 }
                 AddPastilleAt( t );

@@ -18,7 +18,7 @@ namespace iBM_XNA
 		{
 			_offset = 0;
 		}
-		void Seek(int InPos)
+		public override void Seek(int InPos)
 		{
 			_offset = InPos;
 		}
@@ -117,10 +117,10 @@ namespace iBM_XNA
 		}
 		public override void Serialize(byte[] data, int num)
 		{
-			if (_num > 0)
+			if (num > 0)
 			{
-				_reader.Read(data, _offset, num);
-				_offset += _num;
+				_reader.Read(data, 0, num);
+				_offset += num;
 			}
 			
 		}

@@ -74,7 +74,7 @@ namespace iBM_XNA
 				{
 					// Sideways sway offset of amplitude * sin(2t); it is applied only when
 					// drawing, so _pos and the bounds exclude it.
-					Vector2 temp = new Vector2(p._vel.Y, p._vel.X);
+					Vector2 temp = new Vector2(-p._vel.Y, p._vel.X);
 					temp.Normalize();
 					p._oscilationTime += deltaTime;
 				    p._deltaPos = temp*(_oscilationAmplitude*(float)System.Math.Sin(2 * p._oscilationTime));

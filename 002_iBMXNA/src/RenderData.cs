@@ -69,13 +69,15 @@ namespace iBM_XNA{
 
 				if (vertex.X < minPos.X) {
 					minPos.X = vertex.X;
-				} else if (vertex.X > maxPos.X) {
+				}
+				if (vertex.X > maxPos.X) {
 					maxPos.X = vertex.X;
 				}
 
 				if (vertex.Y < minPos.Y) {
 					minPos.Y = vertex.Y;
-				} else if (vertex.Y > maxPos.Y) {
+				}
+				if (vertex.Y > maxPos.Y) {
 					maxPos.Y = vertex.Y;
 				}
 			}

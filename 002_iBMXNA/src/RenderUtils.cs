@@ -135,9 +135,9 @@ namespace iBM_XNA
 		
 		public void DrawSolidTriList(ref Vector2[] vertices, int count, Color color)
 		{
-			// The limit is compared with a triangle count, while each triangle takes three array
-			// slots.
-			if (((this._texture != -1) || (this._fillCount >= kLimitVertices)))
+			// Each triangle takes three array slots, so the batch is drawn first when this call's
+			// triangles would not fit.
+			if (((this._texture != -1) || ((this._fillCount + count) * 3 >= kLimitVertices)))
 			{
 				this.Flush();
 			}
@@ -159,7 +159,7 @@ namespace iBM_XNA
 		/// </summary>
 		public void DrawSolidTriStrip(ref Vector2[] vertices, int count, Color color)
 		{
-			if (((this._texture != -1) || (this._fillCount >= kLimitVertices)))
+			if (((this._texture != -1) || ((this._fillCount + count) * 3 >= kLimitVertices)))
 			{
 				this.Flush();
 			}
@@ -181,7 +181,7 @@ namespace iBM_XNA
 		
 		public void DrawSolidPolygon(ref Vector2[] vertices, int count, Color color, bool outline, Color outlineColor)
 		{
-			if (((this._texture != -1) || (this._fillCount >= (kLimitVertices))))
+			if (((this._texture != -1) || ((this._fillCount + count) * 3 >= (kLimitVertices))))
 			{
 				this.Flush();
 			}
@@ -256,7 +256,7 @@ namespace iBM_XNA
 		{
 			// A different texture or a nearly full batch draws what is queued before this texture
 			// takes over.
-			if ((((this._texture != texture) || (this._fillTextureCount >= kLimitVertices))))
+			if ((((this._texture != texture) || ((this._fillTextureCount + count) * 3 >= kLimitVertices))))
 			{
 				this.Flush();
 			}
@@ -278,7 +278,7 @@ namespace iBM_XNA
 		
 		public void DrawTextureTriList(ref Vector2[] vertices, ref Vector2[] texCoord, int count, int texture, Color color)
 		{
-			if ((((this._texture != texture) || (this._fillTextureCount >= kLimitVertices))))
+			if ((((this._texture != texture) || ((this._fillTextureCount + count) * 3 >= kLimitVertices))))
 			{
 				this.Flush();
 			}
@@ -435,11 +435,11 @@ namespace iBM_XNA
 		/// </summary>
 		public void DrawSolidCircle(Vector2 center, float radius, Vector2 axis, Color color)
 		{
-			if ((((this._texture != -1) || (this._fillCount >= kLimitVertices))))
+			const int kSegments = 16;
+			if ((((this._texture != -1) || ((this._fillCount + kSegments) * 3 >= kLimitVertices))))
 			{
 				this.Flush();
 			}
-			const int kSegments = 16;
 			const double kIncrement = ((2.0 * System.Math.PI) / kSegments);
 			double theta = 0.0;
 			Color fillColor = color;
@@ -463,7 +463,7 @@ namespace iBM_XNA
 		
 		public void DrawSegment(Vector2 p1, Vector2 p2, Color color)
 		{
-			if ((((this._texture != -1) || (this._lineCount >= kLimitVertices))))
+			if ((((this._texture != -1) || (this._lineCount * 2 >= kLimitVertices))))
 			{
 				this.Flush();
 			}

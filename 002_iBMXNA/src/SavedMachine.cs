@@ -32,7 +32,7 @@ namespace iBM_XNA
             {
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
                 string path = string.Format("level_{0}.bin", levelId);
-                Stream stream = storage.OpenFile(path, FileMode.Create);
+                using Stream stream = storage.OpenFile(path, FileMode.Create);
                 Write(stream);
                 stream.Close();
             }
@@ -42,12 +42,11 @@ namespace iBM_XNA
 
         public void Read(Game1 game, Inventory inventory, int levelId)
         {
-            IsolatedStorageFileStream stream = null;
             try
             {
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
                 string path = string.Format("level_{0}.bin", levelId);
-                stream = storage.OpenFile(path, FileMode.Open, FileAccess.Read);
+                using IsolatedStorageFileStream stream = storage.OpenFile(path, FileMode.Open, FileAccess.Read);
 
                 // An empty file loads no items, but RestoreState still runs.
                 if (stream.Length > 0)

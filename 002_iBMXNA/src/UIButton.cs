@@ -42,6 +42,7 @@ namespace iBM_XNA
             _rect._origin = pos;
             _rect._size = size;
             _userData = null;
+            _onSelectCallback = new OnUIButtonSelectCallback(OnUIButtonSelectCallbackWrapper);
             _bIsToggleable = false;
             _bIsToggled = false;
             _bIsSelected = false;

@@ -270,9 +270,9 @@ namespace iBM_XNA
                         SetFocusedItem( item );
                         break;
                     }
-                }
 
-                index++;
+                    index++;
+                }
             }
 
             if ( _focusedItem == null )

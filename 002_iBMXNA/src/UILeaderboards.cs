@@ -203,7 +203,7 @@ namespace iBM_XNA
                 for( int index = 0; index < leaderboardReader.Entries.Count; ++index )
                 {
                     LeaderboardEntry leaderboardEntry = reader.Entries[index];
-                    bool bIsLocalPlayer = leaderboardEntry.Gamer.Gamertag == Gamer.SignedInGamers[ PlayerIndex.One ].Gamertag;
+                    bool bIsLocalPlayer = leaderboardEntry.Gamer != null && leaderboardEntry.Gamer.Gamertag == Gamer.SignedInGamers[ PlayerIndex.One ].Gamertag;
 
                     AddLeaderboard( leaderboardEntry );
                 }
@@ -218,9 +218,10 @@ namespace iBM_XNA
 
         /// <summary>
         /// The read was started with the signed-in gamer as its state object; a null state means
-        /// there is nothing to finish and the callback does nothing. Any exception from EndRead or
-        /// the refill sets the game to Idle and disables both page buttons, so no page request can
-        /// start on a reader that failed.
+        /// there is nothing to finish and the callback does nothing. The page buttons come back
+        /// only while the screen is still shown. Any exception from EndRead or the refill sets the
+        /// game to Error and disables both page buttons, so no page request can start on a reader
+        /// that failed.
         /// </summary>
         protected void LeaderboardReadCallback( IAsyncResult result )
         {
@@ -233,8 +234,8 @@ namespace iBM_XNA
 
                     FillLeaderboard( _leaderboardReader );
 
-                    _pageUpButton._bEnabled     = _leaderboardReader.CanPageUp;
-                    _pageDownButton._bEnabled   = _leaderboardReader.CanPageDown;
+                    _pageUpButton._bEnabled     = _bEnabled && _leaderboardReader.CanPageUp;
+                    _pageDownButton._bEnabled   = _bEnabled && _leaderboardReader.CanPageDown;
 
                     // Only the waiting state advances to viewing, so a state changed elsewhere
                     // while the request was pending is kept.
@@ -247,7 +248,7 @@ namespace iBM_XNA
                 }
                 catch( System.Exception )
                 {
-                    _game.gameState             = Game1.GameState.Idle;
+                    _game.gameState             = Game1.GameState.Error;
                     _pageUpButton._bEnabled     = false;
                     _pageDownButton._bEnabled   = false;
                 }
@@ -268,8 +269,8 @@ namespace iBM_XNA
 
                     FillLeaderboard( _leaderboardReader );
 
-                    _pageUpButton._bEnabled     = _leaderboardReader.CanPageUp;
-                    _pageDownButton._bEnabled   = _leaderboardReader.CanPageDown;
+                    _pageUpButton._bEnabled     = _bEnabled && _leaderboardReader.CanPageUp;
+                    _pageDownButton._bEnabled   = _bEnabled && _leaderboardReader.CanPageDown;
 
                     switch( _game.gameState )
                     {
@@ -280,7 +281,7 @@ namespace iBM_XNA
                 }
                 catch( System.Exception )
                 {
-                    _game.gameState             = Game1.GameState.Idle;
+                    _game.gameState             = Game1.GameState.Error;
                     _pageUpButton._bEnabled     = false;
                     _pageDownButton._bEnabled   = false;
                 }
@@ -300,8 +301,8 @@ namespace iBM_XNA
 
                     FillLeaderboard( _leaderboardReader );
 
-                    _pageUpButton._bEnabled     = _leaderboardReader.CanPageUp;
-                    _pageDownButton._bEnabled   = _leaderboardReader.CanPageDown;
+                    _pageUpButton._bEnabled     = _bEnabled && _leaderboardReader.CanPageUp;
+                    _pageDownButton._bEnabled   = _bEnabled && _leaderboardReader.CanPageDown;
 
                     switch( _game.gameState )
                     {
@@ -312,7 +313,7 @@ namespace iBM_XNA
                 }
                 catch( System.Exception )
                 {
-                    _game.gameState             = Game1.GameState.Idle;
+                    _game.gameState             = Game1.GameState.Error;
                     _pageUpButton._bEnabled     = false;
                     _pageDownButton._bEnabled   = false;
                 }

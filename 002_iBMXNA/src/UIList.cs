@@ -284,10 +284,8 @@ namespace iBM_XNA
                 {
                     if (_posFirstItem > 0 && _posLastItem > rectHeight)
                     {
-                        // The target offset puts the content end at the screen bottom. Example:
-                        // offset 50 with end 900 on a 480 high screen gives 50 - 420 = -370.
-                        float posCrop = _posFirstItem - (_posLastItem - rectHeight);
-                        _posFirstItem = MathUtils.Lerp(_posFirstItem, posCrop, 0.1F);
+                        // Pulled down past its top, the list eases back to start at the top.
+                        _posFirstItem = MathUtils.Lerp(_posFirstItem, 0, 0.1F);
                     }
                     else if (numVisibles > 1 && _posFirstItem < 0 && _posLastItem < rectHeight)
                     {
@@ -525,8 +523,8 @@ namespace iBM_XNA
                     else
                     {
                         deltaMotion = vDelta.X;
-                        float maxDelta = screenHeight * 0.5F;
-                        float minDelta = screenHeight * 0.5F;
+                        float maxDelta = screenWidth * 0.5F;
+                        float minDelta = screenWidth * 0.5F;
                         if (_posFirstItem > maxDelta)
                         {
                             deltaMotion *= 0.5F;

@@ -162,15 +162,15 @@ namespace iBM_XNA
         }
 
         /// <summary>
-        /// Resets the intro so each opening replays it. The first and third lines start 200 px off
-        /// the left edge and the second just past the right edge. Medal and stamp start 10x size at
-        /// 240 so they shrink in.
+        /// Resets the intro so each opening replays it, with input blocked until the stamp lands.
+        /// The first and third lines start 200 px off the left edge and the second just past the
+        /// right edge. Medal and stamp start 10x size at 240 so they shrink in.
         /// </summary>
         public override void Enable(bool bEnable)
         {
             _items[2]._bEnabled = false;
             base.Enable(bEnable);
-            _bDisableInput = false;
+            _bDisableInput = true;
 
             _animTime = 0.0f;
             _animState = AnimState.Time;

@@ -272,8 +272,7 @@ namespace iBM_XNA
                     int index = 0;
                     size = _curveSize.Eval(1f, size, out index);   
 
-                // Uses size.Y, the height, to centre horizontally.
-                offsetVector.X = (_game.width-size.Y)*.5f;
+                offsetVector.X = (_game.width-size.X)*.5f;
                 offsetVector.Y = _curvePos.Eval(1f, 20f * (int)Math.Floor(_game.height/320f), out index); 
 
                 // The loop bound is the game world's island count, so _items must hold at least

@@ -138,7 +138,7 @@ namespace iBM_XNA
 
             int ptIdx;
             curSize = _curveSize.Eval(1.0f, curSize, out ptIdx);
-            curPos.X = (_game.width - curSize.Y) * 0.5f;
+            curPos.X = (_game.width - curSize.X) * 0.5f;
             curPos.Y = _curvePos.Eval(1.0f, 120, out ptIdx);
             foreach (UIWidget thisElmt in this._widgetChildrenList) 
             {
@@ -426,7 +426,7 @@ namespace iBM_XNA
                             if (lvl._medal < 0)
                                 item._uvs = new Rectangle(448, 0, 64, 64);
                             else
-                                item._uvs = new Rectangle(curIsland.environment * 64, (curIsland.environment / 8) * 64, 64, 64);
+                                item._uvs = new Rectangle((curIsland.environment % 8) * 64, (curIsland.environment / 8) * 64, 64, 64);
                         }
                         
                         if (bUnlocked)

@@ -184,7 +184,7 @@ namespace iBM_XNA
 
 			return selected;
 		}
-		void Serialize (Archive ar)
+		public override void Serialize (Archive ar)
 		{
 			base.Serialize (ar);
 			byte b = 0;

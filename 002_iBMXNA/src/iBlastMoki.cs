@@ -53,6 +53,7 @@ namespace iBM_XNA
             {
                 outSourceRect = new Rect2(_rect._origin.X + 38, _rect._origin.Y, 48, 48);
                 Rect2 inventoryItemRect = new Rect2(_rect._origin.X, _rect._origin.Y + 8, 32, 32);
+                ownerAsGameItems._game._renderUtils.DrawTexturRect(inventoryItemRect, (ETextures)_texture, _uvs, Color.White);
             }
             else
             {

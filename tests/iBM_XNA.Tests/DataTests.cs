@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using iBM_Data;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace iBM_XNA.Tests
@@ -66,6 +67,54 @@ namespace iBM_XNA.Tests
             File.Delete(Path.Combine(AppContext.BaseDirectory, name));
             Assert.IsType<Disc>(Assert.Single(level._actors));
             level.Dispose();
+        }
+
+        // Job 5: raw byte blocks come through the map reader in order, and Seek reaches its offset.
+        [Fact]
+        public void MapReaderReadsRawBlocksInOrder()
+        {
+            Archive ar = new MemoryReader(new BinaryReader(new MemoryStream(new byte[] { 1, 2, 3, 4, 5 })));
+            byte[] block = new byte[2];
+            ar.Serialize(block, 2);
+            Assert.Equal(new byte[] { 1, 2 }, block);
+            ar.Serialize(block, 2);
+            Assert.Equal(new byte[] { 3, 4 }, block);
+            byte last = 0;
+            ar.Serialize(ref last);
+            Assert.Equal(5, last);
+            ar.Seek(1);
+            Assert.Equal(1, ((MemoryArchive)ar)._offset);
+        }
+
+        // Job 5: a level shape's bounds hold every vertex, whichever vertex comes first.
+        [Fact]
+        public void ShapeBoundsHoldEveryVertex()
+        {
+            StaticShapeRenderData shape = new StaticShapeRenderData();
+            shape.Create(new StaticShapeDef { _vertexCount = 3, _vertices = new[] { new Vector2(300, 200), new Vector2(100, 150), new Vector2(50, 100) } });
+            Assert.Equal(new Vector2(50, 100), shape._bounds._origin);
+            Assert.Equal(new Vector2(250, 100), shape._bounds._size);
+        }
+
+        // The curves the particles and lists are built from: linear keys blend on a colour curve,
+        // CurveAuto keys on a float curve, and AddPoint inserts a key into a part-filled curve.
+        [Fact]
+        public void CurvesBlendBetweenTheirKeys()
+        {
+            int index;
+            InterpCurveVector4 color = new InterpCurveVector4(3);
+            color.AppendPoint(0, Vector4.Zero);
+            color.AppendPoint(0.5f, Vector4.One);
+            color.AppendPoint(1, Vector4.Zero);
+            Assert.Equal(new Vector4(0.5f), color.Eval(0.25f, Vector4.One, out index));
+            Assert.Equal(new Vector4(0.5f), color.Eval(0.75f, Vector4.One, out index));
+            InterpCurveFloat pos = new InterpCurveFloat(3);
+            pos.AppendPoint(0, 0, EInterpCurveMode.CurveAuto);
+            pos.AppendPoint(1, 10, EInterpCurveMode.CurveAuto);
+            Assert.Equal(5, pos.Eval(0.5f, -1, out index));
+            pos.AddPoint(0.5f, 20);
+            Assert.Equal(10, pos.Eval(0.25f, -1, out index));
+            Assert.Equal(15, pos.Eval(0.75f, -1, out index));
         }
 
         // Job 12: GameWorld.Update's unlock rule, level score with the flowers bonus, island medal.

@@ -50,6 +50,7 @@ namespace iBM_XNA.Tests
                 _g._gameManager._simulationTime = time;
             }
             Assert.True(_f.Until(() => _v._listEndLevel._bEnabled));
+            Assert.True(_f.Until(() => !_v._listEndLevel._bDisableInput)); // the buttons answer once the intro is over
         }
 
         // Job 12: all balls in the goal give the end screen with score and medal, and progress is recomputed.

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -69,6 +71,9 @@ namespace iBM_XNA.Tests
             Assert.True(_f.Until(() => _m._listLevels._bEnabled));
             Assert.False(_m._listIslands._bEnabled);
             Assert.Equal(_g._gameWorld._islands[1].Levels.Length, _m._listLevels._widgetChildrenList.FindAll(w => w._bEnabled).Count);
+            // The third island's list shows the map with the islands passed on the way to it.
+            _m._listLevels.UpdateListLevel(3, true);
+            Assert.Equal(2, ((List<Vector2>)typeof(Map).GetField("_islands", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_m._map)).Count);
         }
 
         // Job 4: in the full version a locked card stays on the island list and says how many levels it needs.

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -64,6 +65,59 @@ namespace iBM_XNA.Tests
             Assert.True(g._gameManager._bHasFailed);
             Assert.False(g._gameManager._bHasWin);
             LevelPlay.Leave(_f);
+        }
+
+        // Job 10: a ball dropped onto a cog placed after it (the cog's fixture comes second in the
+        // contact) is squeezed by the hit before it reaches the ground.
+        [Fact]
+        public void BallDroppedOnACogIsSqueezed()
+        {
+            Game1 g = _f.Game;
+            LevelPlay.Open(_f, 0);
+            Ball ball = LevelPlay.FirstBall(g);
+            Vector2 rest = ball.GetPosition();
+            Wheel cog = new Wheel(g, true);
+            g._gameManager.AddUserActor(cog);
+            cog.Create(rest - new Vector2(0, 40), 0);
+            ball.SetPosition(rest - new Vector2(0, 180));
+            ball.UpdateBodyFromObject();
+            int impacts = g._gameManager._numImpacts;
+            LevelPlay.Start(_f);
+            Assert.True(_f.Until(() => g._gameManager._numImpacts > impacts, 60));
+            Assert.True(ball.GetPosition().Y < rest.Y - 10);
+            LevelPlay.Leave(_f);
+        }
+
+        // Job 10 in a water level: the water lifts a piece by its submerged area, a circle cut by
+        // the surface as its segment gives it, a wholly submerged polygon of density 0 by its area.
+        [Fact]
+        public void WaterMeasuresTheSubmergedArea()
+        {
+            MethodInfo submerged = typeof(BuoyancyController).GetMethod("ComputeSubmergedArea", BindingFlags.NonPublic | BindingFlags.Instance,
+                new[] { typeof(Fixture), typeof(Vector2), typeof(float), typeof(Box2D.XNA.Transform), typeof(Vector2).MakeByRefType() });
+            World world = Physics.GetInstance()._world;
+            Body body = world.CreateBody(new BodyDef());
+            try
+            {
+                FixtureDef circle = new FixtureDef();
+                circle.shape = new CircleShape { _radius = 1 };
+                FixtureDef box = new FixtureDef();
+                PolygonShape square = new PolygonShape();
+                square.Set(new[] { new Vector2(-1, -1), new Vector2(1, -1), new Vector2(1, 1), new Vector2(-1, 1) }, 4);
+                box.shape = square;
+                box.density = 0;
+                Box2D.XNA.Transform xf;
+                body.GetTransform(out xf);
+                // The surface at y = 0.5 leaves the cap above it dry.
+                object[] args = { body.CreateFixture(circle), Vector2.UnitY, 0.5f, xf, null };
+                Assert.Equal(MathF.PI - (MathF.Acos(0.5f) - 0.5f * MathF.Sqrt(0.75f)), (float)submerged.Invoke(Physics.GetInstance()._waterController, args), 3);
+                args = new object[] { body.CreateFixture(box), Vector2.UnitY, 5f, xf, null };
+                Assert.Equal(4, (float)submerged.Invoke(Physics.GetInstance()._waterController, args), 3);
+            }
+            finally
+            {
+                world.DestroyBody(body);
+            }
         }
 
         // Job 10: the level's bar keeps its end on the pin the map gives it; a bar attached to it
