@@ -39,7 +39,7 @@ namespace iBM_XNA
 
             Rect2 rectBG = new Rect2(_rect._origin.X, _rect._origin.Y, 256, 128);
             Rect2 sourceBG = new Rect2(0, 0, 256, 128);
-            _game._renderUtils.DrawTexturRect(rectBG, ETextures.UITutorial, sourceBG.GetRectangle(), Color.White);
+            _game._renderUtils.DrawTextureRect(rectBG, ETextures.UITutorial, sourceBG.GetRectangle(), Color.White);
 
             Rect2 tamp;
 
@@ -51,7 +51,7 @@ namespace iBM_XNA
                 // Icons form a two-column grid at (320, 176) in the sheet. For example, id 3 is
                 // column 1, row 1, which gives source (360, 216).
                 Rect2 source = new Rect2(320 + (40 * (_id % 2)), 176 + (40 * (_id / 2)), 40, 40);
-                _game._renderUtils.DrawTexturRect(rect, ETextures.kTextureEnv_First, source.GetRectangle(), Color.White);
+                _game._renderUtils.DrawTextureRect(rect, ETextures.kTextureEnv_First, source.GetRectangle(), Color.White);
 
                 tamp = new Rect2(_rect._origin.X + 50, _rect._origin.Y + 8, 194, 78);
             }

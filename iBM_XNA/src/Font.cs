@@ -127,7 +127,7 @@ namespace iBM_XNA
             Rectangle rectTex = new Rectangle(rx, ry, rw, rh);
             // The source rectangle is moved up one texel before drawing.
             rectTex.Y -= 1;
-            _game._renderUtils.DrawTexturRect(charRect, (ETextures)_texture, rectTex, color);
+            _game._renderUtils.DrawTextureRect(charRect, (ETextures)_texture, rectTex, color);
 
         }
 

@@ -1245,7 +1245,7 @@ namespace iBM_XNA
             _game._renderUtils.SetBlendState(BlendState.AlphaBlend);
             _game._camera.ScreenToWorld(out worldCenter, panelPosition);
             var lensRect = new Rect2(worldCenter.X, worldCenter.Y, 2*w, 2*w);
-            _game._renderUtils.DrawTexturRect(lensRect, ETextures.Lens, new Rectangle(0, 0, 128, 128), Color.White);
+            _game._renderUtils.DrawTextureRect(lensRect, ETextures.Lens, new Rectangle(0, 0, 128, 128), Color.White);
         }
 
         public void LoadContent()

@@ -340,7 +340,7 @@ namespace iBM_XNA
                 pos = (pos - originScreen) * s;
                 // The dot is 33×14 on screen and centred on its route point.
                 Rect2 rect = new Rect2( pos.X - 16, pos.Y - 7, 33, 14 );
-                _game._renderUtils.DrawTexturRect( rect, ETextures.MapPastilles, texCoords, Color.White );
+                _game._renderUtils.DrawTextureRect( rect, ETextures.MapPastilles, texCoords, Color.White );
             }
 
             for ( int i = 0; i < _islands.Count(); ++i )
@@ -350,7 +350,7 @@ namespace iBM_XNA
 
                 Rect2 texCoordsIsland = new Rect2( 0.0f, 0.0f, 166.0f / 256.0f, 152.0f / 256.0f );
                 // The island is 83×38, centred on its point with offsets of half its size.
-                _game._renderUtils.DrawTexturRect( new Rect2( pos.X - 42, pos.Y - 19, 83, 38 ), ETextures.MapPastilles, texCoordsIsland, Color.White );
+                _game._renderUtils.DrawTextureRect( new Rect2( pos.X - 42, pos.Y - 19, 83, 38 ), ETextures.MapPastilles, texCoordsIsland, Color.White );
             }
             }
         }

@@ -246,7 +246,7 @@ namespace iBM_XNA
 			if (_bIsShowingEnd)
 			{
 				Rectangle uv = new Rectangle(0, 0, 800, 480);
-				_game._renderUtils.DrawTexturRect(new Rect2(0.0f, 0.0f, _game.width, _game.height), ETextures.TheEnd, uv, Color.White);
+				_game._renderUtils.DrawTextureRect(new Rect2(0.0f, 0.0f, _game.width, _game.height), ETextures.TheEnd, uv, Color.White);
 			}
 			else if (_listLevels._bEnabled || _achievements._bEnabled || _leaderboards._bEnabled || _bMapTransition )
 			{

@@ -173,7 +173,7 @@ namespace iBM_XNA
             // game's width and height.
             Rect2 fadeRect = new Rect2(0, 0, screenWidth, screenHeight);
             Rect2 rect = new Rect2(0, 0, _game.width, _game.height);
-            _game._renderUtils.DrawTexturRect(rect, ETextures.Purchase, fadeRect.GetRectangle(), Color.White);
+            _game._renderUtils.DrawTextureRect(rect, ETextures.Purchase, fadeRect.GetRectangle(), Color.White);
 
             _game._renderUtils.SetBlendState(BlendState.AlphaBlend);
             _game._renderUtils.DrawSolidOrientedRect(new Rect2(0, 0, _game.width, _game.height), Vector2.Zero, 0.0f, Vector2.One, new Color(0, 0, 0, 160), false, Color.Black);

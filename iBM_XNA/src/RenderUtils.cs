@@ -336,7 +336,7 @@ namespace iBM_XNA
 			this.DrawTexturePolygon(ref vertices, ref uv, count, texture, color);
 		}
 		
-		public void DrawTexturRect(Rect2 rect, ETextures texture, Rect2 srcRect, Color color)
+		public void DrawTextureRect(Rect2 rect, ETextures texture, Rect2 srcRect, Color color)
 		{
 			if ((color.A == 0))
 			{
@@ -352,7 +352,7 @@ namespace iBM_XNA
 			this.DrawTextureQuad(ref points, 4, ((int)(texture)), srcRect, color);
 		}
 		
-		public void DrawTexturRect(Rect2 rect, ETextures texture, Rectangle srcRect, Color color)
+		public void DrawTextureRect(Rect2 rect, ETextures texture, Rectangle srcRect, Color color)
 		{
 			if ((color.A == 0))
 			{

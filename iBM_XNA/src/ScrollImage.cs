@@ -55,7 +55,7 @@ namespace iBM_XNA
             uvs._size.Y     /= 1024;
 
 
-            resourceManager._game._renderUtils.DrawTexturRect( _windowRect, _texture, uvs, Color.White );
+            resourceManager._game._renderUtils.DrawTextureRect( _windowRect, _texture, uvs, Color.White );
         }
     }
 }

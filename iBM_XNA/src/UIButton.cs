@@ -108,7 +108,7 @@ namespace iBM_XNA
         public override void Draw(ResourceManager resourceManager)
         {
             //render
-            resourceManager._game._renderUtils.DrawTexturRect(_rect, (ETextures)_texture, (_bIsSelected || _bIsToggled) ? _selectedUvs : _uvs, Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(_rect, (ETextures)_texture, (_bIsSelected || _bIsToggled) ? _selectedUvs : _uvs, Color.White);
         }
     }
 }

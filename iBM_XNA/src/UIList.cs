@@ -93,11 +93,11 @@ namespace iBM_XNA
                 // if selected, display background + highlighted text
                 if (((UIList)_owner)._selectedItem == this)
                 {
-                    resourceManager._game._renderUtils.DrawTexturRect(_rect, (ETextures)_texture, _uvs, ((UIList)_owner)._itemHighlightedColor);
+                    resourceManager._game._renderUtils.DrawTextureRect(_rect, (ETextures)_texture, _uvs, ((UIList)_owner)._itemHighlightedColor);
                 }
                 else
                 {
-                    resourceManager._game._renderUtils.DrawTexturRect(_rect, (ETextures)_texture, _uvs, ((UIList)_owner)._itemColor);
+                    resourceManager._game._renderUtils.DrawTextureRect(_rect, (ETextures)_texture, _uvs, ((UIList)_owner)._itemColor);
                 }
             }
 

@@ -329,7 +329,7 @@ namespace iBM_XNA
                 _bgColor = new Color(255, 255, 255, 0);
                 Rect2 uiBg = new Rect2(_game.width * 0.5f - 198, _game.height * 0.5f - 130, 395, 205);
                 Rectangle uiBgUVs = new Rectangle(0, 0, 395, 205);
-                _game._renderUtils.DrawTexturRect(uiBg, ETextures.UIWin, uiBgUVs, Color.White);
+                _game._renderUtils.DrawTextureRect(uiBg, ETextures.UIWin, uiBgUVs, Color.White);
 
                 resourceManager._fontLarge.Render(new Rect2(_game.width * 0.5f - 172, _game.height * 0.5f - 116, (int)348, (int)320), Strings.LevelCleared, Font.Alignment.Center, Color.White, Font.Alignment.Top);
             }
@@ -362,7 +362,7 @@ namespace iBM_XNA
                 // are drawn in a row 63 px apart, so the 64 px icons overlap by one pixel.
                 if (_game._gameManager._numBonusCollected > 5)
                 {   
-                    _game._renderUtils.DrawTexturRect(new Rect2(_firstLineOffset, lineOffsetIcons, 64, 64), ETextures.Bonus, new Rectangle(0, 0, 64, 64), Color.White);
+                    _game._renderUtils.DrawTextureRect(new Rect2(_firstLineOffset, lineOffsetIcons, 64, 64), ETextures.Bonus, new Rectangle(0, 0, 64, 64), Color.White);
                     time = string.Format("x {0}", _game._gameManager._numBonusCollected);
                     resourceManager._fontMediumNoOutline.Render(new Rect2(_firstLineOffset + 160, lineOffsetIcons + 20, 64, 64), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
                 }
@@ -370,7 +370,7 @@ namespace iBM_XNA
                 {
                     for (int i = 0; i < _game._gameManager._numBonusCollected; ++i)
                     {
-                        _game._renderUtils.DrawTexturRect(new Rect2(_firstLineOffset + i * 63, lineOffsetIcons, 64, 64), ETextures.Bonus, new Rectangle(0, 0, 64, 64), Color.White);
+                        _game._renderUtils.DrawTextureRect(new Rect2(_firstLineOffset + i * 63, lineOffsetIcons, 64, 64), ETextures.Bonus, new Rectangle(0, 0, 64, 64), Color.White);
                     }
                 }
 

@@ -127,7 +127,7 @@ namespace iBM_XNA
             Rect2 uvs = new Rect2(-_offset/512, 120f/1024, 1f, 640f/1024);
 
             Rect2 rect = new Rect2(0f, 0f, _game.width, _game.height);
-            _game._renderUtils.DrawTexturRect(rect, (ETextures)tex, uvs, Color.White);
+            _game._renderUtils.DrawTextureRect(rect, (ETextures)tex, uvs, Color.White);
         }
 
         public override void Enable(bool bEnable)
@@ -187,7 +187,7 @@ namespace iBM_XNA
                         {
                             Rectangle srcRect = new Rectangle (0, 326, 480, 58);
                             Rect2 dstRect = new Rect2 ((_game.width - 640) * 0.5f, height, 640, 58);
-                            resourceManager._game._renderUtils.DrawTexturRect (dstRect, ETextures.UIIslandBG, srcRect, Color.White);
+                            resourceManager._game._renderUtils.DrawTextureRect (dstRect, ETextures.UIIslandBG, srcRect, Color.White);
                         }
 
                         {

@@ -50,12 +50,12 @@ namespace iBM_XNA
                 if (_numLevelsToUnlock > 0)
                 {
                     Rectangle source = new Rectangle(32, 144, 192, 112);
-                    resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UI_I_Moshitozor, source, Color.White);
+                    resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UI_I_Moshitozor, source, Color.White);
                 }
                 else
                 {
                     Rectangle source = new Rectangle(32, 0, 192, 144);
-                    resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UI_I_Moshitozor, source, Color.White);
+                    resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UI_I_Moshitozor, source, Color.White);
                 }
 
                 return;
@@ -83,7 +83,7 @@ namespace iBM_XNA
                 source2.Height *= -1;
             }
 
-            resourceManager._game._renderUtils.DrawTexturRect(rect2, ETextures.UIIslandShots, source2, Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(rect2, ETextures.UIIslandShots, source2, Color.White);
 
             Rectangle source1 = new Rectangle(0, 0, 184, 120);
             Color kColor1 = Color.White;
@@ -92,7 +92,7 @@ namespace iBM_XNA
             rect = new Rect2(_rect);
             rect._origin += translate - center;
 
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIIslandCadre, source1, kColor1);
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIIslandCadre, source1, kColor1);
 
             if (_numLevelsToUnlock > 0)
             {
@@ -101,7 +101,7 @@ namespace iBM_XNA
                 lockPos -= center;
                 Rect2 rect3 = new Rect2(lockPos.X, lockPos.Y, 74 * scale.X, 56 * scale.Y);
                 rect3._origin += translate;
-                resourceManager._game._renderUtils.DrawTexturRect(rect3, ETextures.UIIslandCadre, source3, Color.White);
+                resourceManager._game._renderUtils.DrawTextureRect(rect3, ETextures.UIIslandCadre, source3, Color.White);
             }
 
             // Medals appear only on the upright card. A value of -1 means no medal.
@@ -142,7 +142,7 @@ namespace iBM_XNA
             rect5._origin += pos - center;
             rect5._origin.Y -= 1;
             rect5._size.Y += 2;
-            resourceManager._game._renderUtils.DrawTexturRect(rect5, ETextures.UIIslandCadre, source4, Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(rect5, ETextures.UIIslandCadre, source4, Color.White);
         }
     }
 }

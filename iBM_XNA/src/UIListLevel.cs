@@ -345,7 +345,7 @@ namespace iBM_XNA
 
                 Rect2 rectUV = new Rect2(0, 71, width, height);
                 Rect2 posRectMessageBox = new Rect2(posEnd.X, posEnd.Y, width, height);
-                resourceManager._game._renderUtils.DrawTexturRect(posRectMessageBox, ETextures.UILevelMenu, rectUV.GetRectangle(), Color.White);
+                resourceManager._game._renderUtils.DrawTextureRect(posRectMessageBox, ETextures.UILevelMenu, rectUV.GetRectangle(), Color.White);
                 // Shows unlocked/total for the island and the overall score.
                 string s = String.Format("{0}/{1} - Score {2}", _numUnlockedLevels, _numLevelsInIsland, resourceManager._game._gameData._score);
                 resourceManager._fontMediumNoOutline.Render(new Rect2(posEnd.X + 7, posEnd.Y + 20, 200, 100), s, Font.Alignment.Left, Color.White, Font.Alignment.Top);

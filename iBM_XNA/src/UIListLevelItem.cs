@@ -32,13 +32,13 @@ namespace iBM_XNA
 			// Preview image: at scale 1 this is a 96x96 box offset 10 right and 28 down from the
 			// item's origin.
 			Rect2 uvs = new Rect2(((float)(_rect._origin.X + (10f * scale.X))), ((float)(_rect._origin.Y + (28f * scale.Y))), ((float)(96f * scale.X)), ((float)(96.0f * scale.Y)));
-			resourceManager._game._renderUtils.DrawTexturRect(uvs, ((iBM_XNA.ETextures)this._texture), this._uvs, Color.White);
+			resourceManager._game._renderUtils.DrawTextureRect(uvs, ((iBM_XNA.ETextures)this._texture), this._uvs, Color.White);
 			// Reassigns the integer-truncated copy taken before drawing, so fractional UVs are
 			// dropped after the first draw.
 			this._uvs = srcUVs;
 			Rectangle src = new Rectangle(288, 0, 120, 200);
 			Color msgColor = Color.White;
-			resourceManager._game._renderUtils.DrawTexturRect(_rect, iBM_XNA.ETextures.UILevelMenu, src, Color.White);
+			resourceManager._game._renderUtils.DrawTextureRect(_rect, iBM_XNA.ETextures.UILevelMenu, src, Color.White);
 			iBM_XNA.Font boardFont = resourceManager._fontMediumNoOutline;
 			// Floors the title position to whole pixels; its height is a fixed 142 and is not
 			// scaled.

@@ -146,7 +146,7 @@ namespace iBM_XNA
             Rectangle source = new Rectangle(0, 0, 340, 170);
             Rect2 rectBG = new Rect2(0, 0, 170, 85);
 
-            _game._renderUtils.DrawTexturRect(rectBG, ETextures.UILogo, source, Color.White);
+            _game._renderUtils.DrawTextureRect(rectBG, ETextures.UILogo, source, Color.White);
         }
 
         public override void Draw(ResourceManager resourceManager)

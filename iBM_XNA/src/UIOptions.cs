@@ -213,23 +213,23 @@ namespace iBM_XNA
             // The track is drawn from a left cap, a filled part up to the cursor center, an empty
             // part, and a right cap, all taken from a 64-pixel-wide texture.
             rect = new Rect2(xp, rect._origin.Y, kBarElementWidth, kBarElementHeight);
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIScrollbar, new Rect2(0 * kBarElementWidth / 64.0f, 0.375f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIScrollbar, new Rect2(0 * kBarElementWidth / 64.0f, 0.375f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
             xp += kBarElementWidth;
 
             rect = new Rect2(xp, rect._origin.Y, Math.Max(cursorX + _cursorSize.X * 0.5f - xp + _rect._origin.X, 0), kBarElementHeight);
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIScrollbar, new Rect2(kBarElementWidth / 64.0f, 0.375f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIScrollbar, new Rect2(kBarElementWidth / 64.0f, 0.375f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
             xp += cursorX + _cursorSize.X * 0.5f;
 
             rect = new Rect2(xp, rect._origin.Y, _rect._size.X + _rect._origin.X - xp - kBarElementWidth, kBarElementHeight);
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIScrollbar, new Rect2(kBarElementWidth / 64.0f, 0.625f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIScrollbar, new Rect2(kBarElementWidth / 64.0f, 0.625f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
 
             xp = _rect._size.X + _rect._origin.X - kBarElementWidth;
 
             rect = new Rect2(xp, rect._origin.Y, kBarElementWidth, kBarElementHeight);
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIScrollbar, new Rect2(2 * kBarElementWidth / 64.0f, 0.625f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIScrollbar, new Rect2(2 * kBarElementWidth / 64.0f, 0.625f, kBarElementWidth / 64.0f, kBarElementHeight / 64.0f), new Color(255, 255, 255));
 
             rect = new Rect2(_rect._origin.X + cursorX, rect._origin.Y - 8, _cursorSize.X, _cursorSize.Y);
-            resourceManager._game._renderUtils.DrawTexturRect(rect, ETextures.UIScrollbar, _cursorUVs, new Color(255, 255, 255));
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIScrollbar, _cursorUVs, new Color(255, 255, 255));
 
             rect = new Rect2(_rect);
 

@@ -58,7 +58,7 @@ namespace iBM_XNA {
             uv = tiles._uvs[line * 3];
             // The texture id is cast straight to ETextures, so it must be a valid index into the
             // texture array.
-            resourceManager._game._renderUtils.DrawTexturRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
 
             // middle
             float middleStopX = frame._origin.X + frame._size.X - tiles._uvs[line * 3 + 2]._size.X;
@@ -67,7 +67,7 @@ namespace iBM_XNA {
             rectangle._size.X = middleStopX - rectangle._origin.X;
             rectangle._size.Y = frame._size.Y;
             uv = tiles._uvs[line * 3 + 1];
-            resourceManager._game._renderUtils.DrawTexturRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
 
             // right corner
             rectangle._origin.X = middleStopX;
@@ -75,7 +75,7 @@ namespace iBM_XNA {
             rectangle._size.X = tiles._uvs[line * 3 + 2]._size.X;
             rectangle._size.Y = frame._size.Y;
             uv = tiles._uvs[line * 3 + 2];
-            resourceManager._game._renderUtils.DrawTexturRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(rectangle, (ETextures)texture, uv.GetRectangle(), Color.White);
         }
 
         // for bgs

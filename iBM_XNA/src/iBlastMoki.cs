@@ -53,12 +53,12 @@ namespace iBM_XNA
             {
                 outSourceRect = new Rect2(_rect._origin.X + 38, _rect._origin.Y, 48, 48);
                 Rect2 inventoryItemRect = new Rect2(_rect._origin.X, _rect._origin.Y + 8, 32, 32);
-                ownerAsGameItems._game._renderUtils.DrawTexturRect(inventoryItemRect, (ETextures)_texture, _uvs, Color.White);
+                ownerAsGameItems._game._renderUtils.DrawTextureRect(inventoryItemRect, (ETextures)_texture, _uvs, Color.White);
             }
             else
             {
                 outSourceRect = _rect; outSourceRect._origin.X += 8;
-                ownerAsGameItems._game._renderUtils.DrawTexturRect(outSourceRect, (ETextures)_texture, _uvs, Color.White);
+                ownerAsGameItems._game._renderUtils.DrawTextureRect(outSourceRect, (ETextures)_texture, _uvs, Color.White);
             }
 
             int displayedNumItems = Math.Min(9, _numItems);

@@ -33,7 +33,7 @@ namespace iBM_XNA.Tests
             for (int i = 0; i < 300; i++)
                 r.DrawSolidCircle(Vector2.Zero, 5, Vector2.One, Color.White);
             for (int i = 0; i < 2000; i++)
-                r.DrawTexturRect(new Rect2(0, 0, 10, 10), ETextures.Cog, new Rect2(0, 0, 1, 1), Color.White);
+                r.DrawTextureRect(new Rect2(0, 0, 10, 10), ETextures.Cog, new Rect2(0, 0, 1, 1), Color.White);
             for (int i = 0; i < 6000; i++)
                 r.DrawSegment(Vector2.Zero, Vector2.One, Color.White);
             r.Flush();
