@@ -6,7 +6,7 @@ namespace iBM_XNA
 	{
 		public Vector2 _pos;
 		public Vector2 _scale;
-		public Vector2 _dummy;
+		public Vector2 _extent;
 		public float _angle;
 		public ushort _id;
 		public bool _bValid;

@@ -318,16 +318,16 @@ namespace iBM_XNA
         {
             ActorState val = state;
             base.SaveState(ref val);
-                // The extents are written into the _dummy slot of the caller's state.
-                state._dummy.X = _box._extent.X;
-                state._dummy.Y = _box._extent.Y;
+                // The extents are written into the _extent slot of the caller's state.
+                state._extent.X = _box._extent.X;
+                state._extent.Y = _box._extent.Y;
         }
 
         public override void RestoreFromState(ActorState state)
         {
             base.RestoreFromState(state);
 
-            _box._extent = state._dummy;
+            _box._extent = state._extent;
             _box._center = state._pos;
             _angle = state._angle;
 

@@ -294,8 +294,8 @@ namespace iBM_XNA
         public override void SaveState(ref ActorState state)
         {
             base.SaveState(ref state);
-            // Both components of _dummy hold the radius, and RestoreFromState reads back only X.
-            state._dummy.Y = state._dummy.X = GetRadius();
+            // Both components of _extent hold the radius, and RestoreFromState reads back only X.
+            state._extent.Y = state._extent.X = GetRadius();
         }
 
         public override void RestoreFromState(ActorState state)
@@ -304,7 +304,7 @@ namespace iBM_XNA
 
             _angle = state._angle;
             SetPosition(state._pos);
-            SetRadius(state._dummy.X);
+            SetRadius(state._extent.X);
 
             // The body is only rebuilt here for plain discs; subclasses such as Wheel are left to
             // create their own.
