@@ -6,5 +6,5 @@ namespace iBM_XNA
     /// Button callbacks get an object userData, unlike the scrollbar's Int32 one.
     /// </summary>
     public delegate void OnUIButtonSelectCallback(Int32 index, object userData);
-    public delegate void OnScrollbarChangeValue(float vlaue, Int32 userData);
+    public delegate void OnScrollbarChangeValue(float value, Int32 userData);
 }

@@ -717,7 +717,7 @@ namespace iBM_XNA
         /// the caller's coordinates into physics-world units. For example, center (100, 200) with
         /// radius 5 gives the box (4.75, 9.75)-(5.25, 10.25).
         /// </summary>
-        Actor SelectAnyObject(Vector2 center, float radius, Actor actorNotToSelect, int selectFlags, int actorType, int actorTypeNoToSelect)
+        Actor SelectAnyObject(Vector2 center, float radius, Actor actorNotToSelect, int selectFlags, int actorType, int actorTypeNotToSelect)
         {
             AABB aabb = new AABB();
             aabb.lowerBound = new Vector2((center.X - radius) * 0.05f, (center.Y - radius) * 0.05f);
@@ -725,7 +725,7 @@ namespace iBM_XNA
 
             BroadPhase broadPhase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
             DynamicTree tree = broadPhase.GetDynamicTree();
-            SelectAnyActorCallback callback = new SelectAnyActorCallback(center, radius, actorNotToSelect, selectFlags, actorType, actorTypeNoToSelect);
+            SelectAnyActorCallback callback = new SelectAnyActorCallback(center, radius, actorNotToSelect, selectFlags, actorType, actorTypeNotToSelect);
             tree.Query(callback.ReportFixtureCallback, ref aabb);
 
             return callback._selectedActor;
@@ -804,18 +804,18 @@ namespace iBM_XNA
             Actor _actorNotToSelect;
             int _selectFlags;
             int _actorType;
-            int _actorTypeNoToSelect;
+            int _actorTypeNotToSelect;
             public Actor _selectedActor;
             public float _closestDist;
 
-            public SelectAnyActorCallback(Vector2 center, float radius, Actor actorNotToSelect, int selectFlags, int actorType, int actorTypeNoToSelect)
+            public SelectAnyActorCallback(Vector2 center, float radius, Actor actorNotToSelect, int selectFlags, int actorType, int actorTypeNotToSelect)
             {
                 _center = center;
                 _radius = radius;
                 _actorNotToSelect = actorNotToSelect;
                 _selectFlags = selectFlags;
                 _actorType = actorType;
-                _actorTypeNoToSelect = actorTypeNoToSelect;
+                _actorTypeNotToSelect = actorTypeNotToSelect;
                 // Starting at 1,000,000 (squared) means a candidate farther than 1000 units is
                 // never chosen.
                 _closestDist = 1000000;
@@ -837,10 +837,10 @@ namespace iBM_XNA
                     if (actor == null)
                         return true;
 
-                    // A zero _actorTypeNoToSelect disables the type exclusion.
+                    // A zero _actorTypeNotToSelect disables the type exclusion.
                     if ((_actorNotToSelect != null && actor == _actorNotToSelect) ||
-                        (_actorType != (int)ActorType.None && _actorType != actor._actorType) || ((_actorTypeNoToSelect != 0)
-                        && _actorTypeNoToSelect == actor._actorType))
+                        (_actorType != (int)ActorType.None && _actorType != actor._actorType) || ((_actorTypeNotToSelect != 0)
+                        && _actorTypeNotToSelect == actor._actorType))
                     {
                         return true;
                     }

@@ -1883,7 +1883,7 @@ namespace iBM_XNA
             return e;
         }
 
-        ParticleEmitter InitEnvironmentWatertFx()
+        ParticleEmitter InitEnvironmentWaterFx()
         {
             ParticleEmitter e = new ParticleEmitter(_game._particleManager, 200);
             e._bAllowSpawning = true;
@@ -1933,7 +1933,7 @@ namespace iBM_XNA
                 _envFx = InitEnvironmentSnowFx();
 
             } else if (_environment == EEnv.Water) {
-                _envFx = InitEnvironmentWatertFx();
+                _envFx = InitEnvironmentWaterFx();
             } else if (_environment == EEnv.Moshitozor) {
                 _envFx = InitEnvironmentMoshitozorFx();
             } else {

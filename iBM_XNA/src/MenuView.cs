@@ -210,7 +210,7 @@ namespace iBM_XNA
             _uiRoot.TouchesEnded(location);
         }
 
-		private void Udpate()
+		private void Update()
 		{
             // Once the map animation ends, the title fades over one second of game time and then
             // the level list appears.
@@ -239,7 +239,7 @@ namespace iBM_XNA
 
 			_game._resourceManager._viewProjection = _game._mViewProjection;
 
-			Udpate();
+			Update();
 
 			// The end screen replaces the map; the map is only drawn under panels that use it as a
 			// background.

@@ -99,10 +99,10 @@ namespace iBM_XNA {
         public void RenderBg(Rect2 rect, ResourceManager resourceManager) {
             RenderTiles(rect, _bgTiles, _bgTexture, resourceManager);
         }
-        public void RenderButton(Rect2 rect, bool bHightlighted, ResourceManager resourceManager) {
+        public void RenderButton(Rect2 rect, bool bHighlighted, ResourceManager resourceManager) {
             // The highlighted state uses the focused tiles; _buttonHighlightedTiles is never read
             // here.
-            if (bHightlighted)
+            if (bHighlighted)
             {
                 RenderTiles(rect, _buttonFocusedTiles, _buttonTexture, resourceManager);
             }

@@ -14,7 +14,7 @@ namespace iBM_XNA
         public UIWidget _owner;                 // who is my parent
         public UISkin _skin;                    // how am I supposed to look like
         public List<UIWidget> _widgetChildrenList;
-        public int _numChidren;                 // how many children am I own
+        public int _numChildren;                 // how many children am I own
         public bool _bEnabled;                  // are we enabled ?
         public bool _bHidden;                   // are we hidden ?
         public bool _bIsSelectable;
@@ -29,7 +29,7 @@ namespace iBM_XNA
         public UIWidget() {
             _rect = new Rect2(0.0f, 0.0f, 32.0f, 32.0f);
             _widgetChildrenList = new List<UIWidget>();
-            _numChidren = 0;
+            _numChildren = 0;
             _bEnabled = false;
             _bHidden = false;
             _bDisableInput = false;
@@ -153,13 +153,13 @@ namespace iBM_XNA
             // The child's owner is overwritten without removing it from any previous parent's
             // list, so it could end up listed under two parents.
             child._owner = this;
-            ++_numChidren;
+            ++_numChildren;
             _widgetChildrenList.Add(child);
         }
         public virtual void RemoveWidget(UIWidget child) {
             // The count is decremented even if the child was not in the list, so it can drift away
             // from _widgetChildrenList.Count.
-            --_numChidren;
+            --_numChildren;
             _widgetChildrenList.Remove(child);
         }
         public virtual void Enable(bool bEnable) {
