@@ -24,7 +24,7 @@ namespace iBM_XNA
         public float _swingAngle;
         public Vector2 _swingScale;
         public int _category;
-        public int _id;
+        public int _propId;
         public bool _bIsTutorialElement;
 
         public Rect2 _propPupilUVs;
@@ -144,7 +144,7 @@ namespace iBM_XNA
             DrawOrder = _renderLayer;
             _bIsTutorialElement = bIsTutorialElement;
             _category = category;
-            _id = id;
+            _propId = id;
 
             // Category 3 props are eyes; their pupil art is a fixed 32x32 region.
             if (category == 3) //eyes
@@ -160,7 +160,7 @@ namespace iBM_XNA
         {
             base.Serialize(ar);
             ar.Serialize(ref _category);
-            ar.Serialize(ref _id);
+            ar.Serialize(ref _propId);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace iBM_XNA
         /// </summary>
         public override void PostLoad()
         {
-            SetId(_category, _id);
+            SetId(_category, _propId);
 
             DestroyBody();
             PolygonShape boxShape = new PolygonShape();
