@@ -11,11 +11,8 @@ namespace iBM_XNA {
 		public Matrix _viewProjectionMatrix;
 		public static Camera _currentCamera;
 
-		/// <summary>
-		/// t and b go into XNA's bottom and top arguments, in that order.
-		/// </summary>
-		public void SetOrthoMatrix(float l, float r, float t, float b, float n, float f) {
-			_projectionMatrix = Matrix.CreateOrthographicOffCenter(l,r,t,b,n,f);
+		public void SetOrthoMatrix(float l, float r, float bottom, float top, float n, float f) {
+			_projectionMatrix = Matrix.CreateOrthographicOffCenter(l,r,bottom,top,n,f);
 		}
 		public void SetProjectionMatrix(ref Matrix proj) {
 			_projectionMatrix = proj;
