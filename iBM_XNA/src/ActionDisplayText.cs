@@ -35,13 +35,13 @@ namespace iBM_XNA
 
         public override void Render()
         {
-            Color kColor1 = new Color(86, 59, 6);
+            Color textColor = new Color(86, 59, 6);
 
             Rect2 rectBG = new Rect2(_rect._origin.X, _rect._origin.Y, 256, 128);
             Rect2 sourceBG = new Rect2(0, 0, 256, 128);
             _game._renderUtils.DrawTextureRect(rectBG, ETextures.UITutorial, sourceBG.GetRectangle(), Color.White);
 
-            Rect2 tamp;
+            Rect2 textRect;
 
             // An id of -1 means no icon. The text box then starts 8 px in and is 175 wide, instead
             // of starting after the icon.
@@ -53,16 +53,16 @@ namespace iBM_XNA
                 Rect2 source = new Rect2(320 + (40 * (_id % 2)), 176 + (40 * (_id / 2)), 40, 40);
                 _game._renderUtils.DrawTextureRect(rect, ETextures.kTextureEnv_First, source.GetRectangle(), Color.White);
 
-                tamp = new Rect2(_rect._origin.X + 50, _rect._origin.Y + 8, 194, 78);
+                textRect = new Rect2(_rect._origin.X + 50, _rect._origin.Y + 8, 194, 78);
             }
             else
-                tamp = new Rect2(_rect._origin.X + 8, _rect._origin.Y + 8, 175, 78);
+                textRect = new Rect2(_rect._origin.X + 8, _rect._origin.Y + 8, 175, 78);
 
             // _text is a resource key, not display text.
             String text = Strings.ResourceManager.GetString(_text);
             Font font = _game._resourceManager._fontDefaultText;
 
-            font.Render(tamp, text, Font.Alignment.Center, kColor1, Font.Alignment.Top);
+            font.Render(textRect, text, Font.Alignment.Center, textColor, Font.Alignment.Top);
         }
     }
 }

@@ -73,9 +73,9 @@ namespace iBM_XNA
 
 		public virtual string GetName() { return "Actor"; }
 		public virtual float GetAnchorRadius() { return 32.0f; }
-		public virtual int GetSelectionPoints(out Vector2[] array, int maxPoints) { 
-			array = new Vector2[1];
-			array[0] = GetPosition();
+		public virtual int GetSelectionPoints(out Vector2[] points, int maxPoints) { 
+			points = new Vector2[1];
+			points[0] = GetPosition();
 			return 1;
 		}
 		public virtual float GetSelectionRadius()

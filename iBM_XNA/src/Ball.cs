@@ -617,7 +617,7 @@ namespace iBM_XNA
                     if (offset != Vector2.Zero)
                         offset.Normalize();
                     float maxOffset = eyesScale * 12.0f / 32.0f;
-                    Vector2 offset2 = offset * maxOffset;
+                    Vector2 pupilOffset = offset * maxOffset;
 
                     Matrix angularRotation = Matrix.CreateRotationZ(_angle);
                     Matrix scaleMatrix = Matrix.CreateScale(_scale.X, _scale.Y, 1.0f);
@@ -634,7 +634,7 @@ namespace iBM_XNA
 
                     // right pupil
                     Rectangle pupilUV = new Rectangle (320 + 160, 0, 32, 32);
-                    eyeCenter = center_pos + Vector2.Transform(new Vector2(size * (150.0f) / 200.0f, size * 20.0f / 200.0f) + offset2, mat);
+                    eyeCenter = center_pos + Vector2.Transform(new Vector2(size * (150.0f) / 200.0f, size * 20.0f / 200.0f) + pupilOffset, mat);
                     _game._renderUtils.DrawTextureOrientedRect(eyeRect, eyeCenter, 0.0f, _scale, texId, pupilUV);
 
                     // left eye
@@ -642,7 +642,7 @@ namespace iBM_XNA
                     _game._renderUtils.DrawTextureOrientedRect(eyeRect, eyeCenter, 0.0f, _scale, texId, eyeUV);
 
                     // left pupil
-                    eyeCenter = center_pos + Vector2.Transform(new Vector2(size * (-150.0f) / 200.0f, size * 20.0f / 200.0f) + offset2, mat);
+                    eyeCenter = center_pos + Vector2.Transform(new Vector2(size * (-150.0f) / 200.0f, size * 20.0f / 200.0f) + pupilOffset, mat);
                     _game._renderUtils.DrawTextureOrientedRect(eyeRect, eyeCenter, 0.0f, _scale, texId, pupilUV);
                 }
 

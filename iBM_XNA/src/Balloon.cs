@@ -63,17 +63,17 @@ namespace iBM_XNA
 			pg._maxRangeAngle = (float)Math.PI*0.5f;
 			
 			ret._curveSize = new InterpCurveVector2 (2);
-			InterpCurveVector2 curve = ret._curveSize;
-			curve.AppendPoint (0, new Vector2 (10, 20));
-			curve.AppendPoint (1, new Vector2 (5, 10));
+			InterpCurveVector2 curveSize = ret._curveSize;
+			curveSize.AppendPoint (0, new Vector2 (10, 20));
+			curveSize.AppendPoint (1, new Vector2 (5, 10));
 			ret._curveColor = new InterpCurveVector4 (4);
-			InterpCurveVector4 curve2 =  ret._curveColor;
+			InterpCurveVector4 curveColor =  ret._curveColor;
 			// Alpha fades in to 0.6 by a tenth of the lifetime, holds until 0.6, then fades out to
 			// zero.
-			curve2.AppendPoint (0, new Vector4(1, 1, 1, 0));
-			curve2.AppendPoint (0.1f, new Vector4(1, 1, 1, 1*0.6f));
-			curve2.AppendPoint (0.6f, new Vector4(1, 1, 1, 1*0.6f));
-			curve2.AppendPoint (1, new Vector4(1, 1, 1, 0));
+			curveColor.AppendPoint (0, new Vector4(1, 1, 1, 0));
+			curveColor.AppendPoint (0.1f, new Vector4(1, 1, 1, 1*0.6f));
+			curveColor.AppendPoint (0.6f, new Vector4(1, 1, 1, 1*0.6f));
+			curveColor.AppendPoint (1, new Vector4(1, 1, 1, 0));
 			
 			return ret;
 
@@ -117,10 +117,10 @@ namespace iBM_XNA
 			Vector2 pos = GetPosition ();
 			// The sprite is taller than wide at 37 to 32; with radius 23 the half width is 27.6
 			// and the half height about 31.9.
-			float w = 37.0f/32.0f;
+			float aspect = 37.0f/32.0f;
 			float hscale = 1.2f; 
 			float size = GetRadius ();
-			float height =hscale* size*w;
+			float height =hscale* size*aspect;
 			float width =hscale* size;
 			Microsoft.Xna.Framework.Color color = new Microsoft.Xna.Framework.Color(255,255,255);
 			if(_bIsSelected && _game._gameManager._bIsBlinking)
@@ -165,7 +165,7 @@ namespace iBM_XNA
 				{
 					// The next edge is read first because detaching a bar may remove the current
 					// joint from the list.
-					JointEdge jtemp = je.Next;
+					JointEdge nextEdge = je.Next;
 					if (je.Other != null && je.Other.GetUserData() != null)
 					{
 						Actor a = (Actor)je.Other.GetUserData();
@@ -175,7 +175,7 @@ namespace iBM_XNA
 							bar.Detach(false);
 						}
 					}
-					je = jtemp;
+					je = nextEdge;
 				}
 			}
 			// The body goes only after the joints are walked, since the list belongs to it.
@@ -216,11 +216,11 @@ namespace iBM_XNA
 			_vel = new Vector2 (0, 0);
 			_localAnchor = new Vector2 (0f, 24);
 			_texture =(int)ETextures.BalloonHook;
-			CircleShape circleDef = new CircleShape ();
-			circleDef._radius = radius * Physics.world2PhyScale;
-			circleDef._p = Vector2.Zero;
+			CircleShape circleShape = new CircleShape ();
+			circleShape._radius = radius * Physics.world2PhyScale;
+			circleShape._p = Vector2.Zero;
 			FixtureDef fixtureDef = new FixtureDef ();
-			fixtureDef.shape = circleDef;
+			fixtureDef.shape = circleShape;
 			
 			// Same collision category as gears, with no mask set here.
 			fixtureDef.filter.categoryBits = 4;

@@ -194,18 +194,18 @@ namespace iBM_XNA
                     
                     Vector2 anchorWorld = anchor * 20.0f;
 
-                    float widthH = 0.0f;
+                    float halfWidth = 0.0f;
                     if (_barType == EBarType.Fence)
                     {
                         // Fence pins are drawn 20 pixels wide and line pins 10.
-                        widthH = 10.0f;
+                        halfWidth = 10.0f;
                     }
                     else
                     {
-                        widthH = 5.0f;
+                        halfWidth = 5.0f;
                     }
 
-                    Rect2 rectAnchor = new Rect2(-widthH, -widthH, 2.0f * widthH, 2.0f * widthH);
+                    Rect2 rectAnchor = new Rect2(-halfWidth, -halfWidth, 2.0f * halfWidth, 2.0f * halfWidth);
 
                     _game._renderUtils.DrawTextureOrientedRect(rectAnchor, anchorWorld, 0, Vector2.One,
                         _barType == EBarType.Fence ? ETextures.CrayonHole : ETextures.CrayonAnchor_rect, new Rectangle(0, 0, 32, 32));
@@ -336,12 +336,12 @@ namespace iBM_XNA
                 }
                 float barAngle = (float)Math.Atan2(vec.Y, vec.X);
                 Matrix matrix = Matrix.CreateRotationZ(barAngle);
-                Vector2 boxLegths = new Vector2(length, height);
-                Vector2 boxHalfLegths = boxLegths * 0.5f;
+                Vector2 boxLengths = new Vector2(length, height);
+                Vector2 boxHalfLengths = boxLengths * 0.5f;
 
                 Vector2 middle = origin + vec * 0.5f;
 
-                _box = new Box2(middle, boxHalfLegths);
+                _box = new Box2(middle, boxHalfLengths);
                 _angle = barAngle;
 
                 // The box and angle must be set before CreateBody, which builds the body from
@@ -417,7 +417,7 @@ namespace iBM_XNA
                 JointEdge jointEdge = _physicsComponent._body.GetJointList();
                 while (jointEdge != null)
                 {
-                    JointEdge tmpEdge = jointEdge.Next;
+                    JointEdge nextEdge = jointEdge.Next;
 
                     if (jointEdge.Other != null && jointEdge.Other.GetUserData() != null)
                     {
@@ -440,7 +440,7 @@ namespace iBM_XNA
                         }
                     }
 
-                    jointEdge = tmpEdge;
+                    jointEdge = nextEdge;
                 }
             }
 
@@ -574,13 +574,13 @@ namespace iBM_XNA
         }
 
         /// <summary>
-        /// A bar always offers exactly its two end points, whatever numMax is.
+        /// A bar always offers exactly its two end points, whatever maxPoints is.
         /// </summary>
-        public override int GetSelectionPoints(out Vector2[] array, int numMax)
+        public override int GetSelectionPoints(out Vector2[] points, int maxPoints)
         {
-            array = new Vector2[2];
+            points = new Vector2[2];
 
-            ComputeExtremas(out array[0], out array[1]);
+            ComputeExtremas(out points[0], out points[1]);
 
             return 2;
         }
@@ -592,17 +592,17 @@ namespace iBM_XNA
             float closestDist = 10000000;
             int closestAnchor = -1;
 
-            Vector2[] array = new Vector2[2];
+            Vector2[] ends = new Vector2[2];
 
-            ComputeExtremas(out array[0], out array[1]);
+            ComputeExtremas(out ends[0], out ends[1]);
 
             for (int i = 0; i < 2; ++i)
             {
-                float dist = (array[i] - point).LengthSquared();
+                float dist = (ends[i] - point).LengthSquared();
 
                 if (dist < closestDist)
                 {
-                    anchor = array[i];
+                    anchor = ends[i];
                     closestDist = dist;
                     closestAnchor = i;
                 }

@@ -413,7 +413,7 @@ namespace iBM_XNA
 					Color	color = new Color(249,56,114);
 					int vertexIndex = 0;
 					
-					Vector2	firstVertex = new Vector2(0,0);
+					Vector2	segmentDir = new Vector2(0,0);
 					Vector2	normalFirstVertex = new Vector2(0,0);
 					Vector2	normalFirstVertex2 = new Vector2(0,0);
 					
@@ -421,13 +421,13 @@ namespace iBM_XNA
 					if ( numSteps > 0 )
 					{
 						// numSteps is at least 2 here, so discreteLocation[1] always exists.
-						firstVertex = discreteLocation[1] - discreteLocation[0];
-						firstVertex.Normalize();
+						segmentDir = discreteLocation[1] - discreteLocation[0];
+						segmentDir.Normalize();
 					
-						firstVertex*= ARROW_WIDTH;
+						segmentDir*= ARROW_WIDTH;
 
-						normalFirstVertex = new Vector2( -firstVertex.Y, firstVertex.X) + discreteLocation[0];
-						normalFirstVertex2 = new Vector2( firstVertex.Y, -firstVertex.X) + discreteLocation[0];
+						normalFirstVertex = new Vector2( -segmentDir.Y, segmentDir.X) + discreteLocation[0];
+						normalFirstVertex2 = new Vector2( segmentDir.Y, -segmentDir.X) + discreteLocation[0];
 						
 						vertices[vertexIndex] = normalFirstVertex;
 						vertexIndex++;
@@ -437,12 +437,12 @@ namespace iBM_XNA
 					
 					for ( int i = 1 ; i < numSteps-1; i++)
 					{	
-						firstVertex = discreteLocation[i+1] - discreteLocation[i];
-						firstVertex.Normalize();
-						firstVertex *= ARROW_WIDTH;
+						segmentDir = discreteLocation[i+1] - discreteLocation[i];
+						segmentDir.Normalize();
+						segmentDir *= ARROW_WIDTH;
 						
-						normalFirstVertex = new Vector2( -firstVertex.Y, firstVertex.X) + discreteLocation[i];
-						normalFirstVertex2 = new Vector2( firstVertex.Y, -firstVertex.X) + discreteLocation[i];
+						normalFirstVertex = new Vector2( -segmentDir.Y, segmentDir.X) + discreteLocation[i];
+						normalFirstVertex2 = new Vector2( segmentDir.Y, -segmentDir.X) + discreteLocation[i];
 						
 						vertices[vertexIndex] = normalFirstVertex;
 						vertexIndex++;
@@ -452,8 +452,8 @@ namespace iBM_XNA
 					
 					// The last pair of vertices reuses the direction of the previous segment,
 					// since no point follows it.
-					normalFirstVertex = new Vector2( -firstVertex.Y, firstVertex.X) + discreteLocation[numSteps-1];
-					normalFirstVertex2 = new Vector2( firstVertex.Y, -firstVertex.X) + discreteLocation[numSteps-1];
+					normalFirstVertex = new Vector2( -segmentDir.Y, segmentDir.X) + discreteLocation[numSteps-1];
+					normalFirstVertex2 = new Vector2( segmentDir.Y, -segmentDir.X) + discreteLocation[numSteps-1];
 					
 					vertices[vertexIndex] = normalFirstVertex;
 					vertexIndex++;
@@ -469,18 +469,18 @@ namespace iBM_XNA
 					Vector2	previousToLocation = location*Physics.phy2WorldScale;
 					
 					// Triangle pointer
-					firstVertex.Normalize();
+					segmentDir.Normalize();
 					// Arrow head is 20 units long along the last segment direction with a base 20
 					// wide (10 each side).
-					firstVertex *= 20;
+					segmentDir *= 20;
 						
-					Vector2	vector1 = previousToLocation + firstVertex;
+					Vector2	vector1 = previousToLocation + segmentDir;
 					vertices[0] =vector1;
 					
-					Vector2	vector2 = previousToLocation + new Vector2(firstVertex.Y, -firstVertex.X)*0.5f;
+					Vector2	vector2 = previousToLocation + new Vector2(segmentDir.Y, -segmentDir.X)*0.5f;
 					vertices[1] = vector2;
 
-					Vector2	vector3 = previousToLocation + new Vector2(-firstVertex.Y, firstVertex.X)*0.5f;					
+					Vector2	vector3 = previousToLocation + new Vector2(-segmentDir.Y, segmentDir.X)*0.5f;					
 					vertices[2] = vector3;
 					
 					_game._renderUtils.DrawSolidTriStrip( ref vertices, 3, color);
@@ -499,7 +499,7 @@ namespace iBM_XNA
 					// within 24 of the center gets full force. Example with the bomb: radius 80
 					// becomes 56; a body 52 away gives 28, fallOff 1-28/56 = 0.5, speed 27*0.5 =
 					// 13.5.
-					float radius = diff.Length()-24; // Bomb radius smallest
+					float distance = diff.Length()-24; // Bomb radius smallest
 					
 					// explosionRadius is a by-value parameter; the caller's radius is unchanged.
 					explosionRadius-=24;
@@ -511,9 +511,9 @@ namespace iBM_XNA
 						Ball	ball = (Ball)actor;
 						
 						// Balls also subtract their own radius and get only 0.4 of the force.
-						radius -= ball.GetRadius();
+						distance -= ball.GetRadius();
 						
-						float	fallOff = 1-radius/explosionRadius;		
+						float	fallOff = 1-distance/explosionRadius;		
 						
 						// The clamp gives zero push beyond the effective radius and never more
 						// than the full force up close.
@@ -526,7 +526,7 @@ namespace iBM_XNA
 					else
 					{				
 							
-						float	fallOff = 1-radius/explosionRadius;		
+						float	fallOff = 1-distance/explosionRadius;		
 						
 						fallOff = MathHelper.Clamp(fallOff, 0,1);
 				
@@ -623,15 +623,15 @@ namespace iBM_XNA
 						// 2.35 and reads 2:35.
 						float	seconds = (float)Math.Round(_life*20f)/20f;
 						
-						float	seconds2 = (float)Math.Floor(seconds);
+						float	wholeSeconds = (float)Math.Floor(seconds);
 						
 						float width = 20;
 							
-						float secondsRemaining = (seconds - seconds2)*100;
+						float hundredths = (seconds - wholeSeconds)*100;
 												
 						_game._resourceManager._fontDigital.Render( 
 							new Rect2( (float)Math.Floor(screenLoc.X - width),(float)Math.Floor(screenLoc.Y + 16),2*width,200),
-							string.Format("{0}:{1:00.}",seconds2, secondsRemaining), 
+							string.Format("{0}:{1:00.}",wholeSeconds, hundredths), 
 							Font.Alignment.Left, Color.White, Font.Alignment.Top);
 					}
 				}
@@ -865,19 +865,19 @@ namespace iBM_XNA
 					
 					Vector2 linearVelocity = body.GetLinearVelocity();
 	
-					Vector2 clampedVelocity = new Vector2(impactVelocity.X, impactVelocity.Y);
+					Vector2 newVelocity = new Vector2(impactVelocity.X, impactVelocity.Y);
 					
 					// If the push points the way the ball already moves it is added to the current
 					// velocity; otherwise it replaces the velocity only when its squared length
 					// exceeds 0.3 times the current squared length.
-					if (Vector2.Dot( linearVelocity, clampedVelocity)> 0.0f)
+					if (Vector2.Dot( linearVelocity, newVelocity)> 0.0f)
 					{
-						clampedVelocity += linearVelocity;
-						body.SetLinearVelocity(clampedVelocity);						
+						newVelocity += linearVelocity;
+						body.SetLinearVelocity(newVelocity);						
 					}
-					else if ( clampedVelocity.LengthSquared() > linearVelocity.LengthSquared() * 0.3f)
+					else if ( newVelocity.LengthSquared() > linearVelocity.LengthSquared() * 0.3f)
 					{
-						body.SetLinearVelocity( clampedVelocity);
+						body.SetLinearVelocity( newVelocity);
 					}
 					
 					impactVelocity.Normalize();
@@ -893,9 +893,9 @@ namespace iBM_XNA
 				}
 				else if ( actor._actorType == (ushort)ActorType.Brick)
 				{
-					Vector2 bodyCenter2 = body.GetPosition()*20;
+					Vector2 bodyCenter = body.GetPosition()*20;
 					// Balance body
-					body.ApplyLinearImpulse( impactVelocity*0.1f, bodyCenter2 * 0.05f);
+					body.ApplyLinearImpulse( impactVelocity*0.1f, bodyCenter * 0.05f);
 				}
 				else if ( actor._actorType == (ushort)ActorType.Balloon)
 				{

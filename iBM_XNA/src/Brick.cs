@@ -22,9 +22,9 @@ namespace iBM_XNA
         public Box2()
         {
         }
-        public Box2(Vector2 rkCenter, Vector2 size)
+        public Box2(Vector2 center, Vector2 size)
         {
-            _center = rkCenter;
+            _center = center;
             // The size is stored as half-extents, so a width of 100 pixels is passed in as 50.
             _extent = size;
 
@@ -224,12 +224,12 @@ namespace iBM_XNA
             // Extents are stored as 16-bit half floats, so their precision is reduced on a save
             // and load round trip.
             HalfSingle[] vals = new HalfSingle[2];
-            byte tmp = 1;
+            byte typeByte = 1;
 
             // Write
             if (ar.IsSaving())
             {
-                tmp = (byte)_type;
+                typeByte = (byte)_type;
                 vals[0] = new HalfSingle(_box._extent.X);
                 vals[1] = new HalfSingle(_box._extent.Y);
             }
@@ -238,7 +238,7 @@ namespace iBM_XNA
             // byte.
             ar.Serialize(ref vals[0]);
             ar.Serialize(ref vals[1]);
-            ar.Serialize(ref tmp);
+            ar.Serialize(ref typeByte);
 
             // Read
             if (ar.IsLoading())
@@ -246,7 +246,7 @@ namespace iBM_XNA
                 _box._extent.X = vals[0].ToSingle();
                 _box._extent.Y = vals[1].ToSingle();
                 // The type byte is cast straight back to EBrickType without a range check.
-                _type = (EBrickType)tmp;
+                _type = (EBrickType)typeByte;
             }
         }
 
@@ -316,8 +316,8 @@ namespace iBM_XNA
 
         public override void SaveState(ref ActorState state)
         {
-            ActorState val = state;
-            base.SaveState(ref val);
+            ActorState baseState = state;
+            base.SaveState(ref baseState);
                 // The extents are written into the _extent slot of the caller's state.
                 state._extent.X = _box._extent.X;
                 state._extent.Y = _box._extent.Y;
@@ -348,9 +348,9 @@ namespace iBM_XNA
         public void ComputeExtremas(out Vector2 origin, out Vector2 end)
         {
             Matrix rotationMatrix = Matrix.CreateRotationZ(_angle);
-            Vector2 vecB = Vector2.TransformNormal(new Vector2(_box._extent.X, 0), rotationMatrix);
-            origin = _box._center - vecB;
-            end = _box._center + vecB;
+            Vector2 halfAxis = Vector2.TransformNormal(new Vector2(_box._extent.X, 0), rotationMatrix);
+            origin = _box._center - halfAxis;
+            end = _box._center + halfAxis;
         }
 
         private int DistanceSquaredPointLine(Vector2 point, Vector2 lineStart, Vector2 lineEnd, out float distance)
