@@ -56,10 +56,10 @@ namespace iBM_XNA
 
         public void Serialize(ref Rect2 r)
         {
-            float width = (float)r._size.X;
-            float height = (float)r._size.Y;
-            float x = (float)r._origin.X;
-            float y = (float)r._origin.Y;
+            float width = r._size.X;
+            float height = r._size.Y;
+            float x = r._origin.X;
+            float y = r._origin.Y;
             Serialize(ref x);
             Serialize(ref y);
             Serialize(ref width);

@@ -609,7 +609,7 @@ namespace iBM_XNA
                     // Eye sizes are proportions of a 200-unit reference: eye radius is 28/200 of
                     // the ball radius, and pupils move at most 12/32 of that toward the source
                     // actor.
-                    float eyesScale = size * (float)(28.0f) / 200.0f;
+                    float eyesScale = size * 28.0f / 200.0f;
 
                     Vector2 offset = sourceActor.GetPosition() - center_pos;
                     // If the source actor is this ball itself, offset is zero and the pupils stay

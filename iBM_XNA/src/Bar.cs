@@ -223,7 +223,7 @@ namespace iBM_XNA
             {
                 return "Line";
             }
-            else if ((int)_barType == (int)EBarType.Rope)
+            else if (_barType == EBarType.Rope)
             {
                 return "Rope";
             }

@@ -758,7 +758,7 @@ namespace iBM_XNA
 						_cloudExplosionEmitter._bAllowSpawning = false;
 					}
 
-					base.RestoreFromState( (ActorState)state);
+					base.RestoreFromState( state);
 					
 					// Create calls Reset, which sets _life to 0.05, so the saved life must be
 					// assigned after it.

@@ -118,7 +118,7 @@ namespace iBM_XNA
             }
             // Places the body at the brick's pixel center and current angle once the body has been
             // created.
-            _physicsComponent.SetTransform(_box._center, (float)_angle);
+            _physicsComponent.SetTransform(_box._center, _angle);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace iBM_XNA
             // Converts pixels to meters, the inverse of the factor 20 in UpdateFromBody: 200
             // pixels becomes 10 meters.
             Vector2 position = (_box._center * 0.05f);
-            _physicsComponent._body.SetTransform(position, (float)_angle);
+            _physicsComponent._body.SetTransform(position, _angle);
         }
 
         public void AttachUsingDistanceJoint()
@@ -168,7 +168,7 @@ namespace iBM_XNA
         public override void SetPosition(Vector2 center)
         {
             _box._center = center;
-            _physicsComponent.SetTransform(center, (float)_angle);
+            _physicsComponent.SetTransform(center, _angle);
         }
 
         public Vector2 Center()
