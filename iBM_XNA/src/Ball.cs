@@ -495,9 +495,7 @@ namespace iBM_XNA
 
                 // Each frame the ball rotates 2 rad/s around the goal and moves 10% closer,
                 // spiralling inward.
-                Vector2 center_pt = _goalCenter + Vector2.Transform(centerOffset * 0.9f, mat);
-
-                SetPosition(center_pt);
+                SetPosition(_goalCenter + Vector2.Transform(centerOffset * 0.9f, mat));
                 _angle += _angularVelocity * deltaTime;
                 // The body follows the object here, the reverse of the normal branch, so physics
                 // doesn't undo the scripted motion.

@@ -160,8 +160,7 @@ namespace iBM_XNA
                     _physicsComponent._body.SetAngularVelocity(0.0f);
                 }
 
-                Vector2 position = ((anchorWorldB - anchorWorldA) * 0.5f) + anchorWorldA;
-                pos = position;
+                pos = ((anchorWorldB - anchorWorldA) * 0.5f) + anchorWorldA;
 
                 float vecLength = (anchorWorldB - anchorWorldA).Length();
                 // The rectangle is stretched to the distance between the anchors, centred on their

@@ -271,8 +271,7 @@ namespace iBM_XNA
 
 			if ( _justDied )
 			{
-				Camera2D camera = _game._camera;
-				camera.GenerateShake(4f);
+				_game._camera.GenerateShake(4f);
 				
 				Vector2	position = GetPosition();
 				
@@ -368,8 +367,7 @@ namespace iBM_XNA
 					while (index < numSteps)
 					{	
 						// Adjust to world space because we have to draw with it
-						Vector2 worldLoc = location*Physics.phy2WorldScale;
-						discreteLocation[index] = worldLoc;
+						discreteLocation[index] = location*Physics.phy2WorldScale;
 						
 						// Update velocity and position with acceleration and gravity
 						
@@ -474,14 +472,11 @@ namespace iBM_XNA
 					// wide (10 each side).
 					segmentDir *= 20;
 						
-					Vector2	vector1 = previousToLocation + segmentDir;
-					vertices[0] =vector1;
+					vertices[0] = previousToLocation + segmentDir;
 					
-					Vector2	vector2 = previousToLocation + new Vector2(segmentDir.Y, -segmentDir.X)*0.5f;
-					vertices[1] = vector2;
+					vertices[1] = previousToLocation + new Vector2(segmentDir.Y, -segmentDir.X)*0.5f;
 
-					Vector2	vector3 = previousToLocation + new Vector2(-segmentDir.Y, segmentDir.X)*0.5f;					
-					vertices[2] = vector3;
+					vertices[2] = previousToLocation + new Vector2(-segmentDir.Y, segmentDir.X)*0.5f;
 					
 					_game._renderUtils.DrawSolidTriStrip( ref vertices, 3, color);
 				}

@@ -40,8 +40,7 @@ namespace iBM_XNA
         {
             // Builds the rect from the top-left corner and the full size: center (10,10) with
             // extent (5,3) gives origin (5,7) and size (10,6).
-            Rect2 rect = new Rect2(_center.X - _extent.X, _center.Y - _extent.Y, 2.0f * _extent.X, 2.0f * _extent.Y);
-            return rect;
+            return new Rect2(_center.X - _extent.X, _center.Y - _extent.Y, 2.0f * _extent.X, 2.0f * _extent.Y);
         }
     }
 
@@ -60,8 +59,7 @@ namespace iBM_XNA
 
             _vel = new Vector2(0.0f, 0.0f);
 
-            RectComponent component = new RectComponent();
-            _physicsComponent = component;
+            _physicsComponent = new RectComponent();
             
             DrawOrder = 1;
         }
@@ -138,8 +136,7 @@ namespace iBM_XNA
             {
                 return;
             }
-            Vector2 position = (20.0f * _physicsComponent._body.GetPosition());
-            _box._center = position;
+            _box._center = 20.0f * _physicsComponent._body.GetPosition();
             _angle = _physicsComponent._body.GetAngle();
         }
 
@@ -152,8 +149,7 @@ namespace iBM_XNA
 
             // Converts pixels to meters, the inverse of the factor 20 in UpdateFromBody: 200
             // pixels becomes 10 meters.
-            Vector2 position = (_box._center * 0.05f);
-            _physicsComponent._body.SetTransform(position, _angle);
+            _physicsComponent._body.SetTransform(_box._center * 0.05f, _angle);
         }
 
         public void AttachUsingDistanceJoint()
