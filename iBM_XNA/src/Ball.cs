@@ -694,7 +694,7 @@ namespace iBM_XNA
                 CircleShape shape = new CircleShape();
                 // Physics radius is 0.05 of the render radius, the world-to-physics scale used
                 // here: for example, radius 15 gives 0.75.
-                shape._radius = radius * 0.05f;
+                shape._radius = radius * Physics.world2PhyScale;
 
                 FixtureDef fixtureDef = new FixtureDef();
                 fixtureDef.shape = shape;
@@ -719,7 +719,7 @@ namespace iBM_XNA
                 float radius = 15.0f;
                 SetRadius(radius);
                     
-                shape._radius = radius * 0.05f;
+                shape._radius = radius * Physics.world2PhyScale;
 
                 FixtureDef fixtureDef = new FixtureDef();
                 fixtureDef.shape = shape;

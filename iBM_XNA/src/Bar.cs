@@ -144,8 +144,8 @@ namespace iBM_XNA
 
                 // Converts physics units to pixels at 20 per unit, the inverse of the 0.05 scale
                 // used when the joints were made.
-                Vector2 anchorWorldA = new Vector2(anchorA.X, anchorA.Y) * 20.0f;
-                Vector2 anchorWorldB = new Vector2(anchorB.X, anchorB.Y) * 20.0f;
+                Vector2 anchorWorldA = new Vector2(anchorA.X, anchorA.Y) * Physics.phy2WorldScale;
+                Vector2 anchorWorldB = new Vector2(anchorB.X, anchorB.Y) * Physics.phy2WorldScale;
 
                 Vector2 dir = anchorWorldB - anchorWorldA;
                 angle = (float)Math.Atan2(dir.Y, dir.X);
@@ -191,7 +191,7 @@ namespace iBM_XNA
                 {
                     Vector2 anchor = _joints[i].GetAnchorA();
                     
-                    Vector2 anchorWorld = anchor * 20.0f;
+                    Vector2 anchorWorld = anchor * Physics.phy2WorldScale;
 
                     float halfWidth = 0.0f;
                     if (_barType == EBarType.Fence)
@@ -257,7 +257,7 @@ namespace iBM_XNA
             jointDef.collideConnected = false;
             // Converts pixels to physics units; a bar with no previous actor is pinned to the
             // ground body.
-            Vector2 world = origin * 0.05f;
+            Vector2 world = origin * Physics.world2PhyScale;
 
             if (prevBody == null)
             {

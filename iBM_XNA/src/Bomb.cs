@@ -483,7 +483,7 @@ namespace iBM_XNA
 				
 				private void ComputeImpactVelocity( out Vector2 outVelocity, Vector2 center, Body body, float force, float explosionRadius)
 				{
-					Vector2	bodyCenter = body.GetPosition()*20;
+					Vector2	bodyCenter = body.GetPosition()*Physics.phy2WorldScale;
 					
 					// The further we are, the less impact we have
 					Actor	actor = (Actor)body.GetUserData();
@@ -888,9 +888,9 @@ namespace iBM_XNA
 				}
 				else if ( actor._actorType == (ushort)ActorType.Brick)
 				{
-					Vector2 bodyCenter = body.GetPosition()*20;
+					Vector2 bodyCenter = body.GetPosition()*Physics.phy2WorldScale;
 					// Balance body
-					body.ApplyLinearImpulse( impactVelocity*0.1f, bodyCenter * 0.05f);
+					body.ApplyLinearImpulse( impactVelocity*0.1f, bodyCenter * Physics.world2PhyScale);
 				}
 				else if ( actor._actorType == (ushort)ActorType.Balloon)
 				{
@@ -899,10 +899,10 @@ namespace iBM_XNA
 				}
 				else
 				{
-					Vector2 bodyCenter = body.GetPosition()*20;
+					Vector2 bodyCenter = body.GetPosition()*Physics.phy2WorldScale;
 				
 					// Balance body
-					body.ApplyLinearImpulse( impactVelocity, bodyCenter * 0.05f);
+					body.ApplyLinearImpulse( impactVelocity, bodyCenter * Physics.world2PhyScale);
 				}
 				body.SetAwake(true);
 				
@@ -937,7 +937,7 @@ namespace iBM_XNA
 										
 					_bomb.ComputeImpactVelocity( out impactVelocity, _center, body, Bomb.kBombForce, Bomb.kBombExplosionRadius);
 
-					Vector2 bodyCenter = body.GetPosition()*20;
+					Vector2 bodyCenter = body.GetPosition()*Physics.phy2WorldScale;
 
 					_bomb.RenderCurve( body, bodyCenter, impactVelocity);
 				}

@@ -117,7 +117,7 @@ namespace iBM_XNA
             SetRadius( 15 );
 
             CircleShape circle                      = new CircleShape();
-            circle._radius                  = GetRadius() * 0.05f;
+            circle._radius                  = GetRadius() * Physics.world2PhyScale;
 
             FixtureDef fd                           = new FixtureDef();
             fd.shape                                = circle;

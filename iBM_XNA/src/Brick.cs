@@ -136,7 +136,7 @@ namespace iBM_XNA
             {
                 return;
             }
-            _box._center = 20.0f * _physicsComponent._body.GetPosition();
+            _box._center = Physics.phy2WorldScale * _physicsComponent._body.GetPosition();
             _angle = _physicsComponent._body.GetAngle();
         }
 
@@ -149,7 +149,7 @@ namespace iBM_XNA
 
             // Converts pixels to meters, the inverse of the factor 20 in UpdateFromBody: 200
             // pixels becomes 10 meters.
-            _physicsComponent._body.SetTransform(_box._center * 0.05f, _angle);
+            _physicsComponent._body.SetTransform(_box._center * Physics.world2PhyScale, _angle);
         }
 
         public void AttachUsingDistanceJoint()
