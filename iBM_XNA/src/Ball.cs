@@ -724,7 +724,7 @@ namespace iBM_XNA
                 FixtureDef fixtureDef = new FixtureDef();
                 fixtureDef.shape = shape;
                 // Normal balls use collision category 4 and collide with every category.
-                fixtureDef.filter.categoryBits = 4;
+                fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Ball;
                 fixtureDef.filter.maskBits = 0xFFFF;
 
                 fixtureDef.density = 1.0f;

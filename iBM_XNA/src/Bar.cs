@@ -299,19 +299,19 @@ namespace iBM_XNA
                 {
                     // Every colliding or line bar uses category bit 16; fences have the highest
                     // friction.
-                    fixtureDef.filter.categoryBits = 16;
+                    fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Bar;
                     fixtureDef.density = 0.3f;
                     fixtureDef.friction = 1.0f;
                     fixtureDef.restitution = 0.5f;
                 }
                 else if (_bCollide)
                 {
-                    fixtureDef.filter.categoryBits = 16;
+                    fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Bar;
                     fixtureDef.density = 0.5f;
                 }
                 else if (_barType == EBarType.Line)
                 {
-                    fixtureDef.filter.categoryBits = 16;
+                    fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Bar;
                     // A zero mask means a line collides with nothing and only transmits forces
                     // through its joints.
                     fixtureDef.filter.maskBits = 0;

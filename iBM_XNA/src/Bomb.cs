@@ -675,8 +675,8 @@ namespace iBM_XNA
 					{
 						// The bomb collides only with fixtures whose category has bit 2 and whose
 						// mask accepts bit 2; mines keep the default filter.
-						fixtureDef.filter.categoryBits = 2;
-						fixtureDef.filter.maskBits = 2;
+						fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Bomb;
+						fixtureDef.filter.maskBits = (ushort)CollisionFilter.Bomb;
 						fixtureDef.density = 1f;
 						fixtureDef.friction = 0.3f;
 						fixtureDef.restitution = 0.5f;
