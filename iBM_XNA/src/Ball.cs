@@ -727,9 +727,9 @@ namespace iBM_XNA
                 fixtureDef.filter.categoryBits = (ushort)CollisionFilter.Ball;
                 fixtureDef.filter.maskBits = 0xFFFF;
 
-                fixtureDef.density = 1.0f;
-                fixtureDef.friction = 0.05f;
-                fixtureDef.restitution = 0.6f;
+                fixtureDef.density = GameConstants.kBall_Density;
+                fixtureDef.friction = GameConstants.kBall_Friction;
+                fixtureDef.restitution = GameConstants.kBall_Restitution;
 
                 CreateBody(true, fixtureDef);
             }

@@ -290,17 +290,17 @@ namespace iBM_XNA
             }
             else if (_type == EBrickType.Heavy)
             {
-                polyDef.restitution = 0.3f;
-                polyDef.density = 3;
+                polyDef.restitution = GameConstants.kDark_Restitution;
+                polyDef.density = GameConstants.kDark_Density;
                 _color = GameConstants.kDarkFill;
                 _borderColor = GameConstants.kDarkBorder;
                 _bRenderBorder = true;
             }
             else
             {
-                polyDef.restitution = 0.3f;
+                polyDef.restitution = GameConstants.kLight_Restitution;
                 polyDef.friction = 0.2f;
-                polyDef.density = 0.8f;
+                polyDef.density = GameConstants.kLight_Density;
                 _color = GameConstants.kLightFill;
                 _borderColor = GameConstants.kLightBorder;
                 _bRenderBorder = true;
