@@ -51,7 +51,7 @@ namespace iBM_XNA
 		public Actor(Game1 game) : base(game)
 		{	
 			_game = game;
-			_actorType = 0;
+			_actorType = (ushort)ActorType.None;
 			_bIsSelectable = false;
 			_bIsSelected = false;
 			_bIsStatic = false;
@@ -145,7 +145,7 @@ namespace iBM_XNA
 		/// <summary>
 		/// -1 means no anchor.
 		/// </summary>
-		public virtual int GetClosestAnchor(Vector2 point, ref Vector2 anchor) { return -1; } // INDEX_NONE
+		public virtual int GetClosestAnchor(Vector2 point, ref Vector2 anchor) { return Constants.kIndexNone; }
 		public virtual bool GetAnchor(int index, out Vector2 anchor) { 
 			anchor = Vector2.Zero;
 			return false; 

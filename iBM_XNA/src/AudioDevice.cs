@@ -63,7 +63,7 @@ namespace iBM_XNA
             _game = game;
             // Fixed capacity of 45 slots; every ESounds value used as an index must stay below 45
             // or LoadContent throws.
-            _sounds = new Sound[45];
+            _sounds = new Sound[(int)ESounds.Max];
             _bIsEnabled = true;
             // -1 matches no real track, so the first LoadMusic call always starts a song.
             _musicIndex = -1;

@@ -56,10 +56,10 @@ namespace iBM_XNA
 
         public int _currentSubState = 0;
 
-        public Anim _currentAnim = 0;
-        public Anim _nextAnim = 0;
+        public Anim _currentAnim = Anim.Idle;
+        public Anim _nextAnim = Anim.Idle;
 
-        public AnimState _animState = 0;
+        public AnimState _animState = AnimState.Idle;
         public float _currentAnimTime = 0.0f;
 
         public byte _bIsObese = 0;
@@ -354,7 +354,7 @@ namespace iBM_XNA
             // away.
             if (_bIsObese != 0) {
                 float minLenSquared = 10000000.0f;
-                int minAnchor = -1;
+                int minAnchor = Constants.kIndexNone;
 
                 int numAnchors = 2;
                 for (int i = 0; i < numAnchors; ++i) {
@@ -673,7 +673,7 @@ namespace iBM_XNA
 
             // _bIsObese is only in archives from version 12 on; older ones keep the constructor's
             // 0.
-            if (ar.Ver() >= 12)
+            if (ar.Ver() >= Level.VER_MOKI_OBESE)
                 ar.Serialize(ref _bIsObese);
         }
 

@@ -30,8 +30,8 @@ namespace iBM_XNA
 
             _actorId[0] = 0;
             _actorId[1] = 0;
-            _anchorId[0] = -1;
-            _anchorId[1] = -1;
+            _anchorId[0] = Constants.kIndexNone;
+            _anchorId[1] = Constants.kIndexNone;
         }
     }
 
@@ -589,7 +589,7 @@ namespace iBM_XNA
             // Compares squared distances, so the start value allows points up to about 3162 pixels
             // away.
             float closestDist = 10000000;
-            int closestAnchor = -1;
+            int closestAnchor = Constants.kIndexNone;
 
             Vector2[] ends = new Vector2[2];
 
