@@ -82,10 +82,10 @@ namespace iBM_XNA
             }
             else
             {
-                float r = shape._radius * shape._radius;
+                float r2 = shape._radius * shape._radius;
                 float l2 = l * l;
-                float area = r * ( ( float )Math.Asin( l / shape._radius ) + ( float )Math.PI * 0.5f ) + l * ( float )Math.Sqrt( r - l2 );
-                float com = -0.66666667f * ( float )Math.Pow( r - l2, 1.5f ) / area;
+                float area = r2 * ( ( float )Math.Asin( l / shape._radius ) + ( float )Math.PI * 0.5f ) + l * ( float )Math.Sqrt( r2 - l2 );
+                float com = -0.66666667f * ( float )Math.Pow( r2 - l2, 1.5f ) / area;
                 
                 c = new Vector2( p.X + normal.X * com, p.Y + normal.Y * com );
 
@@ -170,18 +170,18 @@ namespace iBM_XNA
             int intoIndex2  = ( intoIndex + 1 ) % shape._vertexCount;
             int outoIndex2  = ( outoIndex + 1 ) % shape._vertexCount;
 
-            float intoLamdba                = ( 0 - depths[intoIndex] ) / ( depths[intoIndex2] - depths[intoIndex] );
-            float outoLamdba                = ( 0 - depths[outoIndex] ) / ( depths[outoIndex2] - depths[outoIndex] );
+            float intoLambda                = ( 0 - depths[intoIndex] ) / ( depths[intoIndex2] - depths[intoIndex] );
+            float outoLambda                = ( 0 - depths[outoIndex] ) / ( depths[outoIndex2] - depths[outoIndex] );
 
-            Vector2 intoVec                 = new Vector2( shape._vertices[intoIndex].X * ( 1 - intoLamdba ) +
-                                                            shape._vertices[intoIndex2].X * intoLamdba,
-                                                            shape._vertices[intoIndex].Y * ( 1 - intoLamdba ) +
-                                                            shape._vertices[intoIndex2].Y * intoLamdba );
+            Vector2 intoVec                 = new Vector2( shape._vertices[intoIndex].X * ( 1 - intoLambda ) +
+                                                            shape._vertices[intoIndex2].X * intoLambda,
+                                                            shape._vertices[intoIndex].Y * ( 1 - intoLambda ) +
+                                                            shape._vertices[intoIndex2].Y * intoLambda );
             
-            Vector2 outoVec                 = new Vector2( shape._vertices[outoIndex].X * ( 1 - outoLamdba ) +
-                                                            shape._vertices[outoIndex2].X * outoLamdba,
-                                                            shape._vertices[outoIndex].Y * ( 1 - outoLamdba ) +
-                                                            shape._vertices[outoIndex2].Y * outoLamdba );
+            Vector2 outoVec                 = new Vector2( shape._vertices[outoIndex].X * ( 1 - outoLambda ) +
+                                                            shape._vertices[outoIndex2].X * outoLambda,
+                                                            shape._vertices[outoIndex].Y * ( 1 - outoLambda ) +
+                                                            shape._vertices[outoIndex2].Y * outoLambda );
 
             // Initialize accumulator
             float area                      = 0;

@@ -223,19 +223,19 @@ namespace iBM_XNA
             base.Serialize(ar);
             HalfSingle vals;
             vals = new HalfSingle();
-            Byte tmp = 0;
+            Byte typeByte = 0;
 
             // Write
             if (ar.IsSaving())
             {
-                tmp = (Byte)_type;
+                typeByte = (Byte)_type;
                 vals = new HalfSingle(GetRadius());
             }
 
             // The write and read order must stay the same: a half-float radius, then the type
             // byte.
             ar.Serialize(ref vals);
-            ar.Serialize(ref tmp);
+            ar.Serialize(ref typeByte);
 
             // Read
             if (ar.IsLoading())
@@ -243,7 +243,7 @@ namespace iBM_XNA
                 // The radius passes through a half float, so large or fine values come back
                 // rounded.
                 SetRadius(vals.ToSingle());
-                _type = (EBrickType)tmp;
+                _type = (EBrickType)typeByte;
             }
         }
 

@@ -259,15 +259,15 @@ namespace iBM_XNA
 
             int lines = 1;
             int nextPos;
-            int pos2 = 0;
+            int textPos = 0;
             int index = 0;
             int numChars = str.Length;
 
             // Text longer than _maxDisplayCharacters (512) is cut off without notice.
-            while (str != null && pos2 < numChars && pos2 < _maxDisplayCharacters)
+            while (str != null && textPos < numChars && textPos < _maxDisplayCharacters)
             {
-                int c = GetTextChar(str, pos2, out nextPos);
-                pos2 = nextPos;
+                int c = GetTextChar(str, textPos, out nextPos);
+                textPos = nextPos;
                 if (c >= (int)_charset._chars.Length)
                 {
                     numLines = 0;
@@ -286,8 +286,8 @@ namespace iBM_XNA
                 // if next char is space or tab then check how wide is next world
                 if (IsWordSeparator((char)c) && nextPos < numChars && (str[nextPos] != 0))
                 {
-                    int pos3;
-                    float newWidth = ComputeWordWidth(str, nextPos, out pos3);
+                    int endWordIndex;
+                    float newWidth = ComputeWordWidth(str, nextPos, out endWordIndex);
 
                     // detect end of line and break
                     if (c == '\n' || (((pos.X - rect._origin.X) + (float)newWidth) > rect._size.X))
@@ -463,7 +463,7 @@ namespace iBM_XNA
                 }
                 else if (key == "packed")
                 {
-                    int ok = Convert.ToInt32(value, 10);
+                    int packed = Convert.ToInt32(value, 10);
                 }
 
            
@@ -543,8 +543,8 @@ namespace iBM_XNA
             int tokenStart;
             int current = start;
             string id = "id";
-            string scaleX = "x";
-            string scaleY = "y";
+            string xStr = "x";
+            string yStr = "y";
             string strWidth = "width";
             string strHeight = "height";
             string xOffset = "xoffset";
@@ -577,11 +577,11 @@ namespace iBM_XNA
                 {
                     charId = Convert.ToInt32(value, 10);
                 }
-                else if (key == scaleX)
+                else if (key == xStr)
                 {
                     x = Convert.ToInt32(value, 10);
                 }
-                else if (key == scaleY)
+                else if (key == yStr)
                 {
                     y = Convert.ToInt32(value, 10);
                 }

@@ -1225,8 +1225,8 @@ namespace iBM_XNA
                 
 				if (actor._actorType != (ushort)ActorType.Bonus)
                 {
-                    float r2 = 10f;
-                    Rect2 rect = new Rect2(-r2, -r2, 2 * r2, 2 * r2);
+                    float radius = 10f;
+                    Rect2 rect = new Rect2(-radius, -radius, 2 * radius, 2 * radius);
                     _renderUtils.DrawTextureOrientedRect( rect, position, 0, new Vector2(1, 1), ETextures.JointLarge, new Rectangle(0, 0, 32, 32));
                 }
             }
@@ -1237,21 +1237,21 @@ namespace iBM_XNA
             float width = 72;
             float height = 102;
 			
-            Rectangle th;
+            Rectangle srcRect;
 			// Medal 2 and higher use the gold frame; 1 uses the middle frame and lower values the
 			// first.
 			if (medal >= 2)
-			     th = new Rectangle(140, 0, (int)width, (int)height); // medal = 3 not supported ... so showing a Gold
+			     srcRect = new Rectangle(140, 0, (int)width, (int)height); // medal = 3 not supported ... so showing a Gold
 			else if (medal == 1)
-			     th = new Rectangle(70, 0, (int)width, (int)height);
+			     srcRect = new Rectangle(70, 0, (int)width, (int)height);
 			else
-			     th = new Rectangle(0, 0, (int)width, (int)height);
+			     srcRect = new Rectangle(0, 0, (int)width, (int)height);
 
             Rect2 defaultRect = new Rect2(-width * 0.5f, -height * 0.5f, width, height);
             if (rect != null)
                 defaultRect = rect;
 
-            _renderUtils.DrawTextureOrientedRect(defaultRect, center, angle, scale, ETextures.Medals, th);
+            _renderUtils.DrawTextureOrientedRect(defaultRect, center, angle, scale, ETextures.Medals, srcRect);
         }
 
         // Called when this game gets back foreground capacity
