@@ -146,7 +146,7 @@ namespace iBM_XNA
             }
 
             Vector2 position = (GetPosition());
-            _physicsComponent.SetTransform(position, (float)_angle);
+            _physicsComponent.SetTransform(position, _angle);
 
 
             // Pushes the stored pixel velocity back to the body, scaled down to meters.
@@ -166,7 +166,7 @@ namespace iBM_XNA
 
         public override void SetPosition(Vector2 position)
         {
-            _physicsComponent.SetTransform(position, (float)_angle);
+            _physicsComponent.SetTransform(position, _angle);
         }
          
          public void SetRadius(float radius)

@@ -167,7 +167,7 @@ namespace iBM_XNA
 
                 int c = GetTextChar(str, index, out nextPos);
                 index = nextPos;
-                if (c >= (int)_charset._chars.Length)
+                if (c >= _charset._chars.Length)
                 {
                     break;
                 }
@@ -268,7 +268,7 @@ namespace iBM_XNA
             {
                 int c = GetTextChar(str, textPos, out nextPos);
                 textPos = nextPos;
-                if (c >= (int)_charset._chars.Length)
+                if (c >= _charset._chars.Length)
                 {
                     numLines = 0;
                     return index;
@@ -290,7 +290,7 @@ namespace iBM_XNA
                     float newWidth = ComputeWordWidth(str, nextPos, out endWordIndex);
 
                     // detect end of line and break
-                    if (c == '\n' || (((pos.X - rect._origin.X) + (float)newWidth) > rect._size.X))
+                    if (c == '\n' || (((pos.X - rect._origin.X) + newWidth) > rect._size.X))
                     {
                         pos.Y += (_charset.LineHeight + _spacing);
                         lines++;

@@ -311,7 +311,7 @@ namespace iBM_XNA
 
         Vector2 ScreenToView (Vector2 location)
         {
-            return new Vector2((float)location.X, (float)location.Y);
+            return new Vector2(location.X, location.Y);
         }
 
         /// <summary>
@@ -1089,7 +1089,7 @@ namespace iBM_XNA
             size = 0.5f - size;
             if (size > 0.05f)
             {
-                size = (float)MathHelper.Clamp(2*size, 0, 1);
+                size = MathHelper.Clamp(2*size, 0, 1);
                 // The radius scales with width; at 800 wide it is 500.
                 float radius = width*300/480;
 
