@@ -33,8 +33,7 @@ namespace iBM_XNA
 
             // The default radius is 10 pixels, until Serialize or RestoreFromState calls
             // SetRadius.
-            CircleComponent component = new CircleComponent(new Vector2(0.0f,0.0f), 10.0f);
-            _physicsComponent = component;
+            _physicsComponent = new CircleComponent(new Vector2(0.0f,0.0f), 10.0f);
 
             DrawOrder = 1;
 
@@ -84,8 +83,7 @@ namespace iBM_XNA
             // Set so that physics contacts can resolve the body back to this disc.
             bd.userData = this;
 
-            Physics physics = Physics.GetInstance();
-            _physicsComponent._body = physics._world.CreateBody(bd);
+            _physicsComponent._body = Physics.GetInstance()._world.CreateBody(bd);
 
             // A fixture supplied by the caller is used as given; otherwise a default circle with
             // density 1 is built from the current radius.
@@ -132,10 +130,9 @@ namespace iBM_XNA
             _angle = _physicsComponent.GetAngle();
 
 
-            Vector2 velocity = _physicsComponent._body.GetLinearVelocity();
             // The body's velocity in meters per second is kept as pixels per second, at 20 pixels
             // per meter.
-            _vel = (velocity * 20.0f);
+            _vel = (_physicsComponent._body.GetLinearVelocity() * 20.0f);
         }
 
         public override void UpdateBodyFromObject()
@@ -145,8 +142,7 @@ namespace iBM_XNA
                 return;
             }
 
-            Vector2 position = (GetPosition());
-            _physicsComponent.SetTransform(position, _angle);
+            _physicsComponent.SetTransform(GetPosition(), _angle);
 
 
             // Pushes the stored pixel velocity back to the body, scaled down to meters.

@@ -325,9 +325,7 @@ namespace iBM_XNA
             Charset charset = _charset;
 
             // A missing file throws from OpenStream, so this never returns false.
-            Stream titleStream = TitleContainer.OpenStream(fileName);
-
-            StreamReader sr = new StreamReader(titleStream);
+            StreamReader sr = new StreamReader(TitleContainer.OpenStream(fileName));
 
             string line = null;
 

@@ -400,9 +400,7 @@ namespace iBM_XNA
                 return;
             }
 
-            var count = touchCollection.Count;
-
-			switch (count)
+			switch (touchCollection.Count)
             {
             	case 1:
 				{
@@ -1140,8 +1138,7 @@ namespace iBM_XNA
                 _gameData.Write(this, memStream);
                 IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication();
 
-                string fileName = "savegame.bin";
-                using IsolatedStorageFileStream fileStream = storage.OpenFile(fileName, FileMode.Create);
+                using IsolatedStorageFileStream fileStream = storage.OpenFile("savegame.bin", FileMode.Create);
 
                 if (fileStream != null)
                 {
