@@ -1231,8 +1231,8 @@ namespace iBM_XNA
 
         public void RenderMedal(int medal, Rect2 rect, Vector2 center, float angle, Vector2 scale)
         {
-            float width = 72;
-            float height = 102;
+            float width = GameConstants.kMedal_Width;
+            float height = GameConstants.kMedal_Height;
 			
             Rectangle srcRect;
 			// Medal 2 and higher use the gold frame; 1 uses the middle frame and lower values the
