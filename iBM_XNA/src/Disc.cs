@@ -77,7 +77,7 @@ namespace iBM_XNA
 
             Vector2 center = GetPosition();
             // Converts pixels to Box2D meters at 0.05, so a center at (400,200) becomes (20,10).
-            bd.position = 0.05f * center;
+            bd.position = Physics.world2PhyScale * center;
 
             bd.type = bIsDynamic ? BodyType.Dynamic : BodyType.Static;
             // Set so that physics contacts can resolve the body back to this disc.
@@ -94,7 +94,7 @@ namespace iBM_XNA
             else
             {
                 CircleShape circle = new CircleShape();
-                circle._radius = GetRadius() * 0.05f;
+                circle._radius = GetRadius() * Physics.world2PhyScale;
                 circle._p = new Vector2(0.0f, 0.0f);
 
                 FixtureDef fixtureDef = new FixtureDef();
@@ -132,7 +132,7 @@ namespace iBM_XNA
 
             // The body's velocity in meters per second is kept as pixels per second, at 20 pixels
             // per meter.
-            _vel = (_physicsComponent._body.GetLinearVelocity() * 20.0f);
+            _vel = (_physicsComponent._body.GetLinearVelocity() * Physics.phy2WorldScale);
         }
 
         public override void UpdateBodyFromObject()
@@ -147,7 +147,7 @@ namespace iBM_XNA
 
             // Pushes the stored pixel velocity back to the body, scaled down to meters.
             Vector2 linearVelocity = _vel;
-            linearVelocity *= 0.05f;
+            linearVelocity *= Physics.world2PhyScale;
             _physicsComponent._body.SetLinearVelocity(linearVelocity);
         }
 
@@ -181,7 +181,7 @@ namespace iBM_XNA
             if (_physicsComponent._body != null)
             {
                 vel = _physicsComponent._body.GetLinearVelocity();
-                vel *= 20.0f;
+                vel *= Physics.phy2WorldScale;
             }
             return vel;
         }
@@ -189,7 +189,7 @@ namespace iBM_XNA
         {
             if (_physicsComponent._body != null)
             {
-                _physicsComponent._body.SetLinearVelocity(0.05f * vel);
+                _physicsComponent._body.SetLinearVelocity(Physics.world2PhyScale * vel);
             }
         }
 
@@ -255,7 +255,7 @@ namespace iBM_XNA
             CircleShape circle = new CircleShape();
             FixtureDef circleDef = new FixtureDef();
             // The shape radius is in meters: a 40-pixel disc gives 2.0.
-            circle._radius = GetRadius() * 0.05f;
+            circle._radius = GetRadius() * Physics.world2PhyScale;
             circleDef.shape = circle;
 
             if (_type == EBrickType.Static)

@@ -1216,7 +1216,7 @@ namespace iBM_XNA
                 Box2D.XNA.Joint j = je.Joint;
 
 				// Anchor positions are multiplied by 20 to draw in screen units.
-				Vector2 position = 20f * j.GetAnchorB();
+				Vector2 position = Physics.phy2WorldScale * j.GetAnchorB();
 				
 				Actor actor = ((Actor)j.GetBodyB().GetUserData());
                 
