@@ -286,7 +286,7 @@ namespace iBM_XNA
 			// which picks between resuming a level and the main menu.
 			LoadGameData();
 			
-			if ( _gameView._levelIndex!=-1 )
+			if ( _gameView._levelIndex!=Constants.kIndexNone )
             {
 				_gameView.SelectLevel(_gameView._levelIndex,false);
             	_currentView = _gameView;
@@ -1128,7 +1128,7 @@ namespace iBM_XNA
 			}
 			else
 			{
-				_gameData.levelIndex = -1;
+				_gameData.levelIndex = Constants.kIndexNone;
 			}
             try
             {
@@ -1185,7 +1185,7 @@ namespace iBM_XNA
 					_gameData.Read(this, fileStream);
 					_gameData.UpdateWorldData(this);
 					
-					if ( _gameData.levelIndex != -1 )
+					if ( _gameData.levelIndex != Constants.kIndexNone )
 						UpdateListLevel(_gameData.levelIndex);
 					
 				}
