@@ -122,28 +122,28 @@ namespace iBM_XNA
             ar.Serialize(ref numJoints);
             for (int i = 0; i < numJoints; ++i)
             {
-                Level.JointSerialize join = new Level.JointSerialize();
-                join._anchor = new Vector2();
-                ar.Serialize(ref join._anchor.X);
-                ar.Serialize(ref join._anchor.Y);
-                ar.Serialize(ref join._actorId);
+                Level.JointSerialize joint = new Level.JointSerialize();
+                joint._anchor = new Vector2();
+                ar.Serialize(ref joint._anchor.X);
+                ar.Serialize(ref joint._anchor.Y);
+                ar.Serialize(ref joint._actorId);
 
                 // An unknown id skips the joint, but its fields are already read, so the joints
                 // after it stay aligned.
-                Actor actor = FindActorById(join._actorId);
+                Actor actor = FindActorById(joint._actorId);
                 if(actor != null)
                 {
                     if (actor._actorType == (byte)ActorType.Bar)
                     {
                         Bar bar = (Bar)actor;
-                        bar._joints[0] = bar.CreateJoint(join._anchor, bar._physicsComponent._body, null);
+                        bar._joints[0] = bar.CreateJoint(joint._anchor, bar._physicsComponent._body, null);
                     }
                     else
                     {
                         RevoluteJointDef revoluteJointDef = new RevoluteJointDef();
                         // Level units are scaled by 0.05 into physics units, so an anchor of (100,
                         // 40) becomes (5, 2).
-                        Vector2 world = join._anchor * 0.05f;
+                        Vector2 world = joint._anchor * 0.05f;
                         // Other pieces are pinned to the ground body and can only rotate about the
                         // anchor.
                         revoluteJointDef.Initialize(Physics.GetInstance()._ground, actor._physicsComponent._body, world);
@@ -226,9 +226,9 @@ namespace iBM_XNA
             if (actor._actorType == (byte)ActorType.Brick)
             {
                 Brick myBrick = (Brick)actor;
-                Rect2 tempRect = myBrick.GetRect2();
-                tempRect._origin += myBrick._box._center;
-                AddBounds(ref tempRect);
+                Rect2 brickRect = myBrick.GetRect2();
+                brickRect._origin += myBrick._box._center;
+                AddBounds(ref brickRect);
             }
             else if (actor._actorType == (byte)ActorType.Disc)
             {
@@ -236,14 +236,14 @@ namespace iBM_XNA
                 Vector2 loc = myDisc.GetPosition();
                 float radius = myDisc.GetRadius();
                 // The square around the disc: a disc at (3, 4) with radius 1 adds (2, 3, 2, 2).
-                Rect2 rect2 = new Rect2(loc.X - radius, loc.Y - radius, 2f * radius, 2f * radius);
-                AddBounds(ref rect2);
+                Rect2 discRect = new Rect2(loc.X - radius, loc.Y - radius, 2f * radius, 2f * radius);
+                AddBounds(ref discRect);
             }
             else if (actor._actorType == (byte)ActorType.StaticShape)
             {
-                StaticShape shapeBrick = (StaticShape)actor;
-                if (shapeBrick._models._bounds != null)
-                    AddBounds(ref shapeBrick._models._bounds);
+                StaticShape staticShape = (StaticShape)actor;
+                if (staticShape._models._bounds != null)
+                    AddBounds(ref staticShape._models._bounds);
             }
         }
 

@@ -125,11 +125,11 @@ namespace iBM_XNA
             int itIndex;
             Vector2 pos = _path.Eval( currentTime, Vector2.Zero, out itIndex );
 
-            int pastilles = _pastilles.Count();
+            int numPastilles = _pastilles.Count();
             // The first dot is always added, since there is nothing to measure against.
-            if ( pastilles > 0 )
+            if ( numPastilles > 0 )
             {
-                Vector2 d = pos - _pastilles[pastilles - 1];
+                Vector2 d = pos - _pastilles[numPastilles - 1];
                 d.Y = d.Y * (33.0f / 14.0f);
                 float l = d.LengthSquared();
                 if ( l > 2500 )

@@ -74,10 +74,10 @@ namespace iBM_XNA
 				{
 					// Sideways sway offset of amplitude * sin(2t); it is applied only when
 					// drawing, so _pos and the bounds exclude it.
-					Vector2 temp = new Vector2(-p._vel.Y, p._vel.X);
-					temp.Normalize();
+					Vector2 sideDir = new Vector2(-p._vel.Y, p._vel.X);
+					sideDir.Normalize();
 					p._oscilationTime += deltaTime;
-				    p._deltaPos = temp*(_oscilationAmplitude*(float)System.Math.Sin(2 * p._oscilationTime));
+				    p._deltaPos = sideDir*(_oscilationAmplitude*(float)System.Math.Sin(2 * p._oscilationTime));
 				}
 				else
 				{
@@ -191,7 +191,7 @@ namespace iBM_XNA
                 p._angle = 0;
                 p._angularVelocity = 0;
             }
-            int a = 0;
+            int dummyIndex = 0;
 			if(_generator._numSpriteUVSets > 0)
 			{
                 System.Random Rnd = new System.Random();
@@ -207,12 +207,12 @@ namespace iBM_XNA
 			{
 				// Init-only curves are sampled once at a random point in their upper half instead
 				// of over the lifetime.
-				p._color = _curveColor.Eval(Rand.RandomFloat()*0.5f + 0.5f, _initParticle._color, out a);
+				p._color = _curveColor.Eval(Rand.RandomFloat()*0.5f + 0.5f, _initParticle._color, out dummyIndex);
 			}
 			
 			if(_generator._bUseSizeCurveForInitOnly)
 			{
-				p._size = _curveSize.Eval(Rand.RandomFloat()*0.5f + 0.5f, _initParticle._size, out a);
+				p._size = _curveSize.Eval(Rand.RandomFloat()*0.5f + 0.5f, _initParticle._size, out dummyIndex);
 			}
 			
 			_activeParticles++;
@@ -288,8 +288,8 @@ namespace iBM_XNA
                 vertices[3] = new Vector2(position.X - xExtent.X + yExtent.X, position.Y - xExtent.Y + yExtent.Y);
 
 			    Rect2 uvs = p._uvs;
-				Vector4 _c = p._color;
-				Color color = new Color(_c.X,_c.Y,_c.Z,_c.W);
+				Vector4 rgba = p._color;
+				Color color = new Color(rgba.X,rgba.Y,rgba.Z,rgba.W);
 				resourceManager._game._renderUtils.DrawTextureQuad(ref vertices, 4, _texture, uvs, color);
 			}
 		}
