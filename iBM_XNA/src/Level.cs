@@ -98,7 +98,7 @@ namespace iBM_XNA
             foreach (Actor actor in _actors)
             {
                 actor.FinishDestroy();
-                ((GameComponent)actor).Dispose();
+                actor.Dispose();
             }   
             _actors.Clear();
         }

@@ -188,7 +188,7 @@ namespace iBM_XNA
             Vector2 o = _scrollImage._cameraRect._origin;
             // Scale from map pixels to screen pixels. The view is 480 map pixels wide, with a
             // height that keeps the screen aspect ratio.
-            float ratio = (float)_game.height / (float)_game.width;
+            float ratio = _game.height / _game.width;
             Vector2 s = new Vector2( _game.width, _game.height ) / new Vector2( 480.0f, 480.0f * ratio );
             p = (p - o) * s;
         }
@@ -203,7 +203,7 @@ namespace iBM_XNA
                 return;
             int itIndex;
 
-            float ratio = (float)_game.height / (float)_game.width;
+            float ratio = _game.height / _game.width;
 
             if ( _bAnimate )
             {
@@ -380,7 +380,7 @@ namespace iBM_XNA
 
             index = (int)MathHelper.Clamp( (float)(index-1), 0.0f, 5.0f );
             _time = index / 5.0f;
-            _toTime = (float)(index+1) / 5.0f;
+            _toTime = (index+1) / 5.0f;
 
             // Pre-fills the trail already travelled so only the new segment animates.
             InitPath( 0.0f, _time );
@@ -407,7 +407,7 @@ namespace iBM_XNA
             index = (int)MathHelper.Clamp( (float)index, 0.0f, 5.0f );
             _time = index / 5.0f;
 
-            float ratio = (float)_game.height / (float)_game.width;
+            float ratio = _game.height / _game.width;
             _scrollImage._filmedRect._size = new Vector2( 480, 480 * ratio );
             if ( bDisplayPath )
                 InitPath( 0, _time);

@@ -110,10 +110,10 @@ namespace iBM_XNA
 					p._color = _curveColor.Eval(relTime, _initParticle._color, out dummyIndex);
 				}
 				p._relativeTime += p._oneOverMaxLifeTime * deltaTime;
-				minExtent.X = (float)System.Math.Min(p._pos.X, minExtent.X);
-				minExtent.Y = (float)System.Math.Min(p._pos.Y, minExtent.Y);
-				maxExtent.X = (float)System.Math.Max(p._pos.X, maxExtent.X);
-				maxExtent.Y = (float)System.Math.Max(p._pos.Y, maxExtent.Y);
+				minExtent.X = System.Math.Min(p._pos.X, minExtent.X);
+				minExtent.Y = System.Math.Min(p._pos.Y, minExtent.Y);
+				maxExtent.X = System.Math.Max(p._pos.X, maxExtent.X);
+				maxExtent.Y = System.Math.Max(p._pos.Y, maxExtent.Y);
 			}
 			// With no live particles the sentinels remain, giving a negative size.
 			_bounds._origin = minExtent;
@@ -136,7 +136,7 @@ namespace iBM_XNA
 				// is one interval younger. Rate 10, leftover 0.5, delta 0.1: one spawn, age 0.1 +
 				// 0.05 - 0.1 = 0.05 s.
 				float spawnTime = deltaTime + _oldLeftover * spawnRatePerInterval - spawnRatePerInterval;
-				newLeftover -= (float)numToSpawn;
+				newLeftover -= numToSpawn;
 				int futureParticles = _activeParticles + numToSpawn;
 				// If the whole batch does not fit, none of it spawns, and the whole counts are
 				// still dropped from the leftover.

@@ -67,7 +67,7 @@ namespace iBM_XNA
             _game._renderUtils.SetBlendState(BlendState.AlphaBlend);
 
             //hack: bring this outside
-            float deltaTime = (float)gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+            float deltaTime = gameTime.ElapsedGameTime.Milliseconds * 0.001f;
 
             // Category 0 squashes up to 15% per axis at two different rates. Category 2 sways only
             // in the Moshitozor environment.

@@ -587,7 +587,7 @@ namespace iBM_XNA
 				// Uses string.Format only when arguments were given, so a braces-containing string
 				// without args is drawn as is.
 				string sToDraw = this._stringData[i].args == null ? this._stringData[i].s : string.Format(this._stringData[i].s, this._stringData[i].args);
-				RenderUtils._batch.DrawString(RenderUtils._font, sToDraw, new Vector2(((float)(this._stringData[i].x)), ((float)(this._stringData[i].y))), new Color(0.9f, 0.6f, 0.6f));
+				RenderUtils._batch.DrawString(RenderUtils._font, sToDraw, new Vector2(this._stringData[i].x, this._stringData[i].y), new Color(0.9f, 0.6f, 0.6f));
 			}
 			// The queue is emptied each call, so every string is drawn once.
 			this._stringData.Clear();
