@@ -131,8 +131,7 @@ namespace iBM_XNA
             {
                 Vector2 d = pos - _pastilles[numPastilles - 1];
                 d.Y = d.Y * (33.0f / 14.0f);
-                float l = d.LengthSquared();
-                if ( l > 2500 )
+                if ( d.LengthSquared() > 2500 )
                     _pastilles.Add( pos );
             }
             else

@@ -28,8 +28,7 @@ namespace iBM_XNA
 		}
 		int TotalSize()
 		{
-			int len = _bytes.Length;
-			return len;
+			return _bytes.Length;
 		}
 	}
 
@@ -61,8 +60,7 @@ namespace iBM_XNA
 		}
 		public override void  Serialize(ref uint value)
 		{
-			uint intValue = _reader.ReadUInt32();
-			value = intValue;
+			value = _reader.ReadUInt32();
 		}
 		public override void  Serialize(ref int value)
 		{
@@ -70,8 +68,7 @@ namespace iBM_XNA
 		}
 		public override void  Serialize(ref ushort value)
 		{
-			ushort shortValue = _reader.ReadUInt16();
-			value = shortValue;
+			value = _reader.ReadUInt16();
 		}
 		public override void  Serialize(ref short value)
 		{
@@ -82,8 +79,7 @@ namespace iBM_XNA
 		/// </summary>
 		public override void Serialize(ref HalfSingle value)
 		{
-			var shortValue = _reader.ReadUInt16();
-			value.PackedValue = shortValue;
+			value.PackedValue = _reader.ReadUInt16();
 		}
 		public override void  Serialize(ref float value)
 		{

@@ -179,8 +179,7 @@ namespace iBM_XNA
             }
             else //Direct Arc Spawner
             {
-                float angle = _generator._startingAngle;
-                Matrix matrix = Matrix.CreateRotationZ(angle);
+                Matrix matrix = Matrix.CreateRotationZ(_generator._startingAngle);
                 p._vel = Vector2.TransformNormal(_initParticle._vel, matrix);
                 // Each arc spawn advances the generator's starting angle, so consecutive particles
                 // fan out around the initial position at radius _maxPositionSize.X.
@@ -273,8 +272,7 @@ namespace iBM_XNA
 			{
 				int index = _particleIndices[a];
 				BaseParticle p = _particles[index];
-                float angle = p._angle;
-                Matrix matrix = Matrix.CreateRotationZ(angle);
+                Matrix matrix = Matrix.CreateRotationZ(p._angle);
                 Vector2 xExtent = new Vector2(p._size.X * 0.5f, 0);
                 Vector2 yExtent = new Vector2(0, p._size.Y * 0.5f);
                 xExtent = Vector2.TransformNormal(xExtent, matrix);
