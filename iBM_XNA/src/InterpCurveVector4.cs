@@ -10,7 +10,7 @@ namespace iBM_XNA
 		}
 		
 		/// <summary>
-		/// Assumes points are sorted by ascending _inVal. PtIdx is -1 only when the curve is empty.
+		/// Assumes points are sorted by ascending _inVal. PtIdx is kIndexNone only when the curve is empty.
 		/// </summary>
 		public Vector4 Eval(float _inVal, Vector4 Default, out int PtIdx)
 		{
@@ -19,7 +19,7 @@ namespace iBM_XNA
 			// If no Points, return the Default value, and INDEX_NONE.
 			if(NumPoints == 0)
 			{
-				PtIdx = -1;
+				PtIdx = Constants.kIndexNone;
 				return Default;
 			}
 			else if(NumPoints < 2 || _inVal <= _points[0]._inVal)

@@ -22,11 +22,11 @@ namespace iBM_XNA
 		public int[] _numItems;
 		public static Archive operator &(Archive ar, Inventory v)
 		{
-			// Archives before version 13 hold only these seven counts in this order; any other
+			// Archives before VER_MINE hold only these seven counts in this order; any other
 			// kinds keep their current value.
-			if(ar.Ver() < 13u)
+			if(ar.Ver() < Level.VER_MINE)
 			{
-				ar.Serialize(ref v._numItems[0]);
+				ar.Serialize(ref v._numItems[(int)EItemInventory.Bomb]);
 				ar.Serialize(ref v._numItems[(int)EItemInventory.Wheel]);
 				ar.Serialize(ref v._numItems[(int)EItemInventory.Cog]);
 				ar.Serialize(ref v._numItems[(int)EItemInventory.Bar]);
@@ -36,7 +36,7 @@ namespace iBM_XNA
 			}
 			else
 			{
-				// From version 13 every count is stored in enum order, so adding a kind changes
+				// From VER_MINE every count is stored in enum order, so adding a kind changes
 				// the layout.
 				for(int i=0;i<(int)EItemInventory.NUM;i++)
 					ar.Serialize(ref v._numItems[i]);

@@ -41,9 +41,9 @@ namespace iBM_XNA
 
         public static void AddCreator(ActorType type, ActorCreator actorCreator)
         {
-            // Indexed by ActorType, so every type value must be below 30.
+            // Indexed by ActorType, so every type value must be below ActorType.Max.
             if (_actorCreator == null)
-                _actorCreator = new ActorCreator[30];
+                _actorCreator = new ActorCreator[(int)ActorType.Max];
             _actorCreator[(int)type] = actorCreator;
         }
 
@@ -141,9 +141,9 @@ namespace iBM_XNA
                     else
                     {
                         RevoluteJointDef revoluteJointDef = new RevoluteJointDef();
-                        // Level units are scaled by 0.05 into physics units, so an anchor of (100,
-                        // 40) becomes (5, 2).
-                        Vector2 world = joint._anchor * 0.05f;
+                        // Level units are scaled by world2PhyScale (0.05) into physics units, so an
+                        // anchor of (100, 40) becomes (5, 2).
+                        Vector2 world = joint._anchor * Physics.world2PhyScale;
                         // Other pieces are pinned to the ground body and can only rotate about the
                         // anchor.
                         revoluteJointDef.Initialize(Physics.GetInstance()._ground, actor._physicsComponent._body, world);

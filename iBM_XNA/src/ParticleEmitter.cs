@@ -39,7 +39,7 @@ namespace iBM_XNA
 			_initParticle._pos = new Vector2(0, 0); 
 			_initParticle._vel = new Vector2(0, 0);
 			_generator = new ParticleGenerator();
-            _texture = 68;
+            _texture = (int)ETextures.ParticleCloudOpaque;
             _uvs = new Rect2(0, 0, 1, 1);
             _bounds = new Rect2();
 			_vertices = new Vector3[_maxParticles*4];
@@ -90,7 +90,7 @@ namespace iBM_XNA
 				if(_motionType == EMotionType.GravityFollowDir)
 				{
 					// Heading plus a quarter turn.
-					p._angle = (float)System.Math.Atan2(p._vel.Y,p._vel.X)+1.570796325f;
+					p._angle = (float)System.Math.Atan2(p._vel.Y,p._vel.X)+MathHelper.PiOver2;
 				}
 				else
 				{

@@ -36,7 +36,7 @@ namespace iBM_XNA {
 			if (_body != null)
 			{
 				// Bodies use 1/20 of game units, so game (100,40) becomes body (5,2).
-				_body.SetTransform(0.05f * (center), angle);
+				_body.SetTransform(Physics.world2PhyScale * (center), angle);
 			}
 		}
 		public virtual Vector2 GetPosition()
@@ -55,8 +55,8 @@ namespace iBM_XNA {
 			
 			_xf._angle = _body.GetAngle();
 			Vector2 center = _body.GetPosition();
-			// Converts back to game units, the inverse of the 0.05 in SetTransform.
-			center *= 20.0f;
+			// Converts back to game units, the inverse of world2PhyScale in SetTransform.
+			center *= Physics.phy2WorldScale;
 			SetTransform(center, _xf._angle);
 		}
 	}

@@ -88,7 +88,7 @@ namespace iBM_XNA{
 
 		public void Draw(Game1 game) {
 			// The triangle count is vertexCount/3, so up to two trailing vertices are not drawn.
-			game._renderUtils.DrawTextureTriList(ref _position, ref _textureCoordinate, _vertexCount / 3, 103, Color.White);
+			game._renderUtils.DrawTextureTriList(ref _position, ref _textureCoordinate, _vertexCount / 3, (int)ETextures.ENV_Ground, Color.White);
 		}
 		public void Serialize(Archive ar) {
 		}
