@@ -67,7 +67,7 @@ namespace iBM_XNA
             Level.AddCreator(ActorType.Prop, new PropCreator());
             Level.AddCreator(ActorType.Sign, new SignCreator());
             Level.AddCreator(ActorType.StaticShape, new StaticShapeCreator());
-            Level.AddCreator(ActorType.FirstGame, new BombCreator());
+            Level.AddCreator(ActorType.Bomb, new BombCreator());
             Level.AddCreator(ActorType.Balloon, new BalloonCreator());
             Level.AddCreator(ActorType.Bar, new BarCreator());
             Level.AddCreator(ActorType.Wheel, new WheelCreator());
@@ -281,7 +281,7 @@ namespace iBM_XNA
                     ActorState state = bar._savedBarState;
                     bar.SaveState(ref state);
                 } 
-                else if (act._actorType == (byte)ActorType.FirstGame)
+                else if (act._actorType == (byte)ActorType.Bomb)
                 {
                     Bomb bomb = (Bomb)act;
                     bomb.SaveState(ref bomb._savedBombState);
@@ -318,7 +318,7 @@ namespace iBM_XNA
                         ActorState state = bar._savedBarState;
                         bar.MoveToState(ref state, fraction);
                     }
-                    else if (act._actorType != (byte)ActorType.FirstGame)
+                    else if (act._actorType != (byte)ActorType.Bomb)
                     {
                         if(!act._bIsStatic)
                             act.MoveToState(ref act._savedState, fraction);
