@@ -168,21 +168,21 @@ namespace iBM_XNA
 
             switch ((ActorType)type)
             {
-                case ActorType.FirstGame:
+                case ActorType.Bomb:
                     actor = new Bomb(game);
-                inventory._numItems[0]--;
+                inventory._numItems[(int)EItemInventory.Bomb]--;
                 break;
                 case ActorType.Bar:
                 Bar bar;
                 if (subId == (int)EBarType.Fence)
                 {
                     bar = new Bar(game, true);
-                    inventory._numItems[2] --;
+                    inventory._numItems[(int)EItemInventory.Bar] --;
                 }
                 else 
                 {
                     bar = new Bar(game, false);
-                    inventory._numItems[3]--;
+                    inventory._numItems[(int)EItemInventory.Rope]--;
                 }
 
                 actor = bar;
@@ -201,19 +201,19 @@ namespace iBM_XNA
                 case ActorType.Balloon:
                 Balloon balloon = new Balloon(game);
                 actor = balloon;
-                inventory._numItems[4]--;
+                inventory._numItems[(int)EItemInventory.Balloon]--;
                 break;
                 case ActorType.Wheel:
                 Wheel wheel;
                 if (subId == 1)
                 {
                     wheel = new Wheel(game, true);
-                    inventory._numItems[6]--;
+                    inventory._numItems[(int)EItemInventory.Cog]--;
                 }
                 else 
                 {
                     wheel = new Wheel(game, false);
-                    inventory._numItems[7]--;
+                    inventory._numItems[(int)EItemInventory.Wheel]--;
                 }
                 actor = wheel;
                 break;

@@ -115,9 +115,9 @@ namespace iBM_XNA
                         Vector2[] vertices = new Vector2[3];
                         // Scales pixels to physics units, 20 pixels per unit, e.g. x = 200 becomes
                         // 10.
-                        vertices[0] = 0.05f * new Vector2(tris[i].x[0], tris[i].y[0]);
-                        vertices[1] = 0.05f * new Vector2(tris[i].x[1], tris[i].y[1]);
-                        vertices[2] = 0.05f * new Vector2(tris[i].x[2], tris[i].y[2]);
+                        vertices[0] = Physics.world2PhyScale * new Vector2(tris[i].x[0], tris[i].y[0]);
+                        vertices[1] = Physics.world2PhyScale * new Vector2(tris[i].x[1], tris[i].y[1]);
+                        vertices[2] = Physics.world2PhyScale * new Vector2(tris[i].x[2], tris[i].y[2]);
                         // One shape object is refilled for every triangle; Box2D copies the shape
                         // into each fixture it creates.
                         polyShape.Set(vertices, 3);

@@ -192,7 +192,7 @@ namespace iBM_XNA
             int _itemToFocusWhenExit = (int)userData;
         }
 
-        public UICoverFlow( Game1 game ) : base( new Vector2(0,0), new Vector2(800, 480) )
+        public UICoverFlow( Game1 game ) : base( new Vector2(0,0), new Vector2(screenWidth, screenHeight) )
         {
             _game = game;
 

@@ -81,22 +81,22 @@ namespace iBM_XNA
             AudioDevice.Play(ESounds.MenuClick);
             switch ((int)userData)
             {
-                case 0: //replay level
+                case (int)EListEndLevelButtons.Replay: //replay level
                     _game._gameView.StartReplay();
                     break;
 
-                case 1: //next level
+                case (int)EListEndLevelButtons.Next: //next level
                     // Only flags are set here; this class does not load anything.
                     _bNextLevel = true;
                     _bEnabled = false;
                     break;
 
-                case 2: //rate level
+                case (int)EListEndLevelButtons.Rate: //rate level
                     _bEnabled = false;
                     _bRate = true;
                     break;
 
-                case 3: //quit level
+                case (int)EListEndLevelButtons.Quit: //quit level
                     _bQuit = true;
                     break;
             };
@@ -110,7 +110,7 @@ namespace iBM_XNA
         #endregion callbacks
 
         public UIListEndLevel(Game1 game)
-            : base(new Vector2(0, 0), new Vector2(800, 480))
+            : base(new Vector2(0, 0), new Vector2(screenWidth, screenHeight))
         {
             _game = game;
             _bNextLevel = false;
@@ -129,9 +129,9 @@ namespace iBM_XNA
 
             Vector2 center = new Vector2(_game.width * 0.5f, _game.height * 0.5f);
             float yOffset = 150.0f;
-            _items = new UIListEndLevelItem[4];
+            _items = new UIListEndLevelItem[(int)EListEndLevelButtons.Max];
 
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < (int)EListEndLevelButtons.Max; ++i)
             {
                 _items[i] = new UIListEndLevelItem();
                 UIListEndLevelItem item = _items[i];
@@ -141,23 +141,23 @@ namespace iBM_XNA
             }
 
             //failed buttons
-            InitEndLevelButton(new Vector2(center.X-200, center.Y + yOffset), _items[0]);
+            InitEndLevelButton(new Vector2(center.X-200, center.Y + yOffset), _items[(int)EListEndLevelButtons.Replay]);
             
             //replay
-            InitEndLevelButton(new Vector2(center.X+46, center.Y + yOffset), _items[1]);
+            InitEndLevelButton(new Vector2(center.X+46, center.Y + yOffset), _items[(int)EListEndLevelButtons.Next]);
 
             //if the level was cleared place that in th right
-            InitEndLevelButton(new Vector2(center.X+46, center.Y + yOffset), _items[2]);
+            InitEndLevelButton(new Vector2(center.X+46, center.Y + yOffset), _items[(int)EListEndLevelButtons.Rate]);
 
             // Quit sits at a fixed top-left spot with its own 112x24 art, not the 152x51 end-level
             // button.
-            _items[3]._rect = new Rect2(40, 0, 112, 24);
-            _items[3]._texture = (int)ETextures.UILevelMenu;
-            _items[3]._uvs = new Rectangle(400, 0, 112, 24);
-            _items[3]._bEnabled = true;
+            _items[(int)EListEndLevelButtons.Quit]._rect = new Rect2(40, 0, 112, 24);
+            _items[(int)EListEndLevelButtons.Quit]._texture = (int)ETextures.UILevelMenu;
+            _items[(int)EListEndLevelButtons.Quit]._uvs = new Rectangle(400, 0, 112, 24);
+            _items[(int)EListEndLevelButtons.Quit]._bEnabled = true;
 
             // Rate starts hidden. Enable hides it again every time the screen opens.
-            _items[2]._bEnabled = false;
+            _items[(int)EListEndLevelButtons.Rate]._bEnabled = false;
             _onSelectCallback = new OnUIListSelectCallback(OnUIButtonSelectCallbackWrapper);
         }
 
@@ -168,7 +168,7 @@ namespace iBM_XNA
         /// </summary>
         public override void Enable(bool bEnable)
         {
-            _items[2]._bEnabled = false;
+            _items[(int)EListEndLevelButtons.Rate]._bEnabled = false;
             base.Enable(bEnable);
             _bDisableInput = true;
 

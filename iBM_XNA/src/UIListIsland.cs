@@ -123,11 +123,10 @@ namespace iBM_XNA
             _offset = MathUtils.GoogleModulo(_offset, 1024);
 
 
-            int tex = 49;
             Rect2 uvs = new Rect2(-_offset/512, 120f/1024, 1f, 640f/1024);
 
             Rect2 rect = new Rect2(0f, 0f, _game.width, _game.height);
-            _game._renderUtils.DrawTextureRect(rect, (ETextures)tex, uvs, Color.White);
+            _game._renderUtils.DrawTextureRect(rect, ETextures.UIIslandScrollBG, uvs, Color.White);
         }
 
         public override void Enable(bool bEnable)
