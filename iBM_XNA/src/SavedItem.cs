@@ -55,7 +55,7 @@ namespace iBM_XNA
                 BarState state = bar._savedBarState;
                 if (!state._bValid)
                 {
-                    ActorState saveState = (ActorState)state;
+                    ActorState saveState = state;
                     bar.SaveState(ref saveState);
                 }
 

@@ -30,7 +30,7 @@ namespace iBM_XNA
 
             _windowRect     = new Rect2( 0, 0, game.width, game.height );
 
-            float ratio     = ( float )game.height / ( float )game.width;
+            float ratio     = game.height / game.width;
             _filmedRect     = new Rect2( 0, 0, 480, 480 * ratio );
 
             _rect           = new Rect2( 0, 0, 1024, 1024 );

@@ -211,7 +211,7 @@ namespace iBM_XNA
             _curveSize = new InterpCurveVector2( 5 );
             var vec = _curveSize;
             // Scales the layout by half the ratio of screen width to screenHeight.
-            _ratioSize = 1.0f + ( (float)_game.width / screenHeight - 1.0f ) * 0.5f;
+            _ratioSize = 1.0f + ( _game.width / screenHeight - 1.0f ) * 0.5f;
             vec.AppendPoint( 0.0f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
             vec.AppendPoint( 0.4f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
             vec.AppendPoint( 0.5f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 1.0f );

@@ -331,7 +331,7 @@ namespace iBM_XNA
                 Rectangle uiBgUVs = new Rectangle(0, 0, 395, 205);
                 _game._renderUtils.DrawTextureRect(uiBg, ETextures.UIWin, uiBgUVs, Color.White);
 
-                resourceManager._fontLarge.Render(new Rect2(_game.width * 0.5f - 172, _game.height * 0.5f - 116, (int)348, (int)320), Strings.LevelCleared, Font.Alignment.Center, Color.White, Font.Alignment.Top);
+                resourceManager._fontLarge.Render(new Rect2(_game.width * 0.5f - 172, _game.height * 0.5f - 116, 348, 320), Strings.LevelCleared, Font.Alignment.Center, Color.White, Font.Alignment.Top);
             }
             else
             {
@@ -353,10 +353,10 @@ namespace iBM_XNA
                 float lineOffset = _game.height*0.5f - 70;
                 float lineOffsetIcons = _game.height * 0.5f - 40;
                 float lineOffset2 = _game.height*0.5f + 30;
-                resourceManager._fontLarge.Render(new Rect2(_secondLineOffset, lineOffset, (int)348, (int)320), Strings.Time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+                resourceManager._fontLarge.Render(new Rect2(_secondLineOffset, lineOffset, 348, 320), Strings.Time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
                 // One decimal place: 12.345 s shows as "12.3".
                 string time = string.Format("{0}", _game._gameManager._simulationTime.ToString("F01"));
-                resourceManager._fontMediumNoOutline.Render(new Rect2(_secondLineOffset + 160, lineOffset + 4, (int)348, (int)320), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+                resourceManager._fontMediumNoOutline.Render(new Rect2(_secondLineOffset + 160, lineOffset + 4, 348, 320), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
 
                 // More than five bonuses collapse into one icon plus an "x N" count. Up to five
                 // are drawn in a row 63 px apart, so the 64 px icons overlap by one pixel.
