@@ -298,9 +298,8 @@ namespace iBM_XNA
                     size = _curveSize.Eval( 1.0f, size, out itIndex );
 
                     pos.Y += _space + size.Y;
-                    Vector2 p = new Vector2( pos.X, pos.Y );
 
-                    item._rect = new Rect2( p.X, p.Y, size.X, size.Y );
+                    item._rect = new Rect2( pos.X, pos.Y, size.X, size.Y );
                     item._bHidden = false;
                 }
                 else

@@ -199,10 +199,9 @@ namespace iBM_XNA
             {
                 BeginAddingLeaderboards();
 
-                LeaderboardReader reader        = leaderboardReader;
                 for( int index = 0; index < leaderboardReader.Entries.Count; ++index )
                 {
-                    LeaderboardEntry leaderboardEntry = reader.Entries[index];
+                    LeaderboardEntry leaderboardEntry = leaderboardReader.Entries[index];
                     bool bIsLocalPlayer = leaderboardEntry.Gamer != null && leaderboardEntry.Gamer.Gamertag == Gamer.SignedInGamers[ PlayerIndex.One ].Gamertag;
 
                     AddLeaderboard( leaderboardEntry );

@@ -154,9 +154,8 @@ namespace iBM_XNA
             _game._renderUtils.SetBlendState(BlendState.AlphaBlend);
 
             int numItemDrawn = 0;        
-            foreach (UIList.Item child in _widgetChildrenList)
+            foreach (UIList.Item item in _widgetChildrenList)
             {
-                UIList.Item item = child as UIList.Item;
                 if(item._bHidden == false && item._bEnabled == true)
                 {
                     item.Draw(resourceManager);
@@ -284,8 +283,7 @@ namespace iBM_XNA
                     {
                             int index2 = index;
                             Vector2 sizeK = _curveSize.Eval(1f, size, out index2);            
-                            Vector2 posK = new Vector2(offsetVector.X + _space + size.X, offsetVector.Y);             
-                            nextItem._rect = new Rect2(posK.X, posK.Y, sizeK.X, sizeK.Y);   
+                            nextItem._rect = new Rect2(offsetVector.X + _space + size.X, offsetVector.Y, sizeK.X, sizeK.Y);   
                             nextItem._bHidden = false;  
                     } else {
                         nextItem._bHidden = true;
