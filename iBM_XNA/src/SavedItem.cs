@@ -227,25 +227,25 @@ namespace iBM_XNA
             if (actor != null && actor._actorType == (int)ActorType.Bomb)
             {
                 Bomb bomb = (Bomb)actor;
-                BombState state2 = bomb._savedBombState;
+                BombState bombState = bomb._savedBombState;
 
-                state2._id = (ushort)idInLevel;
-                state2._pos = pos;
-                state2._angle = 0.0f;
-                state2._life = time;
+                bombState._id = (ushort)idInLevel;
+                bombState._pos = pos;
+                bombState._angle = 0.0f;
+                bombState._life = time;
             }
             else if (actor != null && actor._actorType != (int)ActorType.Bar)
             {
-                ActorState state2 = actor._savedState;
-                state2._id = (ushort)idInLevel;
-                state2._pos = pos;
+                ActorState actorState = actor._savedState;
+                actorState._id = (ushort)idInLevel;
+                actorState._pos = pos;
                 if (actor._actorType != (int)ActorType.Bomb)
                 {
-                    state2._angle = time;
+                    actorState._angle = time;
                 }
                 else
                 {
-                    state2._angle = 0;
+                    actorState._angle = 0;
                 }
             }
             if (actor == null)

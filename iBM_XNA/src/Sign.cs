@@ -149,11 +149,11 @@ namespace iBM_XNA
             Vector2 offset = Vector2.Transform(rectBar._size * 0.15f, transform);
             center += offset;
 
-            Rect2 rectAux = new Rect2(rect);
-            rectAux._origin.Y *= sign;
-            rectAux._size.Y *= 0.5f;
+            Rect2 rectBoard = new Rect2(rect);
+            rectBoard._origin.Y *= sign;
+            rectBoard._size.Y *= 0.5f;
 
-            _game._renderUtils.DrawTextureOrientedRect(rectAux, center, angle + _swingAngle, _swingScale, ETextures.Sign, _signUVs);
+            _game._renderUtils.DrawTextureOrientedRect(rectBoard, center, angle + _swingAngle, _swingScale, ETextures.Sign, _signUVs);
 
             _fxEmitter.Draw(_game._resourceManager);
         }

@@ -58,14 +58,14 @@ public class Triangle
 		float v2y = y[2] - y[0];
 
 		float v2SquareMag = (v2x * v2x + v2y * v2y);
-		float cross01 = (v2x * v1x + v2y * v1y);
-		float cross02 = (v2x * v0x + v2y * v0y);
+		float dot21 = (v2x * v1x + v2y * v1y);
+		float dot20 = (v2x * v0x + v2y * v0y);
 		float v1SquareMag = (v1x * v1x + v1y * v1y);
-		float cross11 = (v1x * v0x + v1y * v0y);
+		float dot10 = (v1x * v0x + v1y * v0y);
 
-		float invDenom = 1 / (v2SquareMag * v1SquareMag - cross01 * cross01);
-		float a = (v1SquareMag * cross02 - cross01 * cross11) * invDenom;
-		float b = (v2SquareMag * cross11 - cross01 * cross02) * invDenom;
+		float invDenom = 1 / (v2SquareMag * v1SquareMag - dot21 * dot21);
+		float a = (v1SquareMag * dot20 - dot21 * dot10) * invDenom;
+		float b = (v2SquareMag * dot10 - dot21 * dot20) * invDenom;
 		return (a > 0) && (b > 0) && (a + b < 1);
 	}
 
@@ -155,7 +155,7 @@ public class Triangle
 		Vector2[] pts = new Vector2[vNum];
 		Vector2[] pnewPts = new Vector2[vNum];
 		Vector2[] newPts = pts;
-		int newpInd = vNum;
+		int newPtsCount = vNum;
 
 		// The input is copied in reverse order, so isEar tests the opposite of the caller's
 		// winding.
@@ -166,7 +166,7 @@ public class Triangle
 		while (vNum > 3) {
 			int earIndex = -1;
 			for (int i = 0; i < vNum; i++) {
-				if (isEar(i, newPts, newpInd)) {
+				if (isEar(i, newPts, newPtsCount)) {
 					earIndex = i;
 					break;
 				}
@@ -189,13 +189,13 @@ public class Triangle
 			}
 
 			// Neighbours come from the array before removal and wrap at both ends.
-			int lower = earIndex == 0 ? newpInd - 1 : earIndex - 1;
-			int upper = earIndex == (newpInd - 1) ? 0 : earIndex + 1;
+			int lower = earIndex == 0 ? newPtsCount - 1 : earIndex - 1;
+			int upper = earIndex == (newPtsCount - 1) ? 0 : earIndex + 1;
 
 			outTriangles[tcount] = new Triangle(newPts[earIndex].X, newPts[earIndex].Y, newPts[upper].X, newPts[upper].Y, newPts[lower].X, newPts[lower].Y);
 			tcount++;
 
-			newpInd = vNum;
+			newPtsCount = vNum;
 			newPts = nPts;
 		}
 		// The three remaining points form the last triangle.

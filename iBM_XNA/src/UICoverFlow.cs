@@ -209,24 +209,24 @@ namespace iBM_XNA
             _space = 1.0f;
 
             _curveSize = new InterpCurveVector2( 5 );
-            var vec = _curveSize;
+            var curveSize = _curveSize;
             // Scales the layout by half the ratio of screen width to screenHeight.
             _ratioSize = 1.0f + ( _game.width / screenHeight - 1.0f ) * 0.5f;
-            vec.AppendPoint( 0.0f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
-            vec.AppendPoint( 0.4f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
-            vec.AppendPoint( 0.5f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 1.0f );
-            vec.AppendPoint( 0.6f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
-            vec.AppendPoint( 1.0f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
+            curveSize.AppendPoint( 0.0f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
+            curveSize.AppendPoint( 0.4f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
+            curveSize.AppendPoint( 0.5f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 1.0f );
+            curveSize.AppendPoint( 0.6f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
+            curveSize.AppendPoint( 1.0f, new Vector2( 400.0f, 50.0f ) * _ratioSize * 0.8f );
 
             _curvePos = new InterpCurveFloat( 5 );
-            var pos = _curvePos;
-            pos.AppendPoint( 0.0f, _game.height * 0.5f - 80.0f * _ratioSize );
-            pos.AppendPoint( 0.4f, _game.height * 0.5f - 80.0f * _ratioSize );
+            var curvePos = _curvePos;
+            curvePos.AppendPoint( 0.0f, _game.height * 0.5f - 80.0f * _ratioSize );
+            curvePos.AppendPoint( 0.4f, _game.height * 0.5f - 80.0f * _ratioSize );
             // At the centre (0.5) the row shifts a further 15 × ratio, which lines up with the
             // size peak there.
-            pos.AppendPoint( 0.5f, _game.height * 0.5f - 80.0f * _ratioSize - 15.0f * _ratioSize );
-            pos.AppendPoint( 0.6f, _game.height * 0.5f - 80.0f * _ratioSize );
-            pos.AppendPoint( 1.0f, _game.height * 0.5f - 80.0f * _ratioSize );
+            curvePos.AppendPoint( 0.5f, _game.height * 0.5f - 80.0f * _ratioSize - 15.0f * _ratioSize );
+            curvePos.AppendPoint( 0.6f, _game.height * 0.5f - 80.0f * _ratioSize );
+            curvePos.AppendPoint( 1.0f, _game.height * 0.5f - 80.0f * _ratioSize );
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace iBM_XNA
             _focusedItem._rect = new Rect2( pos.X, pos.Y, size.X, size.Y );
             _focusedItem._bHidden = false;
 
-            UICoverFlowItem itemBeforeFocus = null;
+            UICoverFlowItem newFocusItem = null;
             UICoverFlowItem itemAfterFocus = null;
 
             // item after focus (cast a ray)
@@ -407,11 +407,11 @@ namespace iBM_XNA
                 // While scrolling up quickly, the last nearby row after the focus becomes the new
                 // focus.
                 if ( a < 0.5f + diff && _inertia.Y < -1.0f )
-                    itemBeforeFocus = item;
+                    newFocusItem = item;
             }
 
             // item before focus (cast a ray)
-            UICoverFlowItem itemOverBeforeFocus = null;
+            UICoverFlowItem firstItemAbove = null;
 
             vstart = pos;
             vsize = size;
@@ -446,19 +446,19 @@ namespace iBM_XNA
                 else
                     item._bHidden = false;
 
-                if ( itemOverBeforeFocus == null )
+                if ( firstItemAbove == null )
                 {
-                    itemOverBeforeFocus = item;
+                    firstItemAbove = item;
                     // Only the row directly above can take focus, and only while scrolling down
                     // quickly near the centre.
                     if ( a > 0.5f - diff && _inertia.Y > 1.0f )
-                        itemBeforeFocus = item;
+                        newFocusItem = item;
                 }
 
             }
 
-            if ( itemBeforeFocus != null )
-                SetFocusedItem( itemBeforeFocus );
+            if ( newFocusItem != null )
+                SetFocusedItem( newFocusItem );
         }
 
         public override void Draw( ResourceManager resourceManager )

@@ -270,28 +270,28 @@ namespace iBM_XNA
             }
             else if (_bCanScroll == true && _bIsSelected == false)
             {
-                float rectHeight;
+                float screenExtent;
                 if (_direction == Direction.Vertical)
                 {
-                    rectHeight = screenHeight;
+                    screenExtent = screenHeight;
                 }
                 else
                 {
-                    rectHeight = screenWidth;
+                    screenExtent = screenWidth;
                 }
 
                 if (_direction == Direction.Vertical)
                 {
-                    if (_posFirstItem > 0 && _posLastItem > rectHeight)
+                    if (_posFirstItem > 0 && _posLastItem > screenExtent)
                     {
                         // Pulled down past its top, the list eases back to start at the top.
                         _posFirstItem = MathUtils.Lerp(_posFirstItem, 0, 0.1F);
                     }
-                    else if (numVisibles > 1 && _posFirstItem < 0 && _posLastItem < rectHeight)
+                    else if (numVisibles > 1 && _posFirstItem < 0 && _posLastItem < screenExtent)
                     {
                         _posFirstItem = MathUtils.Lerp(_posFirstItem, 0, 0.1F);
                     }
-                    else if (Math.Abs(pos - rectHeight) > 0.001F && _posLastItem > 0 && _posLastItem < rectHeight)
+                    else if (Math.Abs(pos - screenExtent) > 0.001F && _posLastItem > 0 && _posLastItem < screenExtent)
                     {
                         float targetPos = 1;
                         _posFirstItem = MathUtils.Lerp(_posFirstItem, targetPos, 0.1F);
@@ -301,8 +301,8 @@ namespace iBM_XNA
                 {
                     // In a row, the first item may sit at most half the screen width to the right,
                     // and the end may not go left of half the screen width.
-                    float maxDelta = rectHeight * 0.5F;
-                    float minDelta = rectHeight * 0.5F;
+                    float maxDelta = screenExtent * 0.5F;
+                    float minDelta = screenExtent * 0.5F;
                     if (_posFirstItem > maxDelta)
                     {
                         _posFirstItem = MathUtils.Lerp(_posFirstItem, maxDelta, 0.1F);

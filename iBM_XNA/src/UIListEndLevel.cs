@@ -352,19 +352,19 @@ namespace iBM_XNA
             {
                 float lineOffset = _game.height*0.5f - 70;
                 float lineOffsetIcons = _game.height * 0.5f - 40;
-                float lineOffset2 = _game.height*0.5f + 30;
+                float lineOffsetScore = _game.height*0.5f + 30;
                 resourceManager._fontLarge.Render(new Rect2(_secondLineOffset, lineOffset, 348, 320), Strings.Time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
                 // One decimal place: 12.345 s shows as "12.3".
-                string time = string.Format("{0}", _game._gameManager._simulationTime.ToString("F01"));
-                resourceManager._fontMediumNoOutline.Render(new Rect2(_secondLineOffset + 160, lineOffset + 4, 348, 320), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+                string valueText = string.Format("{0}", _game._gameManager._simulationTime.ToString("F01"));
+                resourceManager._fontMediumNoOutline.Render(new Rect2(_secondLineOffset + 160, lineOffset + 4, 348, 320), valueText, Font.Alignment.Left, Color.White, Font.Alignment.Top);
 
                 // More than five bonuses collapse into one icon plus an "x N" count. Up to five
                 // are drawn in a row 63 px apart, so the 64 px icons overlap by one pixel.
                 if (_game._gameManager._numBonusCollected > 5)
                 {   
                     _game._renderUtils.DrawTextureRect(new Rect2(_firstLineOffset, lineOffsetIcons, 64, 64), ETextures.Bonus, new Rectangle(0, 0, 64, 64), Color.White);
-                    time = string.Format("x {0}", _game._gameManager._numBonusCollected);
-                    resourceManager._fontMediumNoOutline.Render(new Rect2(_firstLineOffset + 160, lineOffsetIcons + 20, 64, 64), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+                    valueText = string.Format("x {0}", _game._gameManager._numBonusCollected);
+                    resourceManager._fontMediumNoOutline.Render(new Rect2(_firstLineOffset + 160, lineOffsetIcons + 20, 64, 64), valueText, Font.Alignment.Left, Color.White, Font.Alignment.Top);
                 }
                 else
                 {
@@ -374,9 +374,9 @@ namespace iBM_XNA
                     }
                 }
 
-               resourceManager._fontLarge.Render(new Rect2(_3rdLineOffset, lineOffset2, (int)_game.width, (int)_game.height), Strings.Score, Font.Alignment.Left, Color.White, Font.Alignment.Top);
-                time = string.Format("{0}", _score);
-                resourceManager._fontMediumNoOutline.Render(new Rect2(_3rdLineOffset + 160, lineOffset2 + 4, (int)_game.width, (int)_game.height), time, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+               resourceManager._fontLarge.Render(new Rect2(_3rdLineOffset, lineOffsetScore, (int)_game.width, (int)_game.height), Strings.Score, Font.Alignment.Left, Color.White, Font.Alignment.Top);
+                valueText = string.Format("{0}", _score);
+                resourceManager._fontMediumNoOutline.Render(new Rect2(_3rdLineOffset + 160, lineOffsetScore + 4, (int)_game.width, (int)_game.height), valueText, Font.Alignment.Left, Color.White, Font.Alignment.Top);
                 Vector2 center = new Vector2(_game.width *0.5f, _game.height * 0.5f);
 
                 //medal

@@ -172,7 +172,7 @@ namespace iBM_XNA
                 {
                     if (_focusedItem != null)
                     {
-                        float height = _game.height - 62;
+                        float stripY = _game.height - 62;
                         float margin = 10f;
 
                         {
@@ -184,16 +184,16 @@ namespace iBM_XNA
 
                         {
                             Rectangle srcRect = new Rectangle (0, 326, 480, 58);
-                            Rect2 dstRect = new Rect2 ((_game.width - 640) * 0.5f, height, 640, 58);
+                            Rect2 dstRect = new Rect2 ((_game.width - 640) * 0.5f, stripY, 640, 58);
                             resourceManager._game._renderUtils.DrawTextureRect (dstRect, ETextures.UIIslandBG, srcRect, Color.White);
                         }
 
                         {
-                            Rect2 dstRect = new Rect2 (margin, height + 8, _game.width - 2 * margin, 100);
+                            Rect2 dstRect = new Rect2 (margin, stripY + 8, _game.width - 2 * margin, 100);
                             string info;
 
                             {
-                                Rect2 bgRect = new Rect2 ((_game.width - 640) * 0.5f, height, 640, 58);
+                                Rect2 bgRect = new Rect2 ((_game.width - 640) * 0.5f, stripY, 640, 58);
 
 
 
@@ -356,8 +356,8 @@ namespace iBM_XNA
             _focusedItem._rect = new Rect2 (offsetPos.X, offsetPos.Y, offsetSize.X, offsetSize.Y);
             _focusedItem._bHidden = false;
 
-            UIListIslandItem focusLeft = null;
-            UIListIslandItem focusRight = null;
+            UIListIslandItem newFocusItem = null;
+            UIListIslandItem firstRightItem = null;
 
             Vector2 offsetVector = offsetPos;
             Vector2 size = offsetSize;
@@ -371,9 +371,9 @@ namespace iBM_XNA
                 {                   
                     if(nextItem._bEnabled == true)
                     {                      
-                        if(focusRight == null)
+                        if(firstRightItem == null)
                         {
-                            focusRight = nextItem;
+                            firstRightItem = nextItem;
                         }
 
                         f = (nextItem._rect._origin.X + nextItem._rect._size.X * .5f) / _game.width;
@@ -392,7 +392,7 @@ namespace iBM_XNA
                         // Later cards overwrite earlier ones.
                         if(f < 0.8f && _inertia.X < -1f)
                         {
-                            focusLeft = nextItem;                         
+                            newFocusItem = nextItem;                         
                         }
                     }
                     else 
@@ -403,7 +403,7 @@ namespace iBM_XNA
             }
 
             //left
-            UIListIslandItem focusLeftSide = null;
+            UIListIslandItem firstLeftItem = null;
             offsetVector = offsetPos;
             size = offsetSize;
             // Walks leftward to index 0, placing cards one spacing plus their own width before the
@@ -425,15 +425,15 @@ namespace iBM_XNA
                             nextItem._rect = new Rect2(offsetVector.X, offsetVector.Y, size.X, size.Y);   
                             nextItem._bHidden = false;
                         }
-                        if(focusLeftSide == null)
+                        if(firstLeftItem == null)
                         {
-                            focusLeftSide = nextItem;
+                            firstLeftItem = nextItem;
 
                             // Only the nearest left card can take focus, and only when it has
                             // moved past 20% of the width while swiping right.
                             if(f > 0.2f && _inertia.X > 1f)
                             {
-                                focusLeft = nextItem;
+                                newFocusItem = nextItem;
                             }
                         }
                     } else {
@@ -442,12 +442,12 @@ namespace iBM_XNA
                 }
             }
 
-            if(focusLeft != null) 
+            if(newFocusItem != null) 
             {
                 // Stopping the bounce lets the new focused card start its own once it settles near
                 // the centre.
                 _bIsJumping = false;
-                _focusedItem = focusLeft;
+                _focusedItem = newFocusItem;
                 AudioDevice.Play(ESounds.MenuScroll);
             }
         }
