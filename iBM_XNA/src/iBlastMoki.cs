@@ -444,20 +444,17 @@ namespace iBM_XNA
             if (Math.Abs(t - 1) < 0.001f)
                 _orientationAngle = (float)Math.Round(_orientationAngle);
 
-            Matrix matrix9;
-            Vector2 vector = new Vector2(-this._size.X * 0.5f, -this._size.Y * 0.5f);
-            Vector3 vector2 = new Vector3(vector.X, vector.Y, 0f);
-            Matrix.CreateTranslation(vector2.X, vector2.Y, 0f, out matrix9);
-            Matrix matrix10;
-            Matrix.CreateRotationZ(MathHelper.ToRadians(this._orientationAngle), out matrix10);
-            Matrix matrix12;
-            Matrix.Multiply(ref matrix9, ref matrix10, out matrix12);
-            float num = 0f;
-            float num2 = 0f;
-            Vector3 vector3 = new Vector3((this._size.X * 0.5f) + num, (this._size.Y * 0.5f) + num2, 0f);
-            Matrix matrix11;
-            Matrix.CreateTranslation(vector3.X, vector3.Y, 0f, out matrix11);
-            Matrix.Multiply(ref matrix12, ref matrix11, out mOut);
+            Matrix centerToOrigin;
+            Matrix.CreateTranslation(-this._size.X * 0.5f, -this._size.Y * 0.5f, 0f, out centerToOrigin);
+            Matrix rotation;
+            Matrix.CreateRotationZ(MathHelper.ToRadians(this._orientationAngle), out rotation);
+            Matrix centeredRotation;
+            Matrix.Multiply(ref centerToOrigin, ref rotation, out centeredRotation);
+            float offsetX = 0f;
+            float offsetY = 0f;
+            Matrix originToCenter;
+            Matrix.CreateTranslation((this._size.X * 0.5f) + offsetX, (this._size.Y * 0.5f) + offsetY, 0f, out originToCenter);
+            Matrix.Multiply(ref centeredRotation, ref originToCenter, out mOut);
 
             Round(ref mOut.M11);
             Round(ref mOut.M12);
