@@ -65,43 +65,43 @@ namespace iBM_XNA
             // so index 4 reads from (280, 188).
             int index = _index < 6 ? _index : 5;
             
-            Rectangle source2 = new Rectangle((index % 3) * 140 * 2, ((index / 3) % 2) * 94 * 2, 280, 188);
+            Rectangle shotSource = new Rectangle((index % 3) * 140 * 2, ((index / 3) % 2) * 94 * 2, 280, 188);
 
             // Scale relative to the 184x120 design size. Offsets such as 23 and 12 below are in
             // design pixels.
             Vector2 scale = new Vector2(_rect._size.X / UIListIslandItem.kItemWidth, _rect._size.Y / UIListIslandItem.kItemHeight);
 
-            Rect2 rect2;
-            rect2 = new Rect2(_rect._origin.X + 23 * scale.X - center.X, _rect._origin.Y + 12 * scale.Y - center.Y, 142 * scale.X, 96 * scale.Y);
-            rect2._origin += translate;
+            Rect2 shotRect;
+            shotRect = new Rect2(_rect._origin.X + 23 * scale.X - center.X, _rect._origin.Y + 12 * scale.Y - center.Y, 142 * scale.X, 96 * scale.Y);
+            shotRect._origin += translate;
 
             // The reflection reads the screenshot bottom-up by starting at its bottom edge with a
             // negative height.
             if (bMirror)
             {
-                source2.Y += source2.Height;
-                source2.Height *= -1;
+                shotSource.Y += shotSource.Height;
+                shotSource.Height *= -1;
             }
 
-            resourceManager._game._renderUtils.DrawTextureRect(rect2, ETextures.UIIslandShots, source2, Color.White);
+            resourceManager._game._renderUtils.DrawTextureRect(shotRect, ETextures.UIIslandShots, shotSource, Color.White);
 
-            Rectangle source1 = new Rectangle(0, 0, 184, 120);
+            Rectangle frameSource = new Rectangle(0, 0, 184, 120);
             Color kColor1 = Color.White;
             Color kColor2 = Color.Black;
 
             rect = new Rect2(_rect);
             rect._origin += translate - center;
 
-            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIIslandCadre, source1, kColor1);
+            resourceManager._game._renderUtils.DrawTextureRect(rect, ETextures.UIIslandCadre, frameSource, kColor1);
 
             if (_numLevelsToUnlock > 0)
             {
-                Rectangle source3 = new Rectangle(186, 0, 70, 55);
+                Rectangle lockSource = new Rectangle(186, 0, 70, 55);
                 Vector2 lockPos = new Vector2(_rect._origin.X + 54 * scale.X, _rect._origin.Y + 32 * scale.Y);
                 lockPos -= center;
-                Rect2 rect3 = new Rect2(lockPos.X, lockPos.Y, 74 * scale.X, 56 * scale.Y);
-                rect3._origin += translate;
-                resourceManager._game._renderUtils.DrawTextureRect(rect3, ETextures.UIIslandCadre, source3, Color.White);
+                Rect2 lockRect = new Rect2(lockPos.X, lockPos.Y, 74 * scale.X, 56 * scale.Y);
+                lockRect._origin += translate;
+                resourceManager._game._renderUtils.DrawTextureRect(lockRect, ETextures.UIIslandCadre, lockSource, Color.White);
             }
 
             // Medals appear only on the upright card. A value of -1 means no medal.
@@ -109,9 +109,9 @@ namespace iBM_XNA
             {
                 Vector2 medalPos = new Vector2(_rect._origin.X + 140 * scale.X, _rect._origin.Y - 4 * scale.Y);
                 medalPos -= center;
-                Rect2 rect4 = new Rect2(medalPos.X, medalPos.Y, 42 * scale.X, 64 * scale.Y);
-                rect4._origin += translate;
-                _game.RenderMedal(_medal, rect4, Vector2.Zero, 0, Vector2.One);
+                Rect2 medalRect = new Rect2(medalPos.X, medalPos.Y, 42 * scale.X, 64 * scale.Y);
+                medalRect._origin += translate;
+                _game.RenderMedal(_medal, medalRect, Vector2.Zero, 0, Vector2.One);
             }
         }
         public override void Draw(ResourceManager resourceManager)
@@ -136,13 +136,13 @@ namespace iBM_XNA
 
             // The 16x120 strip is stretched over the card rect at the reflection's position,
             // extended 1 px at the top and the bottom.
-            Rectangle source4 = new Rectangle(8, 120, 16, 120);
+            Rectangle stripSource = new Rectangle(8, 120, 16, 120);
 
-            Rect2 rect5 = new Rect2(_rect);
-            rect5._origin += pos - center;
-            rect5._origin.Y -= 1;
-            rect5._size.Y += 2;
-            resourceManager._game._renderUtils.DrawTextureRect(rect5, ETextures.UIIslandCadre, source4, Color.White);
+            Rect2 stripRect = new Rect2(_rect);
+            stripRect._origin += pos - center;
+            stripRect._origin.Y -= 1;
+            stripRect._size.Y += 2;
+            resourceManager._game._renderUtils.DrawTextureRect(stripRect, ETextures.UIIslandCadre, stripSource, Color.White);
         }
     }
 }

@@ -221,7 +221,7 @@ namespace iBM_XNA
             curPos.X = MathUtils.Lerp(_focusedItem._rect._origin.X, finalPos, 0.3f);
             _focusedItem._rect = new Rect2(curPos.X, curPos.Y, curSize.X, curSize.Y);
             _focusedItem._bHidden = false;
-            UIListLevelItem focusLeftItem = null;
+            UIListLevelItem nextFocusItem = null;
             UIListLevelItem focusRightItem = null;
             Vector2 curPosLeft = curPos;
             Vector2 curSizeLeft = curSize;
@@ -256,7 +256,7 @@ namespace iBM_XNA
                         // 0.7 takes focus.
                         if (focusPos < 0.5f + delta && _inertia.X < -1)
                         {
-                            focusLeftItem = item;
+                            nextFocusItem = item;
                         }
 
                     }
@@ -302,7 +302,7 @@ namespace iBM_XNA
                             // takes focus once its centre is above 0.3.
                             if (focusPos > 0.5f - delta && _inertia.X > 1)
                             {
-                                focusLeftItem = item;
+                                nextFocusItem = item;
                             }
 
                         }
@@ -311,10 +311,10 @@ namespace iBM_XNA
                         item._bHidden = true;
                 }
             }
-            if (focusLeftItem != null)
+            if (nextFocusItem != null)
             {
 
-                SetFocusedItem(focusLeftItem);
+                SetFocusedItem(nextFocusItem);
             }
             
         }
@@ -399,7 +399,7 @@ namespace iBM_XNA
                 _numUnlockedLevels = curIsland._numUnlocked;
             }
 
-            int newWorldIndex = -1;
+            int lastLevelIndex = -1;
 
             int count = 0;
             //iterate through all levels in islandData
@@ -444,7 +444,7 @@ namespace iBM_XNA
                                 bFocus = false;
                             }
 
-                            newWorldIndex = count;
+                            lastLevelIndex = count;
                             item._levelName = lvl.name;
                         }
                         else
@@ -457,13 +457,13 @@ namespace iBM_XNA
 
             }
 
-            for (int i = newWorldIndex + 1; i < _numLevels; i++)
+            for (int i = lastLevelIndex + 1; i < _numLevels; i++)
             {
                 UIListLevelItem item = _items[i];
                 item._bEnabled = false;
             }
 
-            if (bFocus == true && newWorldIndex != -1)
+            if (bFocus == true && lastLevelIndex != -1)
             {
                 Focus(0);
             }

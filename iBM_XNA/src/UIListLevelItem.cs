@@ -31,8 +31,8 @@ namespace iBM_XNA
 			Vector2 scale = new Vector2(((float)(_rect._size.X / kItemWidth)), ((float)(_rect._size.Y / kItemHeight)));
 			// Preview image: at scale 1 this is a 96x96 box offset 10 right and 28 down from the
 			// item's origin.
-			Rect2 uvs = new Rect2(((float)(_rect._origin.X + (10f * scale.X))), ((float)(_rect._origin.Y + (28f * scale.Y))), ((float)(96f * scale.X)), ((float)(96.0f * scale.Y)));
-			resourceManager._game._renderUtils.DrawTextureRect(uvs, ((iBM_XNA.ETextures)this._texture), this._uvs, Color.White);
+			Rect2 previewRect = new Rect2(((float)(_rect._origin.X + (10f * scale.X))), ((float)(_rect._origin.Y + (28f * scale.Y))), ((float)(96f * scale.X)), ((float)(96.0f * scale.Y)));
+			resourceManager._game._renderUtils.DrawTextureRect(previewRect, ((iBM_XNA.ETextures)this._texture), this._uvs, Color.White);
 			// Reassigns the integer-truncated copy taken before drawing, so fractional UVs are
 			// dropped after the first draw.
 			this._uvs = srcUVs;

@@ -31,12 +31,12 @@ namespace iBM_XNA
         public void DrawHeader(Rect2 rect, String text)
         {
             Color col = new Color(255, 0, 120);
-            float inc1 = 26;
-            float inc2 = 22;
-            rect._origin.Y += inc1;
+            float incBefore = 26;
+            float incAfter = 22;
+            rect._origin.Y += incBefore;
             _game._resourceManager._fontLarge.Render(rect,
                             text, Font.Alignment.Center, col, Font.Alignment.Top);
-            rect._origin.Y += inc2;
+            rect._origin.Y += incAfter;
         }
 
         public void DrawName(Rect2 rect, String text)

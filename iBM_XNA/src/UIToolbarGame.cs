@@ -44,15 +44,15 @@ namespace iBM_XNA
             skin._buttonTexture = (int)ETextures.UI_IG_Toolbar;
 
             {
-                float[] widths = { 16.0f, 16.0f, 16.0f };
-                UISkin.InitTilesUvs(skin._bgTiles, new Vector2(0.0f, 308.0f), 16.0f, widths);
+                float[] heights = { 16.0f, 16.0f, 16.0f };
+                UISkin.InitTilesUvs(skin._bgTiles, new Vector2(0.0f, 308.0f), 16.0f, heights);
             }
 
             {
-                float[] widths = { 8.0f, 16.0f, 8.0f };
-                UISkin.InitTilesUvs(skin._buttonTiles, new Vector2(0.0f, 356.0f), 16.0f, widths);
-                UISkin.InitTilesUvs(skin._buttonFocusedTiles, new Vector2(0.0f, 388.0f), 16.0f, widths);
-                UISkin.InitTilesUvs(skin._buttonHighlightedTiles, new Vector2(0.0f, 420.0f), 16.0f, widths);
+                float[] heights = { 8.0f, 16.0f, 8.0f };
+                UISkin.InitTilesUvs(skin._buttonTiles, new Vector2(0.0f, 356.0f), 16.0f, heights);
+                UISkin.InitTilesUvs(skin._buttonFocusedTiles, new Vector2(0.0f, 388.0f), 16.0f, heights);
+                UISkin.InitTilesUvs(skin._buttonHighlightedTiles, new Vector2(0.0f, 420.0f), 16.0f, heights);
             }
 
             SetSkin(skin);

@@ -15,12 +15,12 @@ namespace iBM_XNA
     {
         public override Actor CreateInstance(Game1 game, Archive ar)
         {
-            Wheel obstacle = new Wheel(game, false);
-            ((Disc)obstacle).Serialize(ar);
+            Wheel result = new Wheel(game, false);
+            ((Disc)result).Serialize(ar);
             // PostLoad runs only after the fields have been read from the archive, so it sees the
             // loaded radius and type.
-            obstacle.PostLoad();
-            return obstacle;
+            result.PostLoad();
+            return result;
         }
     }
 } // namespace 

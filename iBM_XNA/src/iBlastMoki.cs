@@ -48,22 +48,22 @@ namespace iBM_XNA
         {
             UIListGameItems ownerAsGameItems = (UIListGameItems)_owner;
            
-            Rect2 outSourceRect = new Rect2();
+            Rect2 destRect = new Rect2();
             if (ownerAsGameItems._bIsEditingInventory)
             {
-                outSourceRect = new Rect2(_rect._origin.X + 38, _rect._origin.Y, 48, 48);
+                destRect = new Rect2(_rect._origin.X + 38, _rect._origin.Y, 48, 48);
                 Rect2 inventoryItemRect = new Rect2(_rect._origin.X, _rect._origin.Y + 8, 32, 32);
                 ownerAsGameItems._game._renderUtils.DrawTextureRect(inventoryItemRect, (ETextures)_texture, _uvs, Color.White);
             }
             else
             {
-                outSourceRect = _rect; outSourceRect._origin.X += 8;
-                ownerAsGameItems._game._renderUtils.DrawTextureRect(outSourceRect, (ETextures)_texture, _uvs, Color.White);
+                destRect = _rect; destRect._origin.X += 8;
+                ownerAsGameItems._game._renderUtils.DrawTextureRect(destRect, (ETextures)_texture, _uvs, Color.White);
             }
 
             int displayedNumItems = Math.Min(9, _numItems);
             resourceManager._game._renderUtils.Flush();
-            resourceManager._fontMediumNoOutline.Render(new Rect2(outSourceRect._origin.X, (outSourceRect._origin.Y + outSourceRect._size.Y) - 16, 100, 100), String.Format("{0}", displayedNumItems), Font.Alignment.Left, Color.White, Font.Alignment.Top);
+            resourceManager._fontMediumNoOutline.Render(new Rect2(destRect._origin.X, (destRect._origin.Y + destRect._size.Y) - 16, 100, 100), String.Format("{0}", displayedNumItems), Font.Alignment.Left, Color.White, Font.Alignment.Top);
         }
 
         public override bool TouchesBegan(Vector2 location) { return false; }
@@ -615,13 +615,13 @@ namespace iBM_XNA
 	        Joint[] joints = new Joint[4];
 	        
 	        int jointCount = 0;
-	        for(JointEdge joint = _body.GetJointList(); joint != null; )
+	        for(JointEdge jointEdge = _body.GetJointList(); jointEdge != null; )
 	        {
-		        JointEdge next = joint.Next;
-		        Joint j = joint.Joint;
+		        JointEdge next = jointEdge.Next;
+		        Joint j = jointEdge.Joint;
 		        if(j.JointType != JointType.Pulley)
                 {
-                    joint = next;
+                    jointEdge = next;
 			        continue;
                 }
 
@@ -634,7 +634,7 @@ namespace iBM_XNA
 
 		        if(i == jointCount && jointCount < 4)
 			        joints[jointCount++] = j;
-                joint = next;
+                jointEdge = next;
 	        }
 	        for(int i = 0; i < jointCount ; ++i)
 		        Physics.GetInstance()._world.DestroyJoint(joints[i]);
