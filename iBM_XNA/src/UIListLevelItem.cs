@@ -25,13 +25,13 @@ namespace iBM_XNA
 		{
 			// Flushes first so shapes queued before this item are drawn before its textured quads.
 			resourceManager._game._renderUtils.Flush();
-			Rectangle srcUVs = new Rectangle(((int)(this._uvs.X)), ((int)(this._uvs.Y)), ((int)(this._uvs.Width)), ((int)(this._uvs.Height)));
+			Rectangle srcUVs = new Rectangle(this._uvs.X, this._uvs.Y, this._uvs.Width, this._uvs.Height);
 			// Caps the medal at 3; a negative medal keeps its value and skips the medal below.
-			int bestMedal = ((int)(System.Math.Min(3, _medal)));
-			Vector2 scale = new Vector2(((float)(_rect._size.X / kItemWidth)), ((float)(_rect._size.Y / kItemHeight)));
+			int bestMedal = System.Math.Min(3, _medal);
+			Vector2 scale = new Vector2(_rect._size.X / kItemWidth, _rect._size.Y / kItemHeight);
 			// Preview image: at scale 1 this is a 96x96 box offset 10 right and 28 down from the
 			// item's origin.
-			Rect2 previewRect = new Rect2(((float)(_rect._origin.X + (10f * scale.X))), ((float)(_rect._origin.Y + (28f * scale.Y))), ((float)(96f * scale.X)), ((float)(96.0f * scale.Y)));
+			Rect2 previewRect = new Rect2(_rect._origin.X + (10f * scale.X), _rect._origin.Y + (28f * scale.Y), 96f * scale.X, 96.0f * scale.Y);
 			resourceManager._game._renderUtils.DrawTextureRect(previewRect, ((iBM_XNA.ETextures)this._texture), this._uvs, Color.White);
 			// Reassigns the integer-truncated copy taken before drawing, so fractional UVs are
 			// dropped after the first draw.
@@ -42,13 +42,13 @@ namespace iBM_XNA
 			iBM_XNA.Font boardFont = resourceManager._fontMediumNoOutline;
 			// Floors the title position to whole pixels; its height is a fixed 142 and is not
 			// scaled.
-			Rect2 titleRect = new Rect2(((float)(Math.Floor(((double)(_rect._origin.X))))), ((float)(Math.Floor(((double)((_rect._origin.Y + 142.0f*scale.Y))))))
-						, (scale.X*iBM_XNA.UIListLevelItem.kItemWidth), ((float)(142.0f)));
+			Rect2 titleRect = new Rect2(((float)(Math.Floor(_rect._origin.X))), ((float)(Math.Floor((_rect._origin.Y + 142.0f*scale.Y))))
+						, (scale.X*iBM_XNA.UIListLevelItem.kItemWidth), 142.0f);
 			boardFont.Render(titleRect, _levelName, iBM_XNA.Font.Alignment.Center, msgColor, iBM_XNA.Font.Alignment.Top);
 			
 			if (bestMedal >= 0)
 			{
-				Vector2 medalLoc = new Vector2(((float)(_rect._origin.X + (95f * scale.X))), ((float)(_rect._origin.Y + (35f*scale.Y))));
+				Vector2 medalLoc = new Vector2(_rect._origin.X + (95f * scale.X), _rect._origin.Y + (35f*scale.Y));
 				float width = 0x2a;
 				float height = 0x40;
 				// Centres the 42x64 medal rect on medalLoc, with corners at (-21,-32) and (21,32).

@@ -172,8 +172,8 @@ namespace iBM_XNA
                 // frame, it covers a third of the gap. Before an item's offset has elapsed, lerp 0
                 // holds the value. Once no more than one frame remains, lerp 1 snaps the value and
                 // keeps it on _destScale from then on.
-                float itemTransitionTime = (float)Math.Max(_transitionTime - kTransitionOffset[i], 0.0f);
-                float remainTransitionTime = (float)Math.Max(transitionDuration - itemTransitionTime, 0.0f);
+                float itemTransitionTime = Math.Max(_transitionTime - kTransitionOffset[i], 0.0f);
+                float remainTransitionTime = Math.Max(transitionDuration - itemTransitionTime, 0.0f);
                 if (itemTransitionTime < 0.001f)
                     lerp = 0.0f;
                 else if (remainTransitionTime > deltaTime)

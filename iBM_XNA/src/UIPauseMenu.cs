@@ -190,8 +190,8 @@ namespace iBM_XNA
 
             for (int i = 0; i < 3; ++i)
             {
-                float time = (float)Math.Max(_transitionTime - itemOffset[i], 0.0f);
-                float itemAnimTime = (float)Math.Max(animTime - time, 0.0f);
+                float time = Math.Max(_transitionTime - itemOffset[i], 0.0f);
+                float itemAnimTime = Math.Max(animTime - time, 0.0f);
 
                 // Before its start, lambda 0 holds the slot's current scale.
                 if (time < 0.001f)

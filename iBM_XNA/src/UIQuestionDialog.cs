@@ -46,11 +46,11 @@ namespace iBM_XNA
 
             // _userData picks the result in OnItemSelected. 0 is the bottom-left cancel button and
             // 1 is the bottom-right OK button.
-            _items[0]._rect = new Rect2(4.0f, (float)game.height - 64.0f - 4.0f, 64.0f, 64.0f);
+            _items[0]._rect = new Rect2(4.0f, game.height - 64.0f - 4.0f, 64.0f, 64.0f);
             _items[0]._uvs = new Rectangle(0, 0, 64, 64);
             _items[0]._userData = 0;
 
-            _items[1]._rect = new Rect2((float)game.width - 64.0f - 4.0f, (float)game.height - 64.0f - 4.0f, 64.0f, 64.0f);
+            _items[1]._rect = new Rect2(game.width - 64.0f - 4.0f, game.height - 64.0f - 4.0f, 64.0f, 64.0f);
             _items[1]._uvs = new Rectangle(64, 0, 64, 64);
             _items[1]._userData = 1;
         }

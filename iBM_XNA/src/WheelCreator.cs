@@ -16,7 +16,7 @@ namespace iBM_XNA
         public override Actor CreateInstance(Game1 game, Archive ar)
         {
             Wheel result = new Wheel(game, false);
-            ((Disc)result).Serialize(ar);
+            result.Serialize(ar);
             // PostLoad runs only after the fields have been read from the archive, so it sees the
             // loaded radius and type.
             result.PostLoad();

@@ -201,7 +201,7 @@ namespace iBM_XNA
                     {
                         Bar bar = new Bar(_game, true);
                         _newlySpawned = _game._gameManager.AddUserActor(bar);
-                        float defaultLength = -(float)Math.Min(100 / cam._scale, Bar.MaxLength);
+                        float defaultLength = -Math.Min(100 / cam._scale, Bar.MaxLength);
                         bar.Create(pos, pos + new Vector2(defaultLength, 0), null, null, 6f);
                         _game._level.AddActor(bar);
                         _inventory._numItems[(int)EItemInventory.Bar]--;
@@ -211,7 +211,7 @@ namespace iBM_XNA
                     {
                         Bar rope = new Bar(_game, false);
                         _newlySpawned = _game._gameManager.AddUserActor(rope);
-                        float defaultLength = -(float)Math.Min(100 / cam._scale, Bar.MaxLength);
+                        float defaultLength = -Math.Min(100 / cam._scale, Bar.MaxLength);
                         rope.Create(pos, pos + new Vector2(defaultLength, 0), null, null, 6f);
                         _game._level.AddActor(rope);
                         _inventory._numItems[(int)EItemInventory.Rope]--;
@@ -430,7 +430,7 @@ namespace iBM_XNA
 
         public void UpdateViewMatrix(out Matrix mOut)
         {
-            float maxTime = 0.5f - (float)Math.Max(_orientationAnimationTime, 0);
+            float maxTime = 0.5f - Math.Max(_orientationAnimationTime, 0);
             float remainingTime = maxTime;
             float t;
             if (remainingTime > 0.033333335f)
@@ -545,7 +545,7 @@ namespace iBM_XNA
             _shakeDisplacement.X = _shakeAmplitude * (float)Math.Cos(_shakeTime * 20);
             _shakeDisplacement.Y = _shakeAmplitude * (float)Math.Sin(_shakeTime * 17);
 
-            float maxTime = Math.Max(0.8f - (float)_shakeTime, 0);
+            float maxTime = Math.Max(0.8f - _shakeTime, 0);
             float remainingTime = maxTime;
             float t;
             if (remainingTime > deltaTime)
