@@ -149,8 +149,7 @@ namespace iBM_XNA
                     Vector2 curSizeItem = _curveSize.Eval(1.0f, curSize, out ptIdx);
 
                     curPos.X += _space + curSize.X;
-                    Vector2 pos = new Vector2(curPos.X, curPos.Y);
-                    item._rect = new Rect2(pos.X, pos.Y, curSizeItem.X, curSizeItem.Y);
+                    item._rect = new Rect2(curPos.X, curPos.Y, curSizeItem.X, curSizeItem.Y);
                     item._bHidden = false;
                 }
                 else

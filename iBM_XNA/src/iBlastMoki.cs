@@ -415,8 +415,7 @@ namespace iBM_XNA
             Matrix scaling = Matrix.CreateScale(_scale, _scale, 1);
             UpdateViewMatrix(out _viewMatrix);
 
-            Matrix tempTransform = translation * scaling;
-            _viewMatrix = tempTransform * _viewMatrix;
+            _viewMatrix = translation * scaling * _viewMatrix;
         }
 
         public void Round(ref float value)
@@ -430,8 +429,7 @@ namespace iBM_XNA
 
         public void UpdateViewMatrix(out Matrix mOut)
         {
-            float maxTime = 0.5f - Math.Max(_orientationAnimationTime, 0);
-            float remainingTime = maxTime;
+            float remainingTime = 0.5f - Math.Max(_orientationAnimationTime, 0);
             float t;
             if (remainingTime > 0.033333335f)
             {
@@ -545,8 +543,7 @@ namespace iBM_XNA
             _shakeDisplacement.X = _shakeAmplitude * (float)Math.Cos(_shakeTime * 20);
             _shakeDisplacement.Y = _shakeAmplitude * (float)Math.Sin(_shakeTime * 17);
 
-            float maxTime = Math.Max(0.8f - _shakeTime, 0);
-            float remainingTime = maxTime;
+            float remainingTime = Math.Max(0.8f - _shakeTime, 0);
             float t;
             if (remainingTime > deltaTime)
             {
@@ -674,8 +671,7 @@ namespace iBM_XNA
 
         public Rect2 GetRect2()
         {
-	        Rect2 r = new Rect2(-_box._extent.X, -_box._extent.Y, 2 * _box._extent.X, 2 * _box._extent.Y);
-	        return r;
+	        return new Rect2(-_box._extent.X, -_box._extent.Y, 2 * _box._extent.X, 2 * _box._extent.Y);
         }
 
     }
