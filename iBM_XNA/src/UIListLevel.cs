@@ -31,7 +31,7 @@ namespace iBM_XNA
             int iTmp = (int)userData;
         }
         public UIListLevel(Game1 game, int numLevels)
-            : base(new Vector2(0, 0), new Vector2(800, 480))
+            : base(new Vector2(0, 0), new Vector2(screenWidth, screenHeight))
         {
             _game = game;
             _bIsBrowsingOnline = false;

@@ -34,7 +34,7 @@ namespace iBM_XNA
             : base(new Vector2(200, 70), new Vector2(400, 400))
         {
             _game = game;
-            _items = new MainMenuItem[5];
+            _items = new MainMenuItem[(int)EMainMenu.Max];
             _scale = new float[3];
             SetSkin(game._resourceManager._skin);
             _bHasBackground = false;
@@ -64,10 +64,10 @@ namespace iBM_XNA
 
             // These labels must match the index dispatch in OnItemSelected: index 1 is Leaderboard
             // and index 2 is Achievements.
-            _items[0]._text = Strings.ResourceManager.GetString("Play");
-            _items[2]._text = Strings.ResourceManager.GetString("Achievements");
-            _items[1]._text = Strings.ResourceManager.GetString("Leaderboard");
-            _items[3]._text = Strings.ResourceManager.GetString("Options");
+            _items[(int)EMainMenu.Play]._text = Strings.ResourceManager.GetString("Play");
+            _items[(int)EMainMenu.Achievements]._text = Strings.ResourceManager.GetString("Achievements");
+            _items[(int)EMainMenu.Leaderboards]._text = Strings.ResourceManager.GetString("Leaderboard");
+            _items[(int)EMainMenu.Options]._text = Strings.ResourceManager.GetString("Options");
             _items[4]._text = Strings.ResourceManager.GetString("Purchase Full Game");
         }
 
@@ -82,24 +82,24 @@ namespace iBM_XNA
             MainMenuItem item = (MainMenuItem)selectedItem;
 
 
-            if (item._index == 0)
+            if (item._index == (int)EMainMenu.Play)
             {
                 Enable(false);
                 _game._menuView._listIslands.Enable(true);
                 // The island list is refreshed after it is enabled.
                 _game._menuView._listIslands.UpdateListIsland();
             }
-            else if (item._index == 3)
+            else if (item._index == (int)EMainMenu.Options)
             {
                 Enable(false);
                 _game._menuView._options.Enable(true);
             }
-            else if (item._index == 2)
+            else if (item._index == (int)EMainMenu.Achievements)
             {
                 Enable(false);
                 _game._menuView._achievements.Enable(true);
             }
-            else if (item._index == 1)
+            else if (item._index == (int)EMainMenu.Leaderboards)
             {
                 Enable(false);
                 _game._menuView._leaderboards.Enable(true);
@@ -197,7 +197,7 @@ namespace iBM_XNA
 
             _rect._size.Y = 52;
 
-            for (int i = 1; i < 5; i++)
+            for (int i = 1; i < (int)EMainMenu.Max; i++)
             {
                 MainMenuItem item = _items[i];
 

@@ -308,9 +308,9 @@ namespace iBM_XNA
             AddWidget(_fxScrollbar);
 
             // Buttons
-            _items = new OptionsItem[4];
+            _items = new OptionsItem[(int)EOptions.Max];
             int index;
-            for (index = 0; index < 4; index++)
+            for (index = 0; index < (int)EOptions.Max; index++)
                 _items[index] = new OptionsItem();
 
             // The buttons are placed 160 and 240 pixels below the top offset, beneath the two

@@ -85,12 +85,12 @@ namespace iBM_XNA
         public float _destScale;
 
         public UIPauseMenu(Game1 game)
-            : base(new Vector2(0, -0.5f), new Vector2(800, 480))
+            : base(new Vector2(0, -0.5f), new Vector2(screenWidth, screenHeight))
         {
             _game = game;
             
             //2 buttons
-            _items = new PauseMenuItem[2];
+            _items = new PauseMenuItem[(int)EPauseMenu.Max];
             // One more slot than there are items; Draw eases all three.
             _scale = new float[3];
 
@@ -104,7 +104,7 @@ namespace iBM_XNA
             _itemHighlightedColor = Color.White;
             _alignment = UIList.Alignment.Top;
 
-            for (int i = 0; i < 2; ++i)
+            for (int i = 0; i < (int)EPauseMenu.Max; ++i)
             {
                 _items[i] = new PauseMenuItem();
                 PauseMenuItem item = _items[i];
@@ -117,8 +117,8 @@ namespace iBM_XNA
 
             // Labels are fetched by key; a missing key leaves the label null and the item draws no
             // text.
-            _items[0]._text = Strings.ResourceManager.GetString("Resume");
-            _items[1]._text = Strings.ResourceManager.GetString("Quit");
+            _items[(int)EPauseMenu.Resume]._text = Strings.ResourceManager.GetString("Resume");
+            _items[(int)EPauseMenu.Quit]._text = Strings.ResourceManager.GetString("Quit");
         }
 
         public override void OnItemSelected(UIList.Item selectedItem, UIListEvent evt)
@@ -128,11 +128,11 @@ namespace iBM_XNA
             // Either choice unpauses. Quit also closes the game view after the menu is disabled.
             _game._bPaused = false;
 
-            if (item._index == 0)
+            if (item._index == (int)EPauseMenu.Resume)
             {
                 Enable(false);
             }
-            else if (item._index == 1)
+            else if (item._index == (int)EPauseMenu.Quit)
             {
                 Enable(false);
                 _game._gameView.Close();

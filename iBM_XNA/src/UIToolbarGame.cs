@@ -32,7 +32,7 @@ namespace iBM_XNA
         {
             _game = game;
 
-            _items = new ToolbarGameItem[10];
+            _items = new ToolbarGameItem[(int)EToolbarGame.Max];
             _scale = new float[3];
 
             UISkin skin = new UISkin();
@@ -66,7 +66,7 @@ namespace iBM_XNA
 
             // There are always ten slots. Slot 0 is the close icon, and slots 1 to 9 are text
             // buttons that take part in layout only while enabled.
-            for (int i = 0; i < 10; ++i)
+            for (int i = 0; i < (int)EToolbarGame.Max; ++i)
 			{
                 _items[i] = new ToolbarGameItem();
                 ToolbarGameItem item = _items[i];
@@ -75,24 +75,24 @@ namespace iBM_XNA
                 AddWidget(item);
 			}
 
-            _items[0]._rect = new Rect2(4.0f, 4.0f, 65.0f, 43.0f);
-            _items[0]._uvs = new Rectangle(0, 248, 65, 43);
+            _items[(int)EToolbarGame.Back]._rect = new Rect2(4.0f, 4.0f, 65.0f, 43.0f);
+            _items[(int)EToolbarGame.Back]._uvs = new Rectangle(0, 248, 65, 43);
 
-            _items[1]._text = "Undo";
-            _items[2]._text = "Redo";
-            _items[6]._text = "Help";
-            _items[5]._text = "Edit";
-            _items[3]._text = "Save";
-            _items[4]._text = "Rename";
-            _items[7]._text = Strings.ResourceManager.GetString("Reset");
-            _items[8]._text = "*AllIslands*";
-            _items[9]._text = Strings.ResourceManager.GetString("Quit");
+            _items[(int)EToolbarGame.Undo]._text = "Undo";
+            _items[(int)EToolbarGame.Redo]._text = "Redo";
+            _items[(int)EToolbarGame.Help]._text = "Help";
+            _items[(int)EToolbarGame.Edit]._text = "Edit";
+            _items[(int)EToolbarGame.Save]._text = "Save";
+            _items[(int)EToolbarGame.Rename]._text = "Rename";
+            _items[(int)EToolbarGame.Reset]._text = Strings.ResourceManager.GetString("Reset");
+            _items[(int)EToolbarGame.DevUnlockIslands]._text = "*AllIslands*";
+            _items[(int)EToolbarGame.Quit]._text = Strings.ResourceManager.GetString("Quit");
 
             // Only Reset and Quit are shown at first. Any other item must be enabled and followed
             // by a call to Resize before it gets a rect.
-            _items[7]._bEnabled = true;
-            _items[8]._bEnabled = false;
-            _items[9]._bEnabled = true;
+            _items[(int)EToolbarGame.Reset]._bEnabled = true;
+            _items[(int)EToolbarGame.DevUnlockIslands]._bEnabled = false;
+            _items[(int)EToolbarGame.Quit]._bEnabled = true;
 
             Resize(false);
         }
@@ -103,17 +103,17 @@ namespace iBM_XNA
 
             ToolbarGameItem gameItem = (ToolbarGameItem)selectedItem;
             // Closing hands control back to the view's menu button and untoggles it.
-            if (gameItem._index == 0) /// close
+            if (gameItem._index == (int)EToolbarGame.Back) /// close
             {
                 Enable(false);
                 _game._gameView._menuButton._bEnabled = true;
                 _game._gameView._menuButton._bIsToggled = false;
             }
-            else if (gameItem._index == 9)
+            else if (gameItem._index == (int)EToolbarGame.Quit)
             {
                 _game._gameView.Close();
             }
-            else if (gameItem._index == 7) /// restart
+            else if (gameItem._index == (int)EToolbarGame.Reset) /// restart
             {
                 Enable(false);
                 _game._gameView._menuButton._bEnabled = true;
@@ -125,7 +125,7 @@ namespace iBM_XNA
                 _game._gameView._questionDialog._title = Strings.ResourceManager.GetString("Restart level?");
                 _game._gameView._questionDialog._text = Strings.ResourceManager.GetString("EraseAllItems?");
             }
-            else if (gameItem._index == 8)
+            else if (gameItem._index == (int)EToolbarGame.DevUnlockIslands)
             {
                 foreach (LevelInfo levelInfo in _game._gameWorld._levels)
                 {
@@ -195,7 +195,7 @@ namespace iBM_XNA
             // 56 per enabled button, so Reset and Quit alone give 52 + 112 = 164.
             float y = 38.0f;
             _rect._size.Y = 52.0f;
-            for (int i = 1; i < 10; ++i)
+            for (int i = 1; i < (int)EToolbarGame.Max; ++i)
             {
                 ToolbarGameItem item =_items[i];
                 if (item._bEnabled)

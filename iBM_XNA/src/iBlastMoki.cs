@@ -250,7 +250,7 @@ namespace iBM_XNA
         {
             switch ((ActorType)actor._actorType)
             {
-                case ActorType.FirstGame:
+                case ActorType.Bomb:
                     _inventory._numItems[(int)EItemInventory.Bomb] += quantity;
                     break;
 
@@ -296,12 +296,12 @@ namespace iBM_XNA
             _inventory = inventory;
             if (!this._bIsEditor || bForce)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)EItemInventory.LastGame; i++)
                 {
                     _items[i]._numItems = inventory._numItems[i];
                 }
 
-                for (int i = 9; i < 10; i++)
+                for (int i = (int)EItemInventory.Diamond; i < (int)EItemInventory.NUM; i++)
                 {
                     _items[i]._numItems = 0;
                 }
@@ -312,7 +312,7 @@ namespace iBM_XNA
 
         public void BuildInventory(Inventory inventory)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)EItemInventory.LastGame; i++)
                 inventory._numItems[i] = _items[i]._numItems;
         }
 
@@ -321,7 +321,7 @@ namespace iBM_XNA
              int numItems = 0;
              for (int i = 0; i < (int)EItemInventory.NUM; ++i)
              {
-                 _items[i]._bEnabled = (_bIsEditingInventory && i < 8) || _items[i]._numItems > 0;
+                 _items[i]._bEnabled = (_bIsEditingInventory && i < (int)EItemInventory.LastGame) || _items[i]._numItems > 0;
                  numItems += _items[i]._numItems;
              }
                  bool bWasEmpty = _bIsEmpty;
@@ -591,7 +591,7 @@ namespace iBM_XNA
             _xf._position = center;
 
             if (_body != null)
-                _body.SetTransform((0.05f * center), angle);
+                _body.SetTransform((Physics.world2PhyScale * center), angle);
 	    }
 
         public void UpdateFromBody()
@@ -600,7 +600,7 @@ namespace iBM_XNA
                 return;
 
             _xf._angle = _body.GetAngle();
-            Vector2 pos = _body.GetPosition() * 20f;
+            Vector2 pos = _body.GetPosition() * Physics.phy2WorldScale;
             SetTransform(pos, _xf._angle);
         }
 
@@ -664,7 +664,7 @@ namespace iBM_XNA
 
             
 	        PolygonShape boxShape = new PolygonShape();
-	        boxShape.SetAsBox((_box._extent.X) * 0.05f, (_box._extent.Y) * 0.05f);
+	        boxShape.SetAsBox((_box._extent.X) * Physics.world2PhyScale, (_box._extent.Y) * Physics.world2PhyScale);
 	        fixtureDef.shape = boxShape;
 	        _body.CreateFixture(fixtureDef);
         }
