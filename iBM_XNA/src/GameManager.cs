@@ -572,12 +572,12 @@ namespace iBM_XNA
         Ball GetBallFromShape(Fixture shape)
         {
             Body collisionBody = shape.GetBody();
-            object obj = collisionBody.GetUserData();
+            object userData = collisionBody.GetUserData();
 
             // Bodies without an owning actor carry null user data and are not treated as balls.
-            if (collisionBody != null && obj != null)
+            if (collisionBody != null && userData != null)
             {
-                Actor actor = (Actor)obj;
+                Actor actor = (Actor)userData;
                 if (actor != null)
                 {
                     if (actor._actorType == (int)ActorType.Ball)
@@ -616,8 +616,8 @@ namespace iBM_XNA
         {
             if (ball._bIsObese != 0)
                 return;
-            float pointCount = (float)System.Math.Abs(manifold._points[0].NormalImpulse);
-            if (pointCount > 4.0f)
+            float impulse = (float)System.Math.Abs(manifold._points[0].NormalImpulse);
+            if (impulse > 4.0f)
             {
                 Vector2 norm = manifold._localNormal;
                 norm.Normalize();
@@ -631,14 +631,14 @@ namespace iBM_XNA
                 _numImpacts++;
             }
 
-            if ((pointCount > 5.0f) && (ball._starEmitter._activeParticles == 0))
+            if ((impulse > 5.0f) && (ball._starEmitter._activeParticles == 0))
             {
                 ball._starEmitter.ForceSpawnParticle(0);
             }
 
             // The hit sound has a lower threshold (3) than the squeeze (4). It is muted in the
             // menu environment.
-            if ((pointCount > 3.0f) && (_game._gameView._environment != EEnv.Menu))
+            if ((impulse > 3.0f) && (_game._gameView._environment != EEnv.Menu))
             {
                 ball._bPlayHitSound = true;
                 ball._timerHitSound = 0;

@@ -360,8 +360,8 @@ namespace iBM_XNA
                             _brickBuffer[_numBricks++] = (Brick)actor;
                         }
                         Vector2[] buffer;
-                        int num = actor.GetSelectionPoints(out buffer, 4);
-                        for (int i=0; i<num; i++) {
+                        int numPoints = actor.GetSelectionPoints(out buffer, 4);
+                        for (int i=0; i<numPoints; i++) {
                             float distance = (_center - buffer[i]).LengthSquared();
                             // Both distance and selectionRadius are squared here, so the ranking
                             // key grows with the actor's own radius. A point on a small device
@@ -554,8 +554,8 @@ namespace iBM_XNA
         {
             if (_bIsMovingExtrema) {
                 // Remove bar until it finds a new solution
-                Vector2 first1, last1;
-                _selectedBar.ComputeExtremas(out first1, out last1);
+                Vector2 first, last;
+                _selectedBar.ComputeExtremas(out first, out last);
                 // The bar is detached first so FindAttachment can pick new anchors from scratch at
                 // the new end points.
                 _selectedBar.Detach(false);
@@ -563,22 +563,22 @@ namespace iBM_XNA
                 Actor lastActor = _selectedBar._lastActor;
                 Vector2 newWorld = world;
                 if (_selectedBar._selectedExtrema == 0) {
-                    Vector2 dir0 = world-last1;
+                    Vector2 dir0 = world-last;
                     // The dragged end is held within Bar.MaxLength of the fixed end. For example,
                     // with MaxLength 100 and the finger 150 away, the end stops 100 along the same
                     // direction.
                     if (dir0.LengthSquared() > Bar.MaxLength*Bar.MaxLength) {
                         dir0.Normalize();
-                        newWorld = last1 + dir0*Bar.MaxLength;
+                        newWorld = last + dir0*Bar.MaxLength;
                     }
-                    _game._gameManager.FindAttachment(_selectedBar, newWorld, last1);
+                    _game._gameManager.FindAttachment(_selectedBar, newWorld, last);
                 } else {
-                    Vector2 dir0 = world-first1;
+                    Vector2 dir0 = world-first;
                     if (dir0.LengthSquared() > Bar.MaxLength*Bar.MaxLength) {
                         dir0.Normalize();
-                        newWorld = first1 + dir0*Bar.MaxLength;
+                        newWorld = first + dir0*Bar.MaxLength;
                     }
-                    _game._gameManager.FindAttachment(_selectedBar, first1, newWorld);
+                    _game._gameManager.FindAttachment(_selectedBar, first, newWorld);
                 }
                 _zoomCenter = newWorld;
                 // The attach sound plays only when an end gained a different anchor, not on every
@@ -1011,15 +1011,15 @@ namespace iBM_XNA
                 }
                 // The time score is the fraction of bestTime saved, clamped to 0..1. A 5 s run
                 // against 10 gives 0.5; slower than best gives 0.
-                float dt = 1.0f - (_game._gameManager._simulationTime/level.bestTime);
-                level._time = MathHelper.Clamp(dt, 0, 1); 
+                float timeScore = 1.0f - (_game._gameManager._simulationTime/level.bestTime);
+                level._time = MathHelper.Clamp(timeScore, 0, 1); 
                 // The stored medal only ever goes up; the end screen shows this run's result.
                 if (medalResult > level._medal) {
                     level._medal = medalResult;
                 }
                 _listEndLevel._medal = medalResult;
                 // Level time score
-                level._score = ComputeLevelScore(MathHelper.Clamp(dt, 0, 1), level._flowers, medalResult);
+                level._score = ComputeLevelScore(MathHelper.Clamp(timeScore, 0, 1), level._flowers, medalResult);
                 _listEndLevel._score = (int)level._score;
                 var bHasExtraMode = _game._gameManager._bExtraModeUnlocked;
                 bool bShouldAllowTransition = false;
@@ -1180,9 +1180,9 @@ namespace iBM_XNA
                 // 0.5 s. For example, 0.1 s left at 0.02 s per frame moves it a fifth of the way,
                 // so it lands by the end of the window.
                 float elapsedTime = Math.Max((float)(time - _listGameItems._startBlendTime), 0.0f);
-                float time2 = Math.Max(0.5f - (float)elapsedTime, 0);
-                if (time2 > deltaTime) {
-                    value = MathHelper.Clamp(deltaTime/time2, 0, 1);
+                float remainingTime = Math.Max(0.5f - (float)elapsedTime, 0);
+                if (remainingTime > deltaTime) {
+                    value = MathHelper.Clamp(deltaTime/remainingTime, 0, 1);
                 }
                 
                 _listGameItems._rect._origin = MathUtils.Lerp(_listGameItems._rect._origin, _listGameItems._targetPos, value);
@@ -1207,9 +1207,9 @@ namespace iBM_XNA
             panelPosition.X = (float)(center.X - zoomSize.X*0.5f);
 
             center.Y = center.Y - (zoomSize.Y*0.5f + 10);
-            // w is the lens radius in world units, half of 150 px less 1, divided by scale. At
+            // lensRadius is the lens radius in world units, half of 150 px less 1, divided by scale. At
             // scale 1 that is 74.
-            float w = (100*factor*0.5f-1) / _game._camera._scale;
+            float lensRadius = (100*factor*0.5f-1) / _game._camera._scale;
 
             Vector2 worldCenter;
             _game._camera.ScreenToWorld(out worldCenter, center);
@@ -1218,7 +1218,7 @@ namespace iBM_XNA
             // only where the stencil equals 1. Flushing between passes keeps batched geometry in
             // the right state.
             _game._renderUtils.SetDepthStencilState(_markStencil);
-            _game._renderUtils.DrawSolidCircle(worldCenter, w*0.97f, Vector2.One, Color.Wheat);
+            _game._renderUtils.DrawSolidCircle(worldCenter, lensRadius*0.97f, Vector2.One, Color.Wheat);
             _game._renderUtils.Flush();
             _game._renderUtils.SetDepthStencilState(_writeStencil);
 
@@ -1244,7 +1244,7 @@ namespace iBM_XNA
             _game._renderUtils.SetDepthStencilState(DepthStencilState.None);
             _game._renderUtils.SetBlendState(BlendState.AlphaBlend);
             _game._camera.ScreenToWorld(out worldCenter, panelPosition);
-            var lensRect = new Rect2(worldCenter.X, worldCenter.Y, 2*w, 2*w);
+            var lensRect = new Rect2(worldCenter.X, worldCenter.Y, 2*lensRadius, 2*lensRadius);
             _game._renderUtils.DrawTextureRect(lensRect, ETextures.Lens, new Rectangle(0, 0, 128, 128), Color.White);
         }
 
@@ -1439,18 +1439,18 @@ namespace iBM_XNA
             if (_bCinematicIntro) {
                 float totalElapsedTime = 2.0f;
                 float s = 0;
-                float elapsedTime;
+                float remainingTime;
                 // The intro waits kCircleTransitionDuration (0.5 s) before the camera moves.
                 if (_transitionTime < kCircleTransitionDuration) {
                     // Wait a little bit
                     _transitionTime += deltaTime;
                 } else {
                     _cinematicElapsedTime += _game._deltaTime;
-                    elapsedTime = (float)Math.Max(totalElapsedTime-_cinematicElapsedTime, 0);
+                    remainingTime = (float)Math.Max(totalElapsedTime-_cinematicElapsedTime, 0);
                     // Same ease as the inventory panel: each step covers deltaTime over the time
                     // left of 2 s, and the intro ends when less than one frame remains.
-                    if (elapsedTime > deltaTime) {
-                        s = MathHelper.Clamp(deltaTime/elapsedTime, 0, 1);
+                    if (remainingTime > deltaTime) {
+                        s = MathHelper.Clamp(deltaTime/remainingTime, 0, 1);
                     } else {
                         s = 1;
                         _bCinematicIntro = false;
@@ -1469,9 +1469,9 @@ namespace iBM_XNA
                         _game._gameManager._bDisableGameplay = false;
                     }
                 }
-                int bRealFinished;
+                int ptIdx;
                 // The zoom goes from 0.5 to 1.0 of the level view scale over the 2 s intro.
-                float targetScale = _curveCinematicScale.Eval(_cinematicElapsedTime/totalElapsedTime, _game._level._viewScale, out bRealFinished);
+                float targetScale = _curveCinematicScale.Eval(_cinematicElapsedTime/totalElapsedTime, _game._level._viewScale, out ptIdx);
                 Vector2 initScreenCenter = _game._camera.ScreenCenter();
 
                 // Find farthest ball :D
@@ -1650,13 +1650,13 @@ namespace iBM_XNA
             }
         }
 
-        public void SelectLevel(int levelId, bool bIsInPIE)
+        public void SelectLevel(int levelIndex, bool bIsInPIE)
         {
             // Restart game states and events
             _game._gameManager.Reset();
 
-            _levelIndex = levelId;
-            // An out-of-range id falls back to level 0.
+            _levelIndex = levelIndex;
+            // An out-of-range index falls back to level 0.
             if (_levelIndex < 0 || _levelIndex >= _game._gameWorld._levels.Count()) {
                 _levelIndex = 0;
             } 

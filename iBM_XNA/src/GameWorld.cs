@@ -29,11 +29,11 @@ namespace iBM_XNA
             
             // Create a flat tree representation of the gameworld/data
             _islands = new IslandInfo[_worldData.Islands.Count()];
-            int iSlandIndex = 0;
+            int islandIndex = 0;
             foreach (IslandData id in _worldData.Islands)
             {
-                _islands[iSlandIndex] = new IslandInfo(id, iSlandIndex);
-                iSlandIndex++;
+                _islands[islandIndex] = new IslandInfo(id, islandIndex);
+                islandIndex++;
             }
 
 
@@ -52,7 +52,7 @@ namespace iBM_XNA
 
             // Load levels.
             int iLevel = 0;
-            iSlandIndex = 0;
+            islandIndex = 0;
             foreach (IslandData id in _worldData.Islands)  
             {
                 int levelsPerIsland = 0;
@@ -61,17 +61,17 @@ namespace iBM_XNA
                     if (ld.fileName.Length > 0)
                     {
                         LevelInfo level = new LevelInfo(ld);
-                        level._island = _islands[iSlandIndex];
+                        level._island = _islands[islandIndex];
                         // Must equal the level's position in _levels, because Update takes that
                         // position.
                         level._index = iLevel;
                         _levels[iLevel++] = level;
                         // Each island's Levels array needs a slot for each of its non-empty
                         // levels, filled in order.
-                        _islands[iSlandIndex].Levels[levelsPerIsland++] = level;
+                        _islands[islandIndex].Levels[levelsPerIsland++] = level;
                     }
                 }
-                iSlandIndex++;
+                islandIndex++;
             }
 
             // Update states
