@@ -616,14 +616,14 @@ namespace iBM_XNA
         {
             if (ball._bIsObese != 0)
                 return;
-            float impulse = (float)System.Math.Abs(manifold._points[0].NormalImpulse);
+            float impulse = System.Math.Abs(manifold._points[0].NormalImpulse);
             if (impulse > 4.0f)
             {
                 Vector2 norm = manifold._localNormal;
                 norm.Normalize();
                 // The squash axis follows the contact normal. For example, a normal of (0, 1)
                 // gives a scale impulse of (0, 0.3).
-                ball._scaleImpulse = new Vector2((float)System.Math.Abs(norm.X), (float)System.Math.Abs(norm.Y)) * 0.3f;
+                ball._scaleImpulse = new Vector2(System.Math.Abs(norm.X), System.Math.Abs(norm.Y)) * 0.3f;
                 ball._scaleTimer = 0;
                 ball._animState = AnimState.Shock;
                 ball._tearsEmitter._bAllowSpawning = true;

@@ -1082,7 +1082,7 @@ namespace iBM_XNA
             _skyOffset += 0.2f; // Wrapping speed
             // The offset wraps at 1024, the width of the sky strip read below. With the LinearWrap
             // sampler the sky scrolls without a seam.
-            _skyOffset = (float)MathUtils.GoogleModulo(_skyOffset, 1024f);
+            _skyOffset = MathUtils.GoogleModulo(_skyOffset, 1024f);
             // The first, opaque pass uses the clear-stencil state, so each frame's background
             // resets the stencil to 0 for the zoom lens.
             var clearMode = _clearStencil;
@@ -1153,7 +1153,7 @@ namespace iBM_XNA
         {
             // The frame time comes from the Milliseconds component only, so it stays under one
             // second; time is the game's own clock, which the panel's blend start is read from.
-            var deltaTime = (float)gameTime.ElapsedGameTime.Milliseconds*0.001f;
+            var deltaTime = gameTime.ElapsedGameTime.Milliseconds*0.001f;
             var time = _game._absoluteTime;
 
             _game._renderUtils.SetSamplerState(SamplerState.PointClamp);
@@ -1180,7 +1180,7 @@ namespace iBM_XNA
                 // 0.5 s. For example, 0.1 s left at 0.02 s per frame moves it a fifth of the way,
                 // so it lands by the end of the window.
                 float elapsedTime = Math.Max((float)(time - _listGameItems._startBlendTime), 0.0f);
-                float remainingTime = Math.Max(0.5f - (float)elapsedTime, 0);
+                float remainingTime = Math.Max(0.5f - elapsedTime, 0);
                 if (remainingTime > deltaTime) {
                     value = MathHelper.Clamp(deltaTime/remainingTime, 0, 1);
                 }
@@ -1204,7 +1204,7 @@ namespace iBM_XNA
             Vector2 panelPosition = center;
             // The lens panel sits 10 px above the finger, centered on it horizontally.
             panelPosition.Y -= zoomSize.Y + 10;
-            panelPosition.X = (float)(center.X - zoomSize.X*0.5f);
+            panelPosition.X = center.X - zoomSize.X*0.5f;
 
             center.Y = center.Y - (zoomSize.Y*0.5f + 10);
             // lensRadius is the lens radius in world units, half of 150 px less 1, divided by scale. At
@@ -1446,7 +1446,7 @@ namespace iBM_XNA
                     _transitionTime += deltaTime;
                 } else {
                     _cinematicElapsedTime += _game._deltaTime;
-                    remainingTime = (float)Math.Max(totalElapsedTime-_cinematicElapsedTime, 0);
+                    remainingTime = Math.Max(totalElapsedTime-_cinematicElapsedTime, 0);
                     // Same ease as the inventory panel: each step covers deltaTime over the time
                     // left of 2 s, and the intro ends when less than one frame remains.
                     if (remainingTime > deltaTime) {
@@ -1673,7 +1673,7 @@ namespace iBM_XNA
             BuildTutorial(_levelIndex);
 
             var cameraPosition = _game._level._view.Center();
-            Vector2 center = new Vector2((float)cameraPosition.X, (float)cameraPosition.Y);
+            Vector2 center = new Vector2(cameraPosition.X, cameraPosition.Y);
             // The intro starts 10% above the level view scale.
             _game._camera.Teleport(center, _game._level._viewScale*1.1f);
 
