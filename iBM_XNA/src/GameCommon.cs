@@ -32,8 +32,7 @@ namespace iBM_XNA {
         public Rectangle GetRectangle() {
             // The float to int casts truncate toward zero, so fractional positions and sizes lose
             // their fraction.
-            Rectangle rectangle = new Rectangle((int)_origin.X, (int)_origin.Y, (int)_size.X, (int)_size.Y);
-            return rectangle;
+            return new Rectangle((int)_origin.X, (int)_origin.Y, (int)_size.X, (int)_size.Y);
         }
         // size has to be different from 0
         /// Union with the given rect.
@@ -136,8 +135,7 @@ namespace iBM_XNA {
         /// read from the Content folder with that same base name.
         /// </summary>
         public Font CreateFont(String fileName, ETextures index) {
-            String strFontName = fileName;
-            CacheTexture(index, strFontName + "_00");
+            CacheTexture(index, fileName + "_00");
 
             Font font = new Font(_game);
             font.ParseStreamFont("Content/" + fileName + ".fnt");

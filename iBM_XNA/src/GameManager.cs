@@ -387,8 +387,7 @@ namespace iBM_XNA
 
         public void Update(float deltaTime)
         {
-            Camera2D camera = _game._camera;
-            camera._orientationAnimationTime += deltaTime;
+            _game._camera._orientationAnimationTime += deltaTime;
 
 
 
@@ -582,8 +581,7 @@ namespace iBM_XNA
                 {
                     if (actor._actorType == (int)ActorType.Ball)
                     {
-                        Ball ball = (Ball)actor;
-                        return ball;
+                        return (Ball)actor;
                     }
                 }
             }
@@ -600,8 +598,7 @@ namespace iBM_XNA
                 {
                     if (actor._actorType == (int)ActorType.Bomb)
                     {
-                        Bomb bomb = (Bomb)actor;
-                        return bomb;
+                        return (Bomb)actor;
                     }
                 }
             }

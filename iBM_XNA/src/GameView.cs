@@ -731,8 +731,7 @@ namespace iBM_XNA
                         // The fuse changes by 0.2 per radian turned, so a full turn adds about
                         // 1.26 of life. Clockwise and counter-clockwise change it in opposite
                         // directions.
-                        var deltaValue = deltaAngle*0.2f;
-                        _selectedBomb._life += deltaValue;
+                        _selectedBomb._life += deltaAngle*0.2f;
                         // A tick plays each time the fuse has drifted 0.1 from the last tick,
                         // whatever the direction.
                         if (Math.Abs(_selectedBomb._life-_selectedBomb._lifeLastSound) > 0.1f) {
