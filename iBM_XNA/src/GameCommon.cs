@@ -186,10 +186,9 @@ namespace iBM_XNA {
 
             _skin = new UISkin();
             _skin._textureSize = new Vector2(256, 512);
-            // Both the background and the buttons come from texture slot 53 in the enum order, so
-            // reordering ETextures changes which image the skin uses.
-            _skin._bgTexture = 53;
-            _skin._buttonTexture = 53;
+            // Both the background and the buttons come from the UI_IG_Toolbar texture.
+            _skin._bgTexture = (int)ETextures.UI_IG_Toolbar;
+            _skin._buttonTexture = (int)ETextures.UI_IG_Toolbar;
 
             // Every row is 18 pixels and every column 28, so one skin state covers 84x54; the
             // three button states stacked from y=0, y=54 and y=108 do not overlap.

@@ -86,7 +86,7 @@ namespace iBM_XNA
             effect._maxLifeTime = 2.0f;
             effect._spawnRate = 20.0f;
             effect._emitterGravity = new Vector2(-4.0f, 0.5f);
-            effect._texture = 78;
+            effect._texture = (int)ETextures.Confettis;
             effect._uvs = new Rect2(0.25f, 0, 0.25f, 1);
 
             BaseParticle initialParticle = effect._initParticle;
@@ -129,7 +129,7 @@ namespace iBM_XNA
             effect._maxLifeTime = 0.6f;
             effect._spawnRate = 20.0f;
             effect._emitterGravity = new Vector2(0.0f, 0.0f);
-            effect._texture = 75;
+            effect._texture = (int)ETextures.ParticleStar;
 
 
             BaseParticle initialParticle = effect._initParticle;
@@ -710,15 +710,15 @@ namespace iBM_XNA
         }
 
         /// <summary>
-        /// Coarse broad-phase query, then exact filtering in the callback. The 0.05 factor scales
+        /// Coarse broad-phase query, then exact filtering in the callback. The world2PhyScale factor (0.05) scales
         /// the caller's coordinates into physics-world units. For example, center (100, 200) with
         /// radius 5 gives the box (4.75, 9.75)-(5.25, 10.25).
         /// </summary>
         Actor SelectAnyObject(Vector2 center, float radius, Actor actorNotToSelect, int selectFlags, int actorType, int actorTypeNotToSelect)
         {
             AABB aabb = new AABB();
-            aabb.lowerBound = new Vector2((center.X - radius) * 0.05f, (center.Y - radius) * 0.05f);
-            aabb.upperBound = new Vector2((center.X + radius) * 0.05f, (center.Y + radius) * 0.05f);
+            aabb.lowerBound = new Vector2((center.X - radius) * Physics.world2PhyScale, (center.Y - radius) * Physics.world2PhyScale);
+            aabb.upperBound = new Vector2((center.X + radius) * Physics.world2PhyScale, (center.Y + radius) * Physics.world2PhyScale);
 
             BroadPhase broadPhase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
             DynamicTree tree = broadPhase.GetDynamicTree();
@@ -733,14 +733,14 @@ namespace iBM_XNA
         {
             // The first attempt excludes bars so any other attachable object wins. A bar is
             // accepted only when the second attempt, with no excluded type, finds one.
-            Actor firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.Bar);
-            Actor lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, 0, (int)ActorType.Bar);
+            Actor firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, (int)ActorType.None, (int)ActorType.Bar);
+            Actor lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, (int)ActorType.None, (int)ActorType.Bar);
 
             if (firstActor == null)
-                firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, 0, 0);
+                firstActor = SelectAnyObject(beginPos, 5, actor, SF_SelectAttachableObjects, (int)ActorType.None, 0);
 
             if (lastActor == null)
-                lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, 0, 0);
+                lastActor = SelectAnyObject(endPos, 5, actor, SF_SelectAttachableObjects, (int)ActorType.None, 0);
 
             // Anchors takes precedence on position
 

@@ -381,13 +381,13 @@ namespace iBM_XNA
         {
             AABB aabb;
             aabb = new AABB();
-            // Query boxes are in physics units, and screen-space world values are scaled by 0.05.
+            // Query boxes are in physics units, and screen-space world values are scaled by world2PhyScale (0.05).
             // For example, center (200,100) with radius 38 gives a box from (8.1,3.1) to
             // (11.9,6.9).
-            aabb.lowerBound = new Vector2((center.X-radius)*0.05f,
-                                          (center.Y-radius)*0.05f);
-            aabb.upperBound = new Vector2((center.X+radius)*0.05f,
-                                          (center.Y+radius)*0.05f);
+            aabb.lowerBound = new Vector2((center.X-radius)*Physics.world2PhyScale,
+                                          (center.Y-radius)*Physics.world2PhyScale);
+            aabb.upperBound = new Vector2((center.X+radius)*Physics.world2PhyScale,
+                                          (center.Y+radius)*Physics.world2PhyScale);
             // This assumes an end is being dragged. The brick fallback below is the only path that
             // clears it.
             _bIsMovingExtrema = true;
@@ -460,10 +460,10 @@ namespace iBM_XNA
         {
             AABB aabb;
             aabb = new AABB();
-            aabb.lowerBound = new Vector2((center.X-radius)*0.05f,
-                                          (center.Y-radius)*0.05f);
-            aabb.upperBound = new Vector2((center.X+radius)*0.05f,
-                                          (center.Y+radius)*0.05f);
+            aabb.lowerBound = new Vector2((center.X-radius)*Physics.world2PhyScale,
+                                          (center.Y-radius)*Physics.world2PhyScale);
+            aabb.upperBound = new Vector2((center.X+radius)*Physics.world2PhyScale,
+                                          (center.Y+radius)*Physics.world2PhyScale);
             BroadPhase broadPhase = Physics.GetInstance()._world.GetContactManager().GetBroadPhase();
             DynamicTree dynamicTree = broadPhase.GetDynamicTree();
             SelectActorCallback callback = new SelectActorCallback(center, radius, _game._camera);
@@ -908,12 +908,12 @@ namespace iBM_XNA
             _toolbarGame.Enable(false);
             // These toolbar slots are disabled whenever the buttons are reset. Their order here
             // has no effect.
-            _toolbarGame._items[5]._bEnabled = false;
-            _toolbarGame._items[3]._bEnabled = false;
-            _toolbarGame._items[4]._bEnabled = false;
-            _toolbarGame._items[6]._bEnabled = false;
-            _toolbarGame._items[1]._bEnabled = false;
-            _toolbarGame._items[2]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Edit]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Save]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Rename]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Help]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Undo]._bEnabled = false;
+            _toolbarGame._items[(int)EToolbarGame.Redo]._bEnabled = false;
             _toolbarGame.Resize(false);
         }
 
@@ -937,7 +937,7 @@ namespace iBM_XNA
 
             // level is read here but not otherwise used in this method.
             LevelInfo level = _game._gameWorld._levels[_levelIndex];
-            _listEndLevel._items[1]._bEnabled = true;
+            _listEndLevel._items[(int)EListEndLevelButtons.Next]._bEnabled = true;
             _bHideInterface = true;
             SetButtonsVisibility(false);
         }
@@ -982,7 +982,7 @@ namespace iBM_XNA
             } else if (_game._gameManager._bHasFailed && !_listEndLevel._bEnabled && !_bCinematicReplay) {
                 _listEndLevel._bHasFailed = true;
                 _listEndLevel.Enable(true);
-                _listEndLevel._items[1]._bEnabled = false;
+                _listEndLevel._items[(int)EListEndLevelButtons.Next]._bEnabled = false;
                 _bHideInterface = true;
                 SetButtonsVisibility(false);
             } else if (_game._gameManager._bHasWin && !_listEndLevel._bEnabled && !_bCinematicReplay) {

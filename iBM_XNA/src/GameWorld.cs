@@ -199,9 +199,9 @@ namespace iBM_XNA
                             // least 2. Finishing a level on island 2 awards value 4, plus 13 when
                             // that holds.
                             if (medal == 2)
-                                _game.AwardAchievement((EAchievement)(12 + iIsland - 1));
+                                _game.AwardAchievement((EAchievement)((int)EAchievement.MOKILAND_GOT_ALL_GOLD_MEDALS + iIsland - 1));
 
-                            _game.AwardAchievement((EAchievement)(3 + iIsland - 1));
+                            _game.AwardAchievement((EAchievement)((int)EAchievement.MOKILAND_FINISHED_ALL_LEVELS + iIsland - 1));
                         }
                     }
 

@@ -74,7 +74,7 @@ namespace iBM_XNA
             DestroyBody();
 
             CircleShape circle                      = new CircleShape();
-            circle._radius                  = GetRadius() * 0.05f;
+            circle._radius                  = GetRadius() * Physics.world2PhyScale;
 
             FixtureDef fd                           = new FixtureDef();
             fd.shape                                = circle;
