@@ -87,7 +87,7 @@ namespace iBM_XNA
             // each use.
             _zoomCamera._size = new Vector2(game.width/2f, game.height/2f);
             _bZoomEnabled = false;
-            _levelIndex = -1;
+            _levelIndex = Constants.kIndexNone;
             _editMode = EditMode.Move;
 
             var w = 129;
@@ -1597,7 +1597,7 @@ namespace iBM_XNA
 
         public void Quit()
         {
-            _game._gameWorld.Update(-1);
+            _game._gameWorld.Update(Constants.kIndexNone);
             _game.SaveGameData();
             _game.UpdateListLevel(_levelIndex);
             _transitionTime = GameView.kCircleTransitionDuration;

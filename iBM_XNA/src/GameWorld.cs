@@ -75,7 +75,7 @@ namespace iBM_XNA
             }
 
             // Update states
-            Update(-1);
+            Update(Constants.kIndexNone);
         }
 
         public void Update(int levelFinishedIndex)
@@ -83,8 +83,8 @@ namespace iBM_XNA
             LevelInfo levelFinished = null;
             IslandInfo islandFinished = null;
 
-            // -1 means no level was finished, so no achievements are given.
-            if (levelFinishedIndex != -1)
+            // kIndexNone means no level was finished, so no achievements are given.
+            if (levelFinishedIndex != Constants.kIndexNone)
             {
                 levelFinished = _levels[levelFinishedIndex];
                 islandFinished = levelFinished._island;

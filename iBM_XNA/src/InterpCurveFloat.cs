@@ -14,7 +14,7 @@ namespace iBM_XNA {
             // If no points, return the Default value.
             if (NumPoints == 0)
             {
-                PtIdx = -1;
+                PtIdx = Constants.kIndexNone;
                 return Default;
             }
 
