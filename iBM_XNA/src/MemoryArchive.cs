@@ -111,12 +111,12 @@ namespace iBM_XNA
 			Serialize(ref a);
 			value = new Color(r,g,b,a);
 		}
-		public override void Serialize(byte[] data, int num)
+		public override void Serialize(byte[] data, int count)
 		{
-			if (num > 0)
+			if (count > 0)
 			{
-				_reader.Read(data, 0, num);
-				_offset += num;
+				_reader.Read(data, 0, count);
+				_offset += count;
 			}
 			
 		}
